@@ -1,0 +1,7 @@
+using System;
+namespace Common.Models {
+	[Serializable]
+	public class Secret{
+		public bool isOpened;
+	}
+}

@@ -1,0 +1,45 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+using HackmeGameUtils;
+
+/// <summary>
+/// Pause screen: continue returns to the level scene, restart runs the given event, exit leaves for
+/// the level menu.
+/// </summary>
+public class PauseMenuManager : MonoBehaviour {
+    
+    public string sceneLevelName;
+    public RestartLevel restartLevel;
+
+    // Use this for initialization
+    void Start () {
+        AdManager.SharedManager.hideBanner();
+    }
+	
+    // Update is called once per frame
+    void Update () {
+        
+    }
+
+    #region Action
+
+    public void continueClick() {
+        SoundManager.SharedManager.playClick();
+        Utils.changeActiveSceneToSceneWithName(sceneLevelName, true, true);
+    }
+
+    public void restartClick() {
+        SoundManager.SharedManager.playClick();
+        restartLevel.Invoke();
+    }
+
+    public void exitClick() {
+        SoundManager.SharedManager.playClick();
+        // The current level is cleared before leaving so the menu starts without it.
+        Models.Level.CurrentLevel = null;
+        StartCoroutine (Utils.loadScene("LevelMenu", false));
+    }
+
+    #endregion
+}

@@ -1,0 +1,9 @@
+using Screens.Shop.Services;
+
+namespace Screens.Shop.Managers
+{
+	/// <summary>
+	/// Carries no purchase details; listeners re-read state after a purchase.
+	/// </summary>
+	public delegate void ShopManagerDidPurchase();
+}
