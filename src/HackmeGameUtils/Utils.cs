@@ -175,10 +175,10 @@ namespace HackmeGameUtils{
 				canvas.alpha = 1;
 		}
 
-		public static IEnumerator loadScene(string name, bool saveCurrentScene, System.Action callback = null, System.Action<float> progressCallback = null)
+		public static IEnumerator loadScene(string name, bool additively = false, System.Action callback = null, System.Action<float> progressCallback = null)
 		{
 			// Additive keeps the current scene loaded; Single unloads it.
-			AsyncOperation op = SceneManager.LoadSceneAsync(name, saveCurrentScene? LoadSceneMode.Additive : LoadSceneMode.Single);
+			AsyncOperation op = SceneManager.LoadSceneAsync(name, additively? LoadSceneMode.Additive : LoadSceneMode.Single);
 			
 			while(!op.isDone)
 			{

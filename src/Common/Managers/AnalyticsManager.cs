@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.Analytics;
 using FlurryAnalytics;
-using Common.Classes.Extensions.Common;
 using Common.Models;
 using System.Linq;
-using CalvitraGameUtils;
+using HackmeGameUtils;
 using UnityEngine;
 
 namespace Common.Managers

@@ -5,7 +5,6 @@ using Config;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using Stores;
 using Random = UnityEngine.Random;
 using System.Runtime.Serialization.Formatters.Binary;
 

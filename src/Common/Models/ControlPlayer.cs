@@ -15,8 +15,8 @@ namespace Common.Models
         public override void progress()
         {
             base.progress();
-            angular = UserModification.SharedConfig.thirdMinigame.controlPlayer.angulars[currentLevel - 1];
-            control += UserModification.SharedConfig.thirdMinigame.controlPlayer.profits[currentLevel - 1];
+            angular = Config.UserModification.SharedConfig.thirdMinigame.controlPlayer.angulars[currentLevel - 1];
+            control += Config.UserModification.SharedConfig.thirdMinigame.controlPlayer.profits[currentLevel - 1];
         }
     }
 }

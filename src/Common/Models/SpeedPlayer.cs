@@ -14,7 +14,7 @@ namespace Common.Models
         public override void progress()
         {
             base.progress();
-            control += UserModification.SharedConfig.firstMinigame.speedPlayer.profits[currentLevel - 1];
+            control += Config.UserModification.SharedConfig.firstMinigame.speedPlayer.profits[currentLevel - 1];
         }
     }
 }

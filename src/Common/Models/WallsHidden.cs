@@ -14,7 +14,7 @@ namespace Common.Models
         public override void progress()
         {
             base.progress();
-            procentHidden += (-1) * UserModification.SharedConfig.thirdMinigame.wallsHidden.profits[currentLevel - 1];
+            procentHidden += (-1) * Config.UserModification.SharedConfig.thirdMinigame.wallsHidden.profits[currentLevel - 1];
         }
     }
 }

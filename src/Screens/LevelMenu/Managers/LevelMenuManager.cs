@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.TableView;
-using Common.BalanceConfig.Models;
 using Common.Managers;
 using Common.Managers.Net;
 using Common.Models;

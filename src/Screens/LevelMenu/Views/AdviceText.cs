@@ -1,6 +1,6 @@
 using System;
 using Common.Managers;
-using CalvitraGameUtils;
+using HackmeGameUtils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

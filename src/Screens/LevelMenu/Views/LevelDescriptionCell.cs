@@ -1,9 +1,8 @@
 using Assets.Scripts.TableView;
 using Screens.LevelMenu.Models;
 using Screens.Levels.Models;
-using CalvitraGameUtils;
+using HackmeGameUtils;
 using RSG;
-using Stores.Models.AdMob;
 using UnityEngine;
 using UnityEngine.UI;
 

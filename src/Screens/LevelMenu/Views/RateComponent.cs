@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
-using CalvitraGameUtils;
+using HackmeGameUtils;
 
 
 namespace Screens.LevelMenu.Views

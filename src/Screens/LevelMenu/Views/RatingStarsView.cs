@@ -60,8 +60,8 @@ namespace Screens.LevelMenu.Views
             targetView.gameObject.SetActive(true);
             // The fade-in runs on the target panel's component, so it keeps going after this view
             // fades out.
-            rateScript.StartCoroutine(CalvitraGameUtils.Utils.changeActiveWithFadeCanvasGroup(targetView, 0.5f, true));
-            StartCoroutine(CalvitraGameUtils.Utils.changeActiveWithFadeCanvasGroup(canvas, 0.5f, false));
+            rateScript.StartCoroutine(HackmeGameUtils.Utils.changeActiveWithFadeCanvasGroup(targetView, 0.5f, true));
+            StartCoroutine(HackmeGameUtils.Utils.changeActiveWithFadeCanvasGroup(canvas, 0.5f, false));
         }
     }
 }

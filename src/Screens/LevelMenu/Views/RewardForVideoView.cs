@@ -3,7 +3,7 @@ using Common.Managers;
 using Common.Managers.Net;
 using Common.Models;
 using Screens.Shop.Managers;
-using CalvitraGameUtils;
+using HackmeGameUtils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -15,10 +15,6 @@ using Common.Models;
 using Screens.Modification.Managers;
 using Screens.PauseMenu.Managers;
 using Common.Managers;
-using Systems.Purchase;
-using Screens.EventMenu.Models;
-using Screens.Tutorials.Managers;
-using Common.Tutorials;
 
 namespace Screens.Levels.Managers
 {

@@ -3,7 +3,7 @@ using Common.Managers;
 using Common.Models;
 using Common.Managers.Net;
 using GooglePlayGames;
-using CalvitraGameUtils;
+using HackmeGameUtils;
 using Screens.Levels.Managers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -151,14 +151,14 @@ namespace Screens.MainMenu.Managers
             // activated in the callback.
             if (SceneManager.GetSceneByName(nameScene).buildIndex != -1)
             {
-                Utils.changeActiveSceneToSceneWithName(nameScene, true, showLoadingIndicator: true);
+                Utils.changeActiveSceneToSceneWithName(nameScene, true);
             }
             else
             {
                 StartCoroutine(Utils.loadScene(nameScene, true,
                    () =>
                    {
-                       Utils.changeActiveSceneToSceneWithName(nameScene, true, showLoadingIndicator: true);
+                       Utils.changeActiveSceneToSceneWithName(nameScene, true);
                    }
                )
                );
@@ -175,14 +175,14 @@ namespace Screens.MainMenu.Managers
             SoundManager.SharedManager.playClick();
             if (SceneManager.GetSceneByName("LevelMenu").buildIndex != -1)
             {
-                Utils.changeActiveSceneToSceneWithName("LevelMenu", true, showLoadingIndicator: true);
+                Utils.changeActiveSceneToSceneWithName("LevelMenu", true);
             }
             else
             {
                 StartCoroutine(Utils.loadScene("LevelMenu", true,
                     () =>
                         {
-                            Utils.changeActiveSceneToSceneWithName("LevelMenu", true, showLoadingIndicator: true);
+                            Utils.changeActiveSceneToSceneWithName("LevelMenu", true);
                         }
                 )
                 );
@@ -210,14 +210,14 @@ namespace Screens.MainMenu.Managers
 
             if (SceneManager.GetSceneByName("EndlessMenu").buildIndex != -1)
             {
-                Utils.changeActiveSceneToSceneWithName("EndlessMenu", true, showLoadingIndicator: true);
+                Utils.changeActiveSceneToSceneWithName("EndlessMenu", true);
             }
             else
             {
                 StartCoroutine(Utils.loadScene("EndlessMenu", true,
                     () =>
                     {
-                        Utils.changeActiveSceneToSceneWithName("EndlessMenu", true, showLoadingIndicator: true);
+                        Utils.changeActiveSceneToSceneWithName("EndlessMenu", true);
                     }
                 )
                 );

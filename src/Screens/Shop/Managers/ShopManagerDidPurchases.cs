@@ -1,4 +1,3 @@
-using Screens.Shop.Services;
 
 namespace Screens.Shop.Managers
 {

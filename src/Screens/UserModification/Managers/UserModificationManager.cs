@@ -54,7 +54,7 @@ namespace Screens.UserModification.Managers {
 
 
 			currentModificationObject = UserManager.SharedManager.currentUser.modification;
-			objectWithMoney = UserManager.SharedManager.currentUser as IObjectWithMoney;
+			objectWithMoney = UserManager.SharedManager.currentUser as ObjectWithMoneyInterface;
 
 			initValuesFromConfig ();
 			updateMainInfo();

@@ -14,7 +14,7 @@ namespace Screens.DarkNet.CustomMap.Managers
 	/// Base for boss buildings that receive their boss definition after being created from the
 	/// archive.
 	/// </summary>
-	public class BossManager : SpecialHouse 
+	public class BossManager : Screens.Levels.Views.SpecialHouse 
 	{
         protected Boss currentBoss;
         /// <summary>

@@ -8,7 +8,6 @@ using Common.Models;
 using Screens.Levels.Managers;
 using Common.Managers.Net;
 using Screens.DarkNet.MapCreator.Models;
-using Common.Controllers;
 using Screens.DarkNet.CustomMap.Views;
 
 namespace Screens.DarkNet.CustomMap.Managers 

@@ -11,13 +11,11 @@ using UnityEngine.UI;
 using Screens.DarkNet.MapCreator.Models;
 using HackmeGameUtils;
 using Screens.DarkNet.MapCreator.Models.Bosses;
-using Common.Controllers;
 using Screens.DarkNet.CustomMap.Views;
 using UnityEngine.SceneManagement;
 using Common.Models;
 using System.Linq;
 using System.Collections.Generic;
-using Screens.DarkNet.MapCreator.Helpers;
 
 namespace Screens.DarkNet.CustomMap.Managers 
 {

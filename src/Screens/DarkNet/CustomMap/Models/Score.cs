@@ -1,5 +1,4 @@
 using UnityEngine;
-using Screens.DarkNet.MapCreator.PublicApi.Models;
 using Screens.DarkNet.MapCreator.Models;
 using Common.Models;
 using System;

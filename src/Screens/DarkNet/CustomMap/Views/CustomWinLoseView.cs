@@ -12,7 +12,6 @@ using Assets.Scripts.TableView;
 using Screens.DarkNet.CustomMap.Models;
 using Screens.DarkNet.CustomMap.Managers;
 using Screens.DarkNet.Menu.Models;
-using Common.Controllers;
 using Common.Views;
 using Newtonsoft.Json;
 using Common.Models;

@@ -1,4 +1,3 @@
-using Common.Controllers;
 using Screens.DarkNet.CustomMap.Models;
 using Screens.DarkNet.CustomMap.Managers;
 using Common.Views;

@@ -1,7 +1,6 @@
 using Assets.Scripts.TableView;
 using UnityEngine;
 using Screens.DarkNet.MapCreator.Models;
-using Assets.Resources.LevelsTestSystem.Scripts.TableView.TestTable;
 using UnityEngine.UI;
 using Screens.DarkNet.CustomMap.Models;
 

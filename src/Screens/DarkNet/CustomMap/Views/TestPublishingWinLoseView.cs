@@ -2,17 +2,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using Common.Managers;
 using Screens.Levels.Views.UI;
-using UnityEngine.Networking;
 using Screens.Levels.Models;
 using Screens.DarkNet.CustomMap.Models;
 using Screens.DarkNet.CustomMap.Managers;
 using Screens.DarkNet.MapCreator.Models;
 using Screens.DarkNet.Menu.Models;
-using LevelsTestSystem.Scripts.TableView.TestTable;
 using Common.Managers.Net;
 using HackmeGameUtils;
-using Screens.DarkNet.MapCreator.Helpers;
-using Common.Controllers;
 
 namespace Screens.DarkNet.CustomMap.Views 
 {

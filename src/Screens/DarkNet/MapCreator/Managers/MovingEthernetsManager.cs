@@ -104,7 +104,7 @@ namespace Screens.DarkNet.MapCreator.Managers
 		/// Deletes and destroys every cable that targets the given index in the houses list, or in
 		/// the bosses list when isBoss is set.
 		/// </summary>
-		protected void removeEthernetsFromAllHousesAndBosses (int houseIndex, bool isBoss)
+		protected void removeEthernetsFromAllHousesAndBosses (int houseIndex, bool isBoss = false)
 		{
 			foreach (var house in currentArchive.data.houses) {
 				house.ethernetLines.RemoveAll (delegate(Ethernet e) {

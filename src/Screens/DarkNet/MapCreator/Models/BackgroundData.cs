@@ -14,7 +14,7 @@ namespace Screens.DarkNet.MapCreator.Models
 		public bool available;
 		public int needLevel;
 
-		public BackgroundData (string imageName, float size, float cameraSize, bool available, int needLevel = 0)
+		public BackgroundData (string imageName, float size, float cameraSize = 5, bool available = true, int needLevel = 0)
 		{
 			this.imageName = imageName;
 			this.size = size;

@@ -16,7 +16,7 @@ namespace Screens.DarkNet.MapCreator.Models
 		/// </summary>
 		public int needLevel;
 
-		public HouseData (string imageName, string pathPrefab, float size, bool available, int needLevel = 0)
+		public HouseData (string imageName, string pathPrefab, float size, bool available = true, int needLevel = 0)
 		{
 			this.imageName = imageName;
 			this.pathPrefab = pathPrefab;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.TableView;
 using Screens.Levels.Managers;
-using Screens.Levels.Components.Movement;
 using UnityEngine.EventSystems;
 using HackmeGameUtils;
 

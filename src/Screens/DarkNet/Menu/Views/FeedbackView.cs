@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common.Exceptions;
 using HackmeGameUtils;
 using UnityEngine;
 using Assets.Scripts.TableView;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Common.EventSystem;
 using Common.Managers;
 using Assets.Scripts.TableView;
 using HackmeGameUtils;

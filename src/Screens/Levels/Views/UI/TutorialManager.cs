@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Common.Managers;
 using Common.Models;
-using CalvitraGameUtils;
+using HackmeGameUtils;
 using Screens.Levels.Managers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -76,12 +76,13 @@ namespace Screens.Levels.Views.UI
         }
 
         /// <summary>
-        /// onTop pins the panel to the top of its parent, otherwise to the bottom. Objects passed
-        /// in are lifted above the shadow until hideTutorialObject puts them back.
+        /// auto pins the panel to the top of its parent, otherwise to the bottom. Objects passed
+        /// in are lifted above the shadow until hideTutorialObject puts them back; manual hides
+        /// the Skip button.
         /// </summary>
-        protected void showTutorialWithText(string text, bool onTop, List<GameObject> objectsOnTop = null, bool hideSkip = false)
+        protected void showTutorialWithText(string text, bool auto = false, List<GameObject> objects = null, bool manual = false)
         {
-            if (!onTop)
+            if (!auto)
             {
                 rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, 0);
             }
@@ -89,19 +90,19 @@ namespace Screens.Levels.Views.UI
             {
                 rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, parentRectTransform.rect.height - rectTransform.rect.height);
             }
-            AdManager.SharedManager.showTutorialBottom = !onTop;
+            AdManager.SharedManager.showTutorialBottom = !auto;
             // Restores anything lifted by the previous call before lifting new objects, since the
             // saved positions are cleared below.
             hideTutorialObject();
-            skipButton.SetActive(!hideSkip);
-            backgroundMask.SetActive(objectsOnTop != null);
-            if(objectsOnTop != null)
+            skipButton.SetActive(!manual);
+            backgroundMask.SetActive(objects != null);
+            if(objects != null)
             {
-                this.lastObjectsOnTop = objectsOnTop;
+                this.lastObjectsOnTop = objects;
                 this.previousPositionsObjects.Clear();
                 this.parentsTransforms.Clear();
 
-                foreach(GameObject obj in objectsOnTop)
+                foreach(GameObject obj in objects)
                 {
                     List<int> positions = new List<int>();
                     if(obj.GetComponent<SpriteRenderer>() != null)
@@ -145,7 +146,7 @@ namespace Screens.Levels.Views.UI
 
             textTutorial.text = text;
             tutorialObject.SetActive(true);
-            if (!onTop)
+            if (!auto)
             {
                 AdManager.SharedManager.hideBanner();
             }

@@ -1,7 +1,7 @@
 using Common.Managers;
 using Common.Models;
 using UnityEngine.UI;
-using CalvitraGameUtils;
+using HackmeGameUtils;
 using Screens.Levels.Managers;
 using UnityEngine;
 using Config;

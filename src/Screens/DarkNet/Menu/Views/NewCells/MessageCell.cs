@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Common.EventSystem;
 using Common.Managers;
 using HackmeGameUtils;
 using Screens.DarkNet.Menu.Models;

@@ -28,7 +28,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_2
         {
             if (!isSetuped || Level.CurrentLevel == null || isOpened) return;
             // No taps while the game is stopped or while a different scene is active.
-            if (LevelManager.currentManager.speedGame == TypeSpeedGame.stop ||
+            if (LevelManager.currentManager.speedGame == Screens.Levels.Models.SpeedGame.Pause ||
                 UnityEngine.SceneManagement.SceneManager.GetActiveScene() != gameObject.scene) return;
             
             var obj = TouchesManager.SharedManager.objectInPosition(pos);

@@ -25,7 +25,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_3
         {
             if (!isSetuped || Level.CurrentLevel == null || isOpened) return;
             // Taps on UI buttons are ignored so a button press does not also open the secret.
-            if (HackmeGameUtils.Utils.isPointerOverUIButton() || Screens.Levels.Managers.LevelManager.currentManager.speedGame == TypeSpeedGame.stop ||
+            if (HackmeGameUtils.Utils.isPointerOverUIButton() || Screens.Levels.Managers.LevelManager.currentManager.speedGame == Screens.Levels.Models.SpeedGame.Pause ||
                 UnityEngine.SceneManagement.SceneManager.GetActiveScene() != gameObject.scene) return;
             
             var obj = TouchesManager.SharedManager.objectInPosition(pos);

@@ -36,7 +36,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_4
         private void checkObjectTap(Vector3 pos)
         {
             if (!isSetuped || Level.CurrentLevel == null || isOpened) return;
-            if (HackmeGameUtils.Utils.isPointerOverUIButton() || Screens.Levels.Managers.LevelManager.currentManager.speedGame == TypeSpeedGame.stop ||
+            if (HackmeGameUtils.Utils.isPointerOverUIButton() || Screens.Levels.Managers.LevelManager.currentManager.speedGame == Screens.Levels.Models.SpeedGame.Pause ||
                 UnityEngine.SceneManagement.SceneManager.GetActiveScene() != gameObject.scene) return;
 
             var obj = TouchesManager.SharedManager.objectInPosition(pos);

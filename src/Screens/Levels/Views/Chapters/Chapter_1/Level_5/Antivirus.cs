@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Common.Managers;
 using Common.Models;
-using Common.Utils;
 using HackmeGameUtils;
 using Screens.Levels.Managers;
 using Screens.Levels.Views;
@@ -71,7 +70,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_5 {
                 return;
             }
 
-            if (Utils.isPointerOverUIButton () || LevelManager.currentManager.speedGame == SpeedGame.PAUSE || SceneManager.GetActiveScene() != gameObject.scene) {
+            if (Utils.isPointerOverUIButton () || LevelManager.currentManager.speedGame == Screens.Levels.Models.SpeedGame.Pause || SceneManager.GetActiveScene() != gameObject.scene) {
                 return;
             }
             var obj = TouchesManager.SharedManager.objectInPosition (pos);

@@ -1,6 +1,5 @@
 using Common.Managers;
 using Common.Models;
-using Common.Utils;
 using Common.Views;
 using HackmeGameUtils;
 using Screens.Levels.Managers;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Common.Managers;
 using Common.Models;
-using Common.Utils;
 using HackmeGameUtils;
 using Screens.Levels.Managers;
 using UnityEngine;
@@ -80,7 +79,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_5 {
                 return;
             }
 
-            if (Utils.isPointerOverUIButton () || LevelManager.currentManager.speedGame == SpeedGame.PAUSE || SceneManager.GetActiveScene() != gameObject.scene) {
+            if (Utils.isPointerOverUIButton () || LevelManager.currentManager.speedGame == Screens.Levels.Models.SpeedGame.Pause || SceneManager.GetActiveScene() != gameObject.scene) {
                 return;
             }
 

@@ -1,6 +1,5 @@
 using Common.Managers;
 using Common.Models;
-using Common.Utils;
 using HackmeGameUtils;
 using Screens.Levels.Managers;
 using UnityEngine;

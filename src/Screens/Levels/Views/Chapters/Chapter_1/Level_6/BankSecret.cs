@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Managers;
 using Common.Models;
-using Common.Utils;
 using HackmeGameUtils;
 using Screens.Levels.Managers;
 using Screens.Levels.Views;
@@ -116,7 +115,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_6 {
                 return;
             }
 
-            if (Utils.isPointerOverUIButton () || LevelManager.currentManager.speedGame == SpeedGame.PAUSE || SceneManager.GetActiveScene() != gameObject.scene) {
+            if (Utils.isPointerOverUIButton () || LevelManager.currentManager.speedGame == Screens.Levels.Models.SpeedGame.Pause || SceneManager.GetActiveScene() != gameObject.scene) {
                 return;
             }
 

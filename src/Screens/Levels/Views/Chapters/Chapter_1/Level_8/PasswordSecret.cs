@@ -69,7 +69,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_8
 			}
 
 			// Taps over UI buttons, during pause, or from another active scene are ignored.
-			if (Utils.isPointerOverUIButton() || LevelManager.currentManager.speedGame == LevelSpeedGame.pause || SceneManager.GetActiveScene() != this.gameObject.scene)
+			if (Utils.isPointerOverUIButton() || LevelManager.currentManager.speedGame == Screens.Levels.Models.SpeedGame.Pause || SceneManager.GetActiveScene() != this.gameObject.scene)
 			{
 				return;
 			}

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Common.Managers
+{
 /// <summary>
 /// Shared UI colours, given as 0 to 255 channel values.
 /// </summary>
@@ -10,4 +12,5 @@ public static class Colors
     static public readonly Color ManOrangeVirus = new Color32(255, 186, 58, 255);
     static public readonly Color ManBlueInfected = new Color32(127, 235, 231, 255);
     static public readonly Color ManRedHealth = new Color32(255, 49, 49, 255);
+}
 }

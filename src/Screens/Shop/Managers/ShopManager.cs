@@ -4,24 +4,22 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using HackmeGameUtils;
 using System.Linq;
-using Muks.Tween;
 using UnityEngine.SceneManagement;
+using Common.Managers;
+using Common.Managers.Net;
 
-public delegate void ShopManagerDidPurchase();
-public enum ConsumablePurchase { bitcoins20, bitcoins50, bitcoins110, bitcoins240, bitcoins500, bitcoins750, bitcoins999 };
-public enum NonConsumablePurchase { noAds };
-
+namespace Screens.Shop.Managers {
 public class ShopManager : MonoBehaviour, IStoreListener
 {
     public static readonly Dictionary<ConsumablePurchase, string> consumableIds = new Dictionary<ConsumablePurchase, string>
     {
-        { ConsumablePurchase.bitcoins20, "bitcoins30" },
-        { ConsumablePurchase.bitcoins50, "bitcoins50" },
+        { ConsumablePurchase.bitcoins30, "bitcoins30" },
         { ConsumablePurchase.bitcoins110, "bitcoins110" },
         { ConsumablePurchase.bitcoins240, "bitcoins240" },
         { ConsumablePurchase.bitcoins500, "bitcoins500" },
-        { ConsumablePurchase.bitcoins750, "bitcoins750" },
-        { ConsumablePurchase.bitcoins999, "bitcoins999" },
+        { ConsumablePurchase.bitcoins1000, "bitcoins1000" },
+        { ConsumablePurchase.bitcoins2000, "bitcoins2000" },
+        { ConsumablePurchase.bitcoins5000, "bitcoins5000" },
     };
 
     public static readonly Dictionary<NonConsumablePurchase, string> nonConsumableIds = new Dictionary<NonConsumablePurchase, string>
@@ -32,7 +30,8 @@ public class ShopManager : MonoBehaviour, IStoreListener
     public bool isSetuped;
     public ShopManagerDidPurchase purchaseDelegate;
 
-    private System.Action lastAction;
+    // Called with (completeError, serverError) once a purchase ends.
+    private System.Action<bool, bool> lastAction;
 
     public static IStoreController m_StoreController;
     private static IExtensionProvider m_StoreExtensionProvider;
@@ -92,13 +91,13 @@ public class ShopManager : MonoBehaviour, IStoreListener
         return m_StoreController != null && m_StoreExtensionProvider != null;
     }
     
-    public void BuyConsumable(ConsumablePurchase type, System.Action action = null)
+    public void BuyConsumable(ConsumablePurchase type, System.Action<bool, bool> action = null)
     {
         this.lastAction = action;
         BuyProductID(consumableIds[type]);
     }
 
-    public void BuyNonConsumable(NonConsumablePurchase type, System.Action action = null)
+    public void BuyNonConsumable(NonConsumablePurchase type, System.Action<bool, bool> action = null)
     {
         this.lastAction = action;
         BuyProductID(nonConsumableIds[type]);
@@ -158,11 +157,8 @@ public class ShopManager : MonoBehaviour, IStoreListener
         AnalyticsManager.SharedManager.didBuyPurchase(consumableIds[type]);
         switch (type)
         {
-            case ConsumablePurchase.bitcoins50:
-                UserManager.SharedManager.currentUser.countBitcoins += 50;
-                break;
-            case ConsumablePurchase.bitcoins20:
-                UserManager.SharedManager.currentUser.countBitcoins += 20;
+            case ConsumablePurchase.bitcoins30:
+                UserManager.SharedManager.currentUser.countBitcoins += 30;
                 break;
             case ConsumablePurchase.bitcoins110:
                 UserManager.SharedManager.currentUser.countBitcoins += 110;
@@ -173,11 +169,14 @@ public class ShopManager : MonoBehaviour, IStoreListener
             case ConsumablePurchase.bitcoins500:
                 UserManager.SharedManager.currentUser.countBitcoins += 500;
                 break;
-            case ConsumablePurchase.bitcoins750:
-                UserManager.SharedManager.currentUser.countBitcoins += 750;
+            case ConsumablePurchase.bitcoins1000:
+                UserManager.SharedManager.currentUser.countBitcoins += 1000;
                 break;
-            case ConsumablePurchase.bitcoins999:
-                UserManager.SharedManager.currentUser.countBitcoins += 999;
+            case ConsumablePurchase.bitcoins2000:
+                UserManager.SharedManager.currentUser.countBitcoins += 2000;
+                break;
+            case ConsumablePurchase.bitcoins5000:
+                UserManager.SharedManager.currentUser.countBitcoins += 5000;
                 break;
             default:
                 break;
@@ -185,7 +184,7 @@ public class ShopManager : MonoBehaviour, IStoreListener
 
         UserManager.SharedManager.saveCurrentUser();
         purchaseDelegate?.Invoke();
-        lastAction?.Invoke();
+        lastAction?.Invoke(false, false);
         lastAction = null;
     }
 
@@ -199,8 +198,29 @@ public class ShopManager : MonoBehaviour, IStoreListener
         }
 
         purchaseDelegate?.Invoke();
-        lastAction?.Invoke();
+        lastAction?.Invoke(false, false);
         lastAction = null;
+    }
+
+    // The server checks the store's receipt; only a purchase it accepts is completed.
+    void checkReceipt(Product product, System.Action complete)
+    {
+        NetPurchaseManager.SharedManager.checkPurchase(product.receipt, response =>
+        {
+            if (response.success)
+            {
+                complete();
+            }
+            else
+            {
+                lastAction?.Invoke(false, true);
+                lastAction = null;
+            }
+        }, error =>
+        {
+            lastAction?.Invoke(false, true);
+            lastAction = null;
+        });
     }
 
     public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
@@ -222,12 +242,12 @@ public class ShopManager : MonoBehaviour, IStoreListener
         if (consumableIds.FirstOrDefault(x => string.Equals(args.purchasedProduct.definition.id, x.Value, StringComparison.Ordinal)).Value != null)
         {
             var keyPair = consumableIds.First(x => x.Value == args.purchasedProduct.definition.id);
-            completeConsumable(keyPair.Key);
+            checkReceipt(args.purchasedProduct, () => completeConsumable(keyPair.Key));
         }
         else if (nonConsumableIds.FirstOrDefault(x => string.Equals(args.purchasedProduct.definition.id, x.Value, StringComparison.Ordinal)).Value != null)
         {
             var keyPair = nonConsumableIds.First(x => x.Value == args.purchasedProduct.definition.id);
-            completeNonConsumable(keyPair.Key);
+            checkReceipt(args.purchasedProduct, () => completeNonConsumable(keyPair.Key));
         }
         else {
             Debug.Log(string.Format("ProcessPurchase: FAIL. Unrecognized product: '{0}'", args.purchasedProduct.definition.id));
@@ -237,8 +257,9 @@ public class ShopManager : MonoBehaviour, IStoreListener
 
     public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
     {
-        lastAction?.Invoke();
+        lastAction?.Invoke(true, false);
         lastAction = null;
         Debug.Log(string.Format("OnPurchaseFailed: FAIL. Product: '{0}', PurchaseFailureReason: {1}", product.definition.storeSpecificId, failureReason));
     }
+}
 }

@@ -2,7 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using HackmeGameUtils;
+using Common.Managers;
+using Screens.Levels.Views.UI;
 
+namespace Screens.PauseMenu.Managers {
 /// <summary>
 /// Pause screen: continue returns to the level scene, restart runs the given event, exit leaves for
 /// the level menu.
@@ -37,9 +40,10 @@ public class PauseMenuManager : MonoBehaviour {
     public void exitClick() {
         SoundManager.SharedManager.playClick();
         // The current level is cleared before leaving so the menu starts without it.
-        Models.Level.CurrentLevel = null;
+        Common.Models.Level.CurrentLevel = null;
         StartCoroutine (Utils.loadScene("LevelMenu", false));
     }
 
     #endregion
+}
 }

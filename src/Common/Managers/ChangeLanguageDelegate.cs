@@ -1,0 +1,3 @@
+namespace Common.Managers {
+	public delegate void ChangeLanguageDelegate();
+}

@@ -1,0 +1,6 @@
+namespace Common.Models {
+	public enum LevelDifficult {
+		Normal,
+		Hard
+	}
+}

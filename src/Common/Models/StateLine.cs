@@ -1,0 +1,7 @@
+namespace Common.Models {
+	public enum StateLine {
+		Hidden,
+		IsShowing,
+		Visible
+	}
+}

@@ -1,0 +1,8 @@
+namespace Common.Models {
+	public enum StateWindow {
+		NotInfected,
+		ProcessingInfect,
+		Infected,
+		ProcessingHealthing
+	}
+}

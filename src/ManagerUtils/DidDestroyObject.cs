@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace ManagerUtils
+{
+    public delegate void DidDestroyObject(GameObject obj);
+}

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void MinigameEnd(GameObject house, MinigameType type);
