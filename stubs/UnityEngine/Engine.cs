@@ -571,12 +571,16 @@ namespace UnityEngine
                     continue;
                 var fieldType = f.FieldType;
                 object value = null;
+                // A child that the scene holds under the field's name is what the field names.
+                var named = component.transform.children.FirstOrDefault(c => c.name == f.Name)?.gameObject;
                 if (fieldType.IsArray)
                     value = Array.CreateInstance(fieldType.GetElementType(), 0);
                 else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
                     value = Activator.CreateInstance(fieldType);
                 else if (fieldType == typeof(GameObject) || fieldType == typeof(Object))
-                    value = BlankChild(component.gameObject, f.Name);
+                    value = named ?? BlankChild(component.gameObject, f.Name);
+                else if (typeof(Component).IsAssignableFrom(fieldType) && named != null && named.GetComponent(fieldType) != null)
+                    value = named.GetComponent(fieldType);
                 else if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract)
                 {
                     if (!IsEngineType(fieldType))

@@ -1,4 +1,6 @@
 using System;
+using HackmeGameUtils;
+using Newtonsoft.Json;
 
 namespace Screens.DarkNet.Menu.Models
 {
@@ -6,6 +8,7 @@ namespace Screens.DarkNet.Menu.Models
 	public class New
 	{
 		public string lang;
+		[JsonConverter(typeof(NewsConverter))]
 		public NewData data;
 
 		/// <summary>
