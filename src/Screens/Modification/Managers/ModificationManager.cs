@@ -7,13 +7,27 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using HackmeGameUtils;
+using Common.Managers;
+using Screens.Shop.Managers;
+using Screens.LevelMenu.Views;
 
+namespace Screens.Modification.Managers {
 /// <summary>
 /// Screen that buys virus upgrades with level money; one upgrade progresses at a time and can be
-/// skipped for 2 bitcoins.
+/// skipped for bitcoins (boostDevPrice, 2 here). UserModificationManager runs the same flow on the
+/// player's own upgrades with bitcoins.
 /// </summary>
 public class ModificationManager : MonoBehaviour {
     private const string codesName = "codes";
+
+    /// <summary>
+    /// The in-level screen, set when it starts; the level 1 tutorial drives it through this.
+    /// </summary>
+    public static ModificationManager currentManager;
+    /// <summary>
+    /// Set by a level's tutorial; the next screen that starts shows it once, then clears it.
+    /// </summary>
+    public static GameObject currentTutorialModificationPrefab;
 
     public GameObject virusPanel;
     public List<GameObject> tabButtons;
@@ -39,6 +53,10 @@ public class ModificationManager : MonoBehaviour {
     public string sceneLevelName;
     public GameObject priceSkipDevLabel;
     public Animator shopAlertAnimator;
+    public GameObject buyButton;
+    public GameObject continueButton;
+    public GameObject tutorialObject;
+    public RewardForVideoView videoRewardView;
 
     /// <summary>
     /// All three maps are keyed by the lower-cased field name of each virus part in the config, and
@@ -46,17 +64,41 @@ public class ModificationManager : MonoBehaviour {
     /// image mask.
     /// </summary>
     private Dictionary<string, GameObject> panelAbilities = new Dictionary<string, GameObject>();
-    private Dictionary<string, List<GameObject>> buttonAbilities = new Dictionary<string, List<GameObject>>();
+    protected Dictionary<string, List<GameObject>> buttonAbilities = new Dictionary<string, List<GameObject>>();
     private Dictionary<string, List<GameObject>> abilityImageMasks = new Dictionary<string, List<GameObject>>();
-    private Config.Ability selectedAbility;
-    private string selectedNameAbility;
-    private string selectedNameTab = "propagation";
-    private Config.Modification config;
-    private bool timerActive;
+    protected Config.Ability selectedAbility;
+    protected string selectedNameAbility;
+    protected string selectedNameTab = "propagation";
+    /// <summary>
+    /// Prices, profits and durations: the virus part of Config/modification here.
+    /// </summary>
+    protected Config.ModificationInterface config;
+    /// <summary>
+    /// What is upgraded and what pays for it: the level's virus and money here.
+    /// </summary>
+    protected Common.Models.ModificationInterface currentModificationObject;
+    protected Common.Models.ObjectWithMoneyInterface objectWithMoney;
+    /// <summary>
+    /// Bitcoins to skip the running upgrade when it has no priceSkip of its own.
+    /// </summary>
+    protected double boostDevPrice = 2;
+    protected bool useDollarSuffix = true;
+    protected bool timerActive;
+
+    public Dictionary<string, List<GameObject>> ButtonAbilities {
+        get { return buttonAbilities; }
+    }
+
+    public Config.Ability SelectedAbility {
+        get { return selectedAbility; }
+    }
 
     // Use this for initialization
     void Start () {
-        config = Config.Modification.SharedConfig;
+        currentManager = this;
+        config = Config.Modification.SharedConfig.virus;
+        currentModificationObject = Common.Models.Level.CurrentLevel.virus;
+        objectWithMoney = Common.Models.Level.CurrentLevel;
         // Must run before selectTab and showAbilitiesForLevel, which index these maps and throw a
         // KeyNotFoundException while they are empty.
         initValuesFromConfig();
@@ -69,8 +111,12 @@ public class ModificationManager : MonoBehaviour {
         // return and stops the timer on leaving.
         SceneManager.activeSceneChanged += activeSceneChanged;
         showAbilitiesForLevel();
-        // Shows the skip price; it has to match the 2 bitcoins charged in boostTimeTab.
-        priceSkipDevLabel.GetComponent<Text>().text = 2.0.ToString("N0");
+        priceSkipDevLabel.GetComponent<Text>().text = boostDevPrice.ToString("N0");
+
+        if (currentTutorialModificationPrefab != null) {
+            Instantiate(currentTutorialModificationPrefab, transform);
+            currentTutorialModificationPrefab = null;
+        }
     }
 
     void OnDestroy() {
@@ -99,20 +145,24 @@ public class ModificationManager : MonoBehaviour {
     /// time has already passed.
     /// </summary>
     private void updateTimerInfo () {
-        if (Models.Level.CurrentLevel.virus.progressingAbility == null) {
+        if (currentModificationObject.ProgressingAbility == null) {
             return;
         }
 
         // Update duration label
-        var timeSpan = Models.Level.CurrentLevel.virus.progressingAbility.dateFinish - System.DateTime.Now;
-        durationLabel.GetComponent<Text>().text = ((int)timeSpan.TotalSeconds).ToString("D");
+        updateLastTimeLabel();
 
         // A true return means the upgrade has finished, so the timer stops and the views show the
         // new level.
-        if (Models.Level.CurrentLevel.virus.makeProgressingAbility ()) {
+        if (currentModificationObject.makeProgressingAbility ()) {
             cancelTimerAfterProgressingAbility ();
             return;
         }
+    }
+
+    protected virtual void updateLastTimeLabel () {
+        var timeSpan = currentModificationObject.ProgressingAbility.dateFinish - System.DateTime.Now;
+        durationLabel.GetComponent<Text>().text = ((int)timeSpan.TotalSeconds).ToString("D");
     }
 
     private void cancelTimerAfterProgressingAbility () {
@@ -147,22 +197,28 @@ public class ModificationManager : MonoBehaviour {
         selectAbility(EventSystem.current.currentSelectedGameObject.name);
     }
 
-    private void selectAbility(string name) {
+    public void selectAbility(string name) {
         selectedNameAbility = name;
 
-        // Uncovers only the selected button's image and masks all others; a button missing from
-        // the list would throw on the mask index.
+        updateAbilitesSelecting();
+
+        cardPanel.SetActive(true);
+        updateCardInfo(selectedNameAbility);
+        updateCurrentExample();
+    }
+
+    /// <summary>
+    /// Uncovers only the selected button's image and masks all others, every one when none is
+    /// selected; a button missing from the list would throw on the mask index.
+    /// </summary>
+    protected void updateAbilitesSelecting() {
         foreach (var b in buttonAbilities[selectedNameTab]) {
-            if (b.name.ToLower() == selectedNameAbility.ToLower()) {
+            if (selectedNameAbility != null && b.name.ToLower() == selectedNameAbility.ToLower()) {
                 abilityImageMasks[selectedNameTab][buttonAbilities[selectedNameTab].IndexOf(b)].SetActive(false);
             } else {
                 abilityImageMasks[selectedNameTab][buttonAbilities[selectedNameTab].IndexOf(b)].SetActive(true);
             }
         }
-
-        cardPanel.SetActive(true);
-        updateCardInfo(selectedNameAbility);
-        updateCurrentExample();
     }
 
     public void tapTab() {
@@ -171,12 +227,18 @@ public class ModificationManager : MonoBehaviour {
     }
 
     public void boostTimeTab() {
-        // Needs at least 2 bitcoins; otherwise the balance label flashes and nothing is spent.
-        if (UserManager.SharedManager.currentUser.countBitcoins >= 2) {
+        // The running upgrade's own priceSkip if it has one, else boostDevPrice.
+        double price = boostDevPrice;
+        if (currentModificationObject.ProgressingAbility != null && currentModificationObject.ProgressingAbility.priceSkip > 0) {
+            price = currentModificationObject.ProgressingAbility.priceSkip;
+        }
+        // Needs at least the price in bitcoins; otherwise the balance label flashes and nothing is
+        // spent.
+        if (UserManager.SharedManager.currentUser.countBitcoins >= price) {
             // The true argument finishes the current upgrade at once.
-            Models.Level.CurrentLevel.virus.makeProgressingAbility(true);
+            currentModificationObject.makeProgressingAbility(true);
 
-            UserManager.SharedManager.currentUser.countBitcoins -= 2;
+            UserManager.SharedManager.currentUser.countBitcoins -= price;
             UserManager.SharedManager.saveCurrentUser();
             cancelTimerAfterProgressingAbility();
         } else {
@@ -186,15 +248,15 @@ public class ModificationManager : MonoBehaviour {
         updateMainInfo();
     }
 
-    public void buyClick() {
+    public virtual void buyClick() {
         if (selectedAbility == null) {
             return;
         }
 
-        var ability = Models.Level.CurrentLevel.virus.getAbilityByName(selectedNameTab, selectedNameAbility);
+        var ability = currentModificationObject.getAbilityByName(selectedNameTab, selectedNameAbility);
         // Price is indexed by the current level, so at max level this index goes past the price
         // list before the max check below runs.
-        if(Models.Level.CurrentLevel.countMoney < selectedAbility.prices[ability.currentLevel]) {
+        if(objectWithMoney.CountMoney < selectedAbility.prices[ability.currentLevel]) {
             sumLabel.GetComponent<Animation>().Play();
             // Only one alert at a time; a second tap inside the 2 seconds only flashes the money
             // label.
@@ -209,14 +271,11 @@ public class ModificationManager : MonoBehaviour {
             return;
         }
         
-        AnalyticsManager.SharedManager.didBuyModificationEvent(
-            selectedNameTab,
-            selectedNameAbility,
-            selectedAbility.prices[ability.currentLevel]);
+        sendAnalytics(selectedAbility.prices[ability.currentLevel]);
 
-        Models.Level.CurrentLevel.countMoney -= selectedAbility.prices[ability.currentLevel];
+        objectWithMoney.CountMoney -= selectedAbility.prices[ability.currentLevel];
         // Example: a 30 second duration at the current level sets the finish 30 seconds from now.
-        Models.Level.CurrentLevel.virus.progressingAbility = new Models.ProgressingAbility(selectedNameTab, selectedNameAbility, DateTime.Now.AddSeconds(selectedAbility.duration[ability.currentLevel]));
+        currentModificationObject.ProgressingAbility = new Common.Models.ProgressingAbility(selectedNameTab, selectedNameAbility, DateTime.Now.AddSeconds(selectedAbility.duration[ability.currentLevel]));
 
         updateMainInfo();
         updateCurrentPanelAbilities();
@@ -226,13 +285,20 @@ public class ModificationManager : MonoBehaviour {
         SoundManager.SharedManager.playBuyModification ();
     }
 
-    private void hideShopAlert() {
+    protected void hideShopAlert() {
         shopAlertAnimator.SetBool("showAlert", false);
+    }
+
+    protected virtual void sendAnalytics(int price, string nameAbility = null) {
+        AnalyticsManager.SharedManager.didBuyModificationEvent(
+            selectedNameTab,
+            nameAbility == null ? selectedNameAbility : nameAbility,
+            price);
     }
 
     #region Private
 
-    private void selectTab (GameObject tab) {
+    public void selectTab (GameObject tab) {
         selectedNameTab = tab.gameObject.name.ToLower();
 
         // Tab order fixes the heading: index 0 propagation, 1 functions, 2 codes; an unknown tab
@@ -277,21 +343,27 @@ public class ModificationManager : MonoBehaviour {
 
         selectedNameAbility = null;
 
-        // A tab always opens with one ability selected: the first visible one if the first is
-        // hidden, the first available code on the codes tab, else the first button. Find returns
-        // null when none qualifies, and b.name then throws.
-        if (Models.Level.CurrentLevel.hiddenAbilities.Contains (buttonAbilities[selectedNameTab] [0].name.ToLower ())) {
-            GameObject b = buttonAbilities[selectedNameTab].Find(obj => Models.Level.CurrentLevel.hiddenAbilities.Contains(obj.name.ToLower()) == false);
+        selectFirstAvailableAbility();
+    }
+
+    /// <summary>
+    /// A tab always opens with one ability selected: the first visible one if the first is
+    /// hidden, the first available code on the codes tab, else the first button. Find returns
+    /// null when none qualifies, and b.name then throws.
+    /// </summary>
+    protected virtual void selectFirstAvailableAbility () {
+        if (Common.Models.Level.CurrentLevel.hiddenAbilities.Contains (buttonAbilities[selectedNameTab] [0].name.ToLower ())) {
+            GameObject b = buttonAbilities[selectedNameTab].Find(obj => Common.Models.Level.CurrentLevel.hiddenAbilities.Contains(obj.name.ToLower()) == false);
             selectAbility(b.name);
         } else if (selectedNameTab == codesName) {
-            GameObject b = buttonAbilities[selectedNameTab].Find(obj => Models.Level.CurrentLevel.availableCodes.Contains(obj.name.ToLower()));
+            GameObject b = buttonAbilities[selectedNameTab].Find(obj => Common.Models.Level.CurrentLevel.availableCodes.Contains(obj.name.ToLower()));
             selectAbility(b.name);
         } else {
             selectAbility(buttonAbilities[selectedNameTab] [0].name);
         }
     }
 
-    private void updateCurrentExample () {
+    protected virtual void updateCurrentExample () {
         foreach (Transform example in examplesPanel.transform) {
             if (selectedNameAbility != null && selectedNameAbility.ToLower() == example.gameObject.name.ToLower()) {
                 example.gameObject.SetActive(true);
@@ -301,7 +373,7 @@ public class ModificationManager : MonoBehaviour {
         }
     }
 
-    private void updateCurrentPanelAbilities() {
+    protected void updateCurrentPanelAbilities() {
         // The default tab name may not be a key yet, so it leaves the views unchanged rather than
         // throw.
         if (!buttonAbilities.ContainsKey(selectedNameTab)) {
@@ -318,8 +390,8 @@ public class ModificationManager : MonoBehaviour {
 
             List<GameObject> children = Utils.childrenGameObjects(abilityItemView);
 
-            int maxLevel = Config.Modification.SharedConfig.getAbilityByName(selectedNameTab, button.name.ToLower()).maxLevel;
-            int level = Models.Level.CurrentLevel.virus.getAbilityByName(selectedNameTab, button.name.ToLower()).currentLevel;
+            int maxLevel = config.getAbilityByName(selectedNameTab, button.name.ToLower()).maxLevel;
+            int level = currentModificationObject.getAbilityByName(selectedNameTab, button.name.ToLower()).currentLevel;
             // Level pips: below the current level are bought, the one equal to it is next to buy
             // and white, higher ones are grey.
             for (int i = 0; i < maxLevel; ++i) {
@@ -337,20 +409,20 @@ public class ModificationManager : MonoBehaviour {
         }
     }
 
-    private void updateMainInfo () {
+    protected virtual void updateMainInfo () {
         // The timer panel is visible only while an upgrade is in progress.
-        timerPanel.SetActive (Models.Level.CurrentLevel.virus.progressingAbility != null);
+        timerPanel.SetActive (currentModificationObject.ProgressingAbility != null);
         bitcoinsLabel.GetComponent<Text>().text = UserManager.SharedManager.currentUser.countBitcoins.ToString("N1");
-        sumLabel.GetComponent<Text>().text = Models.Level.CurrentLevel.countMoney.ToString("n0") + "$";
+        sumLabel.GetComponent<Text>().text = objectWithMoney.CountMoney.ToString("n0") + "$";
 
         // The timerActive flag keeps InvokeRepeating from stacking when this is called again.
-        if (!timerActive && Models.Level.CurrentLevel.virus.progressingAbility != null) {
+        if (!timerActive && currentModificationObject.ProgressingAbility != null) {
             timerActive = true;
             InvokeRepeating ("updateTimerInfo", 0.0f, 1.0f);
         }
 
-        int forceVirus = Models.Level.CurrentLevel.forceVirus();
-        int forceAntivirus = Models.Level.CurrentLevel.forceAntivirus();
+        int forceVirus = Common.Models.Level.CurrentLevel.forceVirus();
+        int forceAntivirus = Common.Models.Level.CurrentLevel.forceAntivirus();
         forceVirusTitle.GetComponent<Text>().text = forceVirus.ToString("n0");
         forceAntivirusTitle.GetComponent<Text>().text = forceAntivirus.ToString("n0");
 
@@ -361,8 +433,8 @@ public class ModificationManager : MonoBehaviour {
         progressBarAntivirus.GetComponent<RectTransform>().offsetMax = new Vector2(-((float)forceVirus / (forceAntivirus + forceVirus)) * progressWidth, 0.0f);
     }
 
-    private void updateCardInfo (string nameAbility) {
-        var ability = Models.Level.CurrentLevel.virus.getAbilityByName(selectedNameTab, nameAbility);
+    protected void updateCardInfo (string nameAbility) {
+        var ability = currentModificationObject.getAbilityByName(selectedNameTab, nameAbility);
         var configAbility = this.config.getAbilityByName(selectedNameTab, nameAbility);
 
         titleAbility.GetComponent<Text>().text = LocalizationManager.SharedManager.getLocalizeStringByKey(configAbility.title);
@@ -381,21 +453,23 @@ public class ModificationManager : MonoBehaviour {
         }
         showHideMaximum(false);
 
-        priceAbility.GetComponent<Text>().text = configAbility.prices[ability.currentLevel].ToString () + "$";
+        priceAbility.GetComponent<Text>().text = configAbility.prices[ability.currentLevel].ToString () + (useDollarSuffix ? "$" : "");
         profitAbility.GetComponent<Text>().text = configAbility.profit (ability.currentLevel);
         profitTitleAbility.GetComponent<Text>().text = LocalizationManager.SharedManager.getLocalizeStringByKey(configAbility.profitKey);
-        durationAbility.GetComponent<Text>().text = configAbility.duration [ability.currentLevel].ToString() + " " + LocalizationManager.SharedManager.getLocalizeStringByKey("modifscreen.sec");
+        updateDuration(configAbility.duration [ability.currentLevel]);
 
         // Set only below max level, so buyClick keeps the previous card's config when a maxed
         // ability is shown.
         selectedAbility = configAbility;
     }
 
-    private void showHideMaximum(bool show) {
+    protected virtual void updateDuration (int countSeconds) {
+        durationAbility.GetComponent<Text>().text = countSeconds.ToString() + " " + LocalizationManager.SharedManager.getLocalizeStringByKey("modifscreen.sec");
+    }
+
+    protected void showHideMaximum(bool show) {
         maximumView.SetActive (show);
 
-        List<GameObject> children = Utils.childrenGameObjects (cardPanel);
-        GameObject buyButton = children.Find (obj => obj.name == "Buy");
         buyButton.SetActive(!show);
         priceAbility.SetActive (!show);
         priceTitleAbility.SetActive (!show);
@@ -408,7 +482,7 @@ public class ModificationManager : MonoBehaviour {
     private void showAbilitiesForLevel () {
         // show codes
         List<GameObject> buttons = buttonAbilities[codesName];
-        List<string> codes = Models.Level.CurrentLevel.availableCodes;
+        List<string> codes = Common.Models.Level.CurrentLevel.availableCodes;
         foreach (var button in buttons) {
             if (codes.Contains (button.name.ToLower ())) {
                 button.SetActive (true);
@@ -421,7 +495,7 @@ public class ModificationManager : MonoBehaviour {
         foreach (var key in buttonAbilities.Keys) {
             List<GameObject> panel = buttonAbilities[key];
             foreach (var button in panel) {
-                if (Models.Level.CurrentLevel.hiddenAbilities.Contains(button.name.ToLower()) == false) {
+                if (Common.Models.Level.CurrentLevel.hiddenAbilities.Contains(button.name.ToLower()) == false) {
                     continue;
                 }
 
@@ -437,18 +511,18 @@ public class ModificationManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Builds the maps by reflection: each public field of the virus config is a part whose panel
-    /// is matched by lower-case name, and each field inside it must be a Config.Ability with a
-    /// matching button. Any mismatch throws, so scene names and config fields must agree.
+    /// Builds the maps by reflection: each public field of the config is a part whose panel is
+    /// matched by lower-case name, and each Config.Ability field inside it needs a matching button;
+    /// other fields (the skins list of the player's config) are skipped. Any mismatch throws, so
+    /// scene names and config fields must agree.
     /// </summary>
-    private void initValuesFromConfig () {
+    protected void initValuesFromConfig () {
         // Cleared so a second call doesn't fail on duplicate keys in Add.
         buttonAbilities.Clear();
         abilityImageMasks.Clear();
         panelAbilities.Clear();
 
-        Config.Virus virusConfig = config.virus;
-        FieldInfo[] partVirusProps = virusConfig.GetType().GetFields();
+        FieldInfo[] partVirusProps = config.GetType().GetFields();
         List<GameObject> partPanels = Utils.childrenGameObjects(virusPanel);
 
         foreach (FieldInfo partVirusProp in partVirusProps) {
@@ -460,12 +534,15 @@ public class ModificationManager : MonoBehaviour {
             panelAbilities.Add(partName, partPanel);
 
             List<GameObject> abilityPanels = Utils.childrenGameObjects(partPanel);
-            object partValue = partVirusProp.GetValue(virusConfig);
+            object partValue = partVirusProp.GetValue(config);
             FieldInfo[] abilityProps = partValue.GetType().GetFields();
             buttonAbilities.Add(partName, new List<GameObject>());
             abilityImageMasks.Add(partName, new List<GameObject>());
 
             foreach (FieldInfo abilityProp in abilityProps) {
+                if (!typeof(Config.Ability).IsAssignableFrom(abilityProp.FieldType)) {
+                    continue;
+                }
                 Config.Ability abilityConfig = abilityProp.GetValue(partValue) as Config.Ability;
                 if (abilityConfig == null) {
                     throw new Exception(abilityProp.Name + " not ability type!");
@@ -505,7 +582,7 @@ public class ModificationManager : MonoBehaviour {
                     GameObject levelView = levelViews.Find(obj => obj.name == (i + 1).ToString());
                     if (levelView != null) {
                         levelView.transform.Find("Profit").gameObject.GetComponent<Text>().text = abilityConfig.profit(i);
-                        levelView.transform.Find("Price").gameObject.GetComponent<Text>().text = abilityConfig.prices[i].ToString() + "$";
+                        levelView.transform.Find("Price").gameObject.GetComponent<Text>().text = abilityConfig.prices[i].ToString() + (useDollarSuffix ? "$" : "");
                     }
                 }
             }
@@ -513,4 +590,5 @@ public class ModificationManager : MonoBehaviour {
     }
 
     #endregion
+}
 }
