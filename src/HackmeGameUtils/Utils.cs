@@ -134,7 +134,7 @@ namespace HackmeGameUtils{
 				scene.GetRootGameObjects()[i].SetActive(false);
 		}
 
-		public static List<GameObject> childrenGameObjects(GameObject parent)
+		public static List<GameObject> childrenGameObjects(this GameObject parent)
 		{
 			// GetComponentsInChildren walks the whole subtree including inactive objects; the
 			// filter keeps direct children only.

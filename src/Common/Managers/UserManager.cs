@@ -52,7 +52,7 @@ namespace Common.Managers {
 		}
 
 		private void addUserModification() {
-			currentUser.modification = new UserModification();
+			currentUser.modification = new Common.Models.UserModification();
 			
 			currentUser.modification.thirdMinigame.skinPlayer.addSkinId(0);
 		}

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using HackmeGameUtils;
+using Common.Managers;
 
 namespace Common.Views
 {

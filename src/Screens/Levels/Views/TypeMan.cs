@@ -9,5 +9,6 @@ namespace Screens.Levels.Views
 		autoInfecting,
 		virus,
 		healthing,
+		empty,
 	}
 }

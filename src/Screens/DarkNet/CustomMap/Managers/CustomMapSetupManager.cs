@@ -194,7 +194,7 @@ namespace Screens.DarkNet.CustomMap.Managers
 
 			List<GameObject> housesObjects = new  List<GameObject>();
 
-			foreach (House house in archive.data.houses) 
+			foreach (Screens.DarkNet.MapCreator.Models.House house in archive.data.houses) 
 			{
 				GameObject houseGO = createHouseGameObject(house.prefabPath, house.originPos.unityPos, house.isRotated);
                 houseGO.name = "house";
@@ -216,7 +216,7 @@ namespace Screens.DarkNet.CustomMap.Managers
 
 			// Lines are built in a second pass so that every house object already exists when
 			// toHouseIndex is resolved.
-			foreach (House house in archive.data.houses) 
+			foreach (Screens.DarkNet.MapCreator.Models.House house in archive.data.houses) 
 			{
 				foreach (Ethernet line in house.ethernetLines) 
 				{

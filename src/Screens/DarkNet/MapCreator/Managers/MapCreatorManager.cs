@@ -168,7 +168,7 @@ namespace Screens.DarkNet.MapCreator.Managers
 
             currentArchive.data.bosses.Clear();
 
-            foreach (House house in currentArchive.data.houses)
+            foreach (Screens.DarkNet.MapCreator.Models.House house in currentArchive.data.houses)
             {
                 house.delete();
             }

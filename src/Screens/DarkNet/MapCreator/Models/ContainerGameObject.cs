@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Common.Managers;
 namespace Screens.DarkNet.MapCreator.Models
 {
 	/// <summary>

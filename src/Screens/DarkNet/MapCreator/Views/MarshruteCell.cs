@@ -4,6 +4,7 @@ using Assets.Scripts.TableView;
 using Screens.Levels.Managers;
 using UnityEngine.EventSystems;
 using HackmeGameUtils;
+using Common.Managers;
 
 namespace Screens.DarkNet.MapCreator.Views {
     /// <summary>

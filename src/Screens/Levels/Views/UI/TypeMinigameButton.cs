@@ -1,5 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
+using Common.Managers;
 
 namespace Screens.Levels.Views.UI
 {
