@@ -1,0 +1,106 @@
+// The scenes of the game, as the start registers them with the engine stand-in: no scene file is
+// written, so each scene is the components on its objects (the rest of its references become
+// blank placeholders), and the game's server address is set from a setting.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Common.Managers;
+using Common.Managers.Net;
+using Config;
+using Screens.DarkNet.Auth.Managers;
+using Screens.DarkNet.CustomMap.Managers;
+using Screens.DarkNet.CustomMap.Views;
+using Screens.DarkNet.MapCreator.Managers;
+using Screens.DarkNet.MapCreator.Managers.Bosses;
+using Screens.DarkNet.Menu.Managers;
+using Screens.DarkNet.Menu.Views;
+using Screens.EndlessLevels.Managers;
+using Screens.Help.Managers;
+using Screens.LevelMenu.Managers;
+using Screens.Levels.Managers;
+using Screens.Levels.Views.UI;
+using Screens.MainMenu.Managers;
+using Screens.MainMenu.Views;
+using Screens.Modification.Managers;
+using Screens.PauseMenu.Managers;
+using Screens.Shop.Managers;
+using Screens.UserModification.Managers;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Chapter1 = Screens.Levels.Views.Chapters.Chapter_1;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        // The environment variable that points the game at its server.
+        public const string ApiSetting = "GAME_API_URL";
+
+        public static void Register(string apiUrl)
+        {
+            NetManager.urlBaseApi = apiUrl;
+
+            SceneManager.RegisterScene("MainMenu", typeof(MainMenuManager), typeof(Settings));
+            SceneManager.RegisterScene("LevelMenu", typeof(LevelMenuManager));
+            SceneManager.RegisterScene("EndlessMenu", typeof(EndlessLevelMenuManager));
+            SceneManager.RegisterScene("Modification", typeof(ModificationManager));
+            SceneManager.RegisterScene("PauseMenu", typeof(PauseMenuManager));
+            SceneManager.RegisterScene("Market", ("ShopUIManager", typeof(ShopUIManager)), ("ShopUIManager/shopManagerObject", typeof(ShopManager)));
+            SceneManager.RegisterScene("UserModification", typeof(UserModificationManager));
+            SceneManager.RegisterScene("Help", typeof(HelpManager));
+            SceneManager.RegisterScene("Auth", typeof(AuthManager));
+            SceneManager.RegisterScene("DarkMenu", typeof(DarkNetMenuManager), typeof(NewsView), typeof(FeedbackView), typeof(SpamView));
+            SceneManager.RegisterScene("MapCreator",
+                ("Main Camera", typeof(CameraManager)),
+                ("Managers/MapCreatorManager", typeof(MapCreatorManager)),
+                ("Managers/HouseDetailManager", typeof(HouseDetailManager)),
+                ("Managers/MarshrutesManager", typeof(MarshrutesManager)),
+                ("Managers/BossDetailManager", typeof(BossDetailManager)),
+                ("Managers/EthernetHomeManager", typeof(EthernetHomeManager)));
+            SceneManager.RegisterScene("CustomLevel", level(typeof(LevelManager), typeof(CustomLevelUIManager))
+                .Concat(new[] {
+                    ("CustomMapSetupManager", typeof(CustomMapSetupManager)),
+                    ("CustomMapSetupManager/bossesContainer", typeof(LevelSpecialHouseManager)),
+                    ("CustomMapSetupManager/bossesContainer", typeof(SpriteRenderer)),
+                    ("CustomMapSetupManager/housesContainer", typeof(SpriteRenderer)),
+                }).ToArray());
+
+            var tutorials = new Dictionary<string, Type>
+            {
+                { "level_01", typeof(Chapter1.Level_01.TutorialManager) },
+                { "level_02", typeof(Chapter1.Level_02.TutorialManager) },
+                { "level_1", typeof(Chapter1.Level_1.TutorialManager) },
+                { "level_2", typeof(Chapter1.Level_2.TutorialManager) },
+                { "level_3", typeof(Chapter1.Level_3.TutorialManager) },
+                { "level_4", typeof(Chapter1.Level_4.TutorialManager) },
+                { "level_5", typeof(Chapter1.Level_5.TutorialManager) },
+                { "level_6", typeof(Chapter1.Level_6.TutorialManager) },
+                { "level_7", typeof(Chapter1.Level_7.TutorialManager) },
+                { "level_8", typeof(Chapter1.Level_8.TutorialManager) },
+            };
+            foreach (var chapter in ChapterConfig.SharedConfig.chapters)
+                foreach (var description in chapter.levels)
+                {
+                    var objects = chapter.id == "endless" ? level(typeof(EndlessLevelManager), typeof(LevelUIManager)) : level(typeof(LevelManager), typeof(LevelUIManager));
+                    if (tutorials.TryGetValue(description.id, out var tutorial))
+                        objects.Add(("TutorialManager", tutorial));
+                    SceneManager.RegisterScene(description.nameScene, objects.ToArray());
+                }
+        }
+
+        // What every level scene holds.
+        static List<(string, Type)> level(Type manager, Type ui)
+        {
+            return new List<(string, Type)>
+            {
+                ("Main Camera", typeof(CameraManager)),
+                ("LevelManager", manager),
+                ("LevelManager", typeof(MenPooler)),
+                ("LevelUIManager", ui),
+                ("LevelHouseManager", typeof(LevelHouseManager)),
+                ("LevelSecretsManager", typeof(LevelSecretsManager)),
+                ("LevelSpecialHouseManager", typeof(LevelSpecialHouseManager)),
+            };
+        }
+    }
+}
