@@ -39,6 +39,8 @@ namespace Player
         public static void Register(string apiUrl)
         {
             NetManager.urlBaseApi = apiUrl;
+            Engine.LeaveUnassigned(typeof(LevelUIManager), "activeMinigameWindow");
+            Engine.LeaveUnassigned(typeof(BossDetailManager), "currentManager");
 
             SceneManager.RegisterScene("MainMenu", typeof(MainMenuManager), typeof(Settings));
             SceneManager.RegisterScene("LevelMenu", typeof(LevelMenuManager));

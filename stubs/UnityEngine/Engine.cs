@@ -28,6 +28,7 @@ namespace UnityEngine
         static readonly List<Object> pendingDestroy = new List<Object>();
         static List<Component> deferredActivation;
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly HashSet<(Type, string)> unassigned = new HashSet<(Type, string)>();
 
         internal static int frame;
 
@@ -115,6 +116,8 @@ namespace UnityEngine
             Resources.Reset();
             PlayerPrefs.Reset();
             UnityEngine.EventSystems.EventSystem.current = null;
+            Purchasing.UnityPurchasing.TakePayment();
+            Social.Reset();
         }
 
         internal static void LogException(Exception e)
@@ -413,6 +416,14 @@ namespace UnityEngine
 
         #region Creation, cloning and placeholders
 
+        // Stand-in only: public fields that the game's scenes leave empty, because the game
+        // itself sets them while it runs; they get no placeholder.
+        public static void LeaveUnassigned(Type type, params string[] fields)
+        {
+            foreach (var field in fields)
+                unassigned.Add((type, field));
+        }
+
         internal static Component Create(Type type)
         {
             return (Component)Activator.CreateInstance(type, true);
@@ -567,7 +578,7 @@ namespace UnityEngine
                 return;
             foreach (var f in SerializedFields(type))
             {
-                if (f.GetValue(component) != null)
+                if (f.GetValue(component) != null || unassigned.Contains((f.DeclaringType, f.Name)))
                     continue;
                 var fieldType = f.FieldType;
                 object value = null;

@@ -30,12 +30,18 @@ namespace UnityEngine
             }
         }
 
-        static readonly LocalUser user = new LocalUser();
+        static LocalUser user = new LocalUser();
 
         // The scores reported to each board, in the order they came.
         static readonly Dictionary<string, List<long>> boards = new Dictionary<string, List<long>>();
 
         public static ILocalUser localUser { get { return user; } }
+
+        internal static void Reset()
+        {
+            user = new LocalUser();
+            boards.Clear();
+        }
 
         public static void ReportScore(long score, string board, Action<bool> callback)
         {
