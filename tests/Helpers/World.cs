@@ -39,7 +39,8 @@ public static class World
             "Common.Managers.AdManager.sharedManager", "Common.Managers.SocialStatisticManager.sharedManager",
             "Screens.MainMenu.Managers.MainMenuManager.firstAuthSocial", "Screens.LevelMenu.Managers.LevelMenuManager.isRated",
             "Screens.DarkNet.MapCreator.Models.ArchiveLevel.currentArchive", "Screens.Shop.Managers.ShopManager.m_StoreController",
-            "Screens.Shop.Managers.ShopManager.m_StoreExtensionProvider", "Screens.Modification.Managers.ModificationManager.currentTutorialModificationPrefab" })
+            "Screens.Shop.Managers.ShopManager.m_StoreExtensionProvider", "Screens.Modification.Managers.ModificationManager.currentTutorialModificationPrefab",
+            "Screens.Shop.Managers.ShopUIManager.lastDateVideoBitcoin", "Screens.Shop.Managers.ShopUIManager.lastDateVideoMoney" })
         {
             int dot = field.LastIndexOf('.');
             var type = typeof(Common.Managers.UserManager).Assembly.GetType(field.Substring(0, dot));
