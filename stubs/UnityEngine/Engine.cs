@@ -569,8 +569,9 @@ namespace UnityEngine
         }
 
         // Gives the serialized references of a game component that nothing assigned a blank
-        // placeholder each; arrays and lists are left empty. A reference to another game
-        // component takes the one of that type in the same scene, if there is one.
+        // placeholder each; arrays and lists hold the children of the child of their name, if the
+        // scene has one, else nothing. A reference to another game component takes the one of
+        // that type in the same scene, if there is one.
         internal static void FillSerializedFields(Component component, int depth)
         {
             var type = component.GetType();
@@ -584,10 +585,17 @@ namespace UnityEngine
                 object value = null;
                 // A child that the scene holds under the field's name is what the field names.
                 var named = component.transform.children.FirstOrDefault(c => c.name == f.Name)?.gameObject;
-                if (fieldType.IsArray)
-                    value = Array.CreateInstance(fieldType.GetElementType(), 0);
-                else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    value = Activator.CreateInstance(fieldType);
+                var element = fieldType.IsArray ? fieldType.GetElementType()
+                    : fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>) ? fieldType.GetGenericArguments()[0] : null;
+                if (element != null)
+                {
+                    // A list holds the children of the child that the scene holds under its name.
+                    var items = named == null || !typeof(Object).IsAssignableFrom(element) ? new object[0]
+                        : named.transform.children.Select(c => element == typeof(GameObject) ? c.gameObject : (object)c.gameObject.GetComponent(element)).ToArray();
+                    var array = Array.CreateInstance(element, items.Length);
+                    Array.Copy(items, array, items.Length);
+                    value = fieldType.IsArray ? array : Activator.CreateInstance(fieldType, array);
+                }
                 else if (fieldType == typeof(GameObject) || fieldType == typeof(Object))
                     value = named ?? BlankChild(component.gameObject, f.Name);
                 else if (typeof(Component).IsAssignableFrom(fieldType) && named != null && named.GetComponent(fieldType) != null)
