@@ -17,6 +17,7 @@ using Screens.DarkNet.Menu.Views;
 using Screens.EndlessLevels.Managers;
 using Screens.Help.Managers;
 using Screens.LevelMenu.Managers;
+using Screens.LevelMenu.Views;
 using Screens.Levels.Managers;
 using Screens.Levels.Views.UI;
 using Screens.MainMenu.Managers;
@@ -27,6 +28,7 @@ using Screens.Shop.Managers;
 using Screens.UserModification.Managers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Chapter1 = Screens.Levels.Views.Chapters.Chapter_1;
 
 namespace Player
@@ -42,14 +44,23 @@ namespace Player
             Engine.LeaveUnassigned(typeof(LevelUIManager), "activeMinigameWindow");
             Engine.LeaveUnassigned(typeof(BossDetailManager), "currentManager");
 
-            SceneManager.RegisterScene("MainMenu", typeof(MainMenuManager), typeof(Settings));
-            SceneManager.RegisterScene("LevelMenu", typeof(LevelMenuManager));
+            SceneManager.RegisterScene("MainMenu", ("MainMenuManager", typeof(MainMenuManager)),
+                ("Settings", typeof(Settings)), ("Settings", typeof(Button)), ("Settings", typeof(Animator)));
+            SceneManager.RegisterScene("LevelMenu", ("LevelMenuManager", typeof(LevelMenuManager)),
+                ("LevelMenuManager/rateView", typeof(CanvasGroup)), ("LevelMenuManager/rateView", typeof(RatingStarsView)),
+                ("LevelMenuManager/AdviceText", typeof(Text)), ("LevelMenuManager/AdviceText", typeof(AdviceText)));
             SceneManager.RegisterScene("EndlessMenu", typeof(EndlessLevelMenuManager));
             SceneManager.RegisterScene("Modification", typeof(ModificationManager));
             SceneManager.RegisterScene("PauseMenu", typeof(PauseMenuManager));
             SceneManager.RegisterScene("Market", ("ShopUIManager", typeof(ShopUIManager)), ("ShopUIManager/shopManagerObject", typeof(ShopManager)));
             SceneManager.RegisterScene("UserModification", typeof(UserModificationManager));
-            SceneManager.RegisterScene("Help", typeof(HelpManager));
+            var help = new List<(string, Type)> { ("HelpManager", typeof(HelpManager)) };
+            foreach (var minigame in new[] { "firewall", "logic", "ball" })
+            {
+                help.Add(("HelpManager/minigamesButtons/" + minigame + "/Image", typeof(Image)));
+                help.Add(("HelpManager/minigamesExamples/" + minigame, typeof(Image)));
+            }
+            SceneManager.RegisterScene("Help", help.ToArray());
             SceneManager.RegisterScene("Auth", typeof(AuthManager));
             SceneManager.RegisterScene("DarkMenu", typeof(DarkNetMenuManager), typeof(NewsView), typeof(FeedbackView), typeof(SpamView));
             SceneManager.RegisterScene("MapCreator",
