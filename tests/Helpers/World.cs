@@ -33,6 +33,20 @@ public static class World
         Engine.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Application.systemLanguage = SystemLanguage.English;
+        clearGame();
+        Player.Scenes.Register(ServerUrl);
+    }
+
+    // The game started again on the data it saved: an empty engine and the game's singletons
+    // cleared.
+    public static void Restart()
+    {
+        Engine.Reset();
+        clearGame();
+    }
+
+    static void clearGame()
+    {
         foreach (var field in new[] {
             "Common.Managers.UserManager.sharedManager", "Common.Managers.UserManager.isSignedUp", "Common.Managers.UserManager.isZeroUserMoney",
             "Common.Models.Level.currentLevel", "Common.Managers.LocalizationManager.sharedManager",
@@ -47,7 +61,6 @@ public static class World
             info.SetValue(null, info.FieldType.IsValueType ? Activator.CreateInstance(info.FieldType) : null);
         }
         Common.Models.User.myMaps = new Screens.DarkNet.Menu.Models.LoadingList<Screens.DarkNet.MapCreator.Models.ArchiveLevel>();
-        Player.Scenes.Register(ServerUrl);
     }
 
     // Loads a scene as the game does and runs its first frames.
