@@ -18,6 +18,7 @@ using Screens.DarkNet.Menu.Views;
 using Screens.EndlessLevels.Managers;
 using Screens.Help.Managers;
 using Screens.LevelMenu.Managers;
+using Screens.LevelMenu.Views;
 using Screens.Levels.Managers;
 using Screens.Levels.Views.UI;
 using Screens.MainMenu.Managers;
@@ -44,8 +45,11 @@ namespace Player
             Engine.LeaveUnassigned(typeof(LevelUIManager), "activeMinigameWindow");
             Engine.LeaveUnassigned(typeof(BossDetailManager), "currentManager");
 
-            SceneManager.RegisterScene("MainMenu", typeof(MainMenuManager), typeof(Settings));
-            SceneManager.RegisterScene("LevelMenu", typeof(LevelMenuManager));
+            SceneManager.RegisterScene("MainMenu", ("MainMenuManager", typeof(MainMenuManager)),
+                ("Settings", typeof(Settings)), ("Settings", typeof(Button)), ("Settings", typeof(Animator)));
+            SceneManager.RegisterScene("LevelMenu", ("LevelMenuManager", typeof(LevelMenuManager)),
+                ("LevelMenuManager/rateView", typeof(CanvasGroup)), ("LevelMenuManager/rateView", typeof(RatingStarsView)),
+                ("LevelMenuManager/AdviceText", typeof(Text)), ("LevelMenuManager/AdviceText", typeof(AdviceText)));
             SceneManager.RegisterScene("EndlessMenu", typeof(EndlessLevelMenuManager));
             SceneManager.RegisterScene("Modification", upgradeScreen("ModificationManager", typeof(ModificationManager), typeof(Config.Virus)).ToArray());
             SceneManager.RegisterScene("PauseMenu", typeof(PauseMenuManager));
@@ -58,7 +62,13 @@ namespace Player
                     ("UserModificationManager/skinButtons/" + i + "/Price", typeof(Text)), ("UserModificationManager/skinButtons/" + i + "/Select", typeof(Image)),
                     ("UserModificationManager/skinButtons/" + i + "/Sold", typeof(Image)), ("UserModificationManager/skinExamples/" + i, typeof(Image)) }))
                 .ToArray());
-            SceneManager.RegisterScene("Help", typeof(HelpManager));
+            var help = new List<(string, Type)> { ("HelpManager", typeof(HelpManager)) };
+            foreach (var minigame in new[] { "firewall", "logic", "ball" })
+            {
+                help.Add(("HelpManager/minigamesButtons/" + minigame + "/Image", typeof(Image)));
+                help.Add(("HelpManager/minigamesExamples/" + minigame, typeof(Image)));
+            }
+            SceneManager.RegisterScene("Help", help.ToArray());
             SceneManager.RegisterScene("Auth", typeof(AuthManager));
             SceneManager.RegisterScene("DarkMenu", typeof(DarkNetMenuManager), typeof(NewsView), typeof(FeedbackView), typeof(SpamView));
             SceneManager.RegisterScene("MapCreator",
