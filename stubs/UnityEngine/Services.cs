@@ -155,9 +155,12 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        // Unity's JsonUtility reads and writes the public fields, not properties.
+        // Unity's JsonUtility reads and writes the public fields, not properties, and knows
+        // nothing of ISerializable.
         class FieldsOnly : DefaultContractResolver
         {
+            public FieldsOnly() { IgnoreSerializableInterface = true; }
+
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 return objectType.GetFields(BindingFlags.Instance | BindingFlags.Public)
