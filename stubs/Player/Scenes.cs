@@ -7,7 +7,9 @@ using System.Linq;
 using Common.Managers;
 using Common.Managers.Net;
 using Config;
+using Assets.Scripts.TableView;
 using Screens.DarkNet.Auth.Managers;
+using Screens.DarkNet.Auth.Views;
 using Screens.DarkNet.CustomMap.Managers;
 using Screens.DarkNet.CustomMap.Views;
 using Screens.DarkNet.MapCreator.Managers;
@@ -27,6 +29,7 @@ using Screens.Shop.Managers;
 using Screens.UserModification.Managers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Chapter1 = Screens.Levels.Views.Chapters.Chapter_1;
 
 namespace Player
@@ -50,8 +53,19 @@ namespace Player
             SceneManager.RegisterScene("Market", ("ShopUIManager", typeof(ShopUIManager)), ("ShopUIManager/shopManagerObject", typeof(ShopManager)));
             SceneManager.RegisterScene("UserModification", typeof(UserModificationManager));
             SceneManager.RegisterScene("Help", typeof(HelpManager));
-            SceneManager.RegisterScene("Auth", typeof(AuthManager));
-            SceneManager.RegisterScene("DarkMenu", typeof(DarkNetMenuManager), typeof(NewsView), typeof(FeedbackView), typeof(SpamView));
+            // Each input field of the auth screen is its own object, with the error border and text
+            // its Start looks for.
+            SceneManager.RegisterScene("Auth", new[] { ("AuthManager", typeof(AuthManager)) }
+                .Concat(new[] { "signInLoginText", "signInPasswordText", "signUpLoginText", "signUpPasswordText", "signUpEmailText" }
+                    .SelectMany(f => new[] { ("AuthManager/" + f, typeof(LoginInputFieldWithError)), ("AuthManager/" + f + "/Mistake", typeof(Image)), ("AuthManager/" + f + "/Advice", typeof(Text)) }))
+                .ToArray());
+            // The map list, the news and the reviews are three tables; the canvas holds the loading
+            // and error overlays.
+            SceneManager.RegisterScene("DarkMenu", ("Canvas", typeof(Canvas)),
+                ("DarkNetMenuManager", typeof(DarkNetMenuManager)), ("DarkNetMenuManager/table", typeof(TableView)),
+                ("NewsView", typeof(NewsView)), ("NewsView/tableView", typeof(TableView)),
+                ("FeedbackView", typeof(FeedbackView)), ("FeedbackView/tableView", typeof(TableView)),
+                ("SpamView", typeof(SpamView)));
             SceneManager.RegisterScene("MapCreator",
                 ("Main Camera", typeof(CameraManager)),
                 ("Managers/MapCreatorManager", typeof(MapCreatorManager)),
