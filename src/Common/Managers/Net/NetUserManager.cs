@@ -43,6 +43,7 @@ namespace Common.Managers.Net
 				}
 				return;
 			}
+			addTokenHeaders ();
 			RestClient.Put<Common.Models.User> (NetManager.urlBaseApi + "/users/updateData", UserManager.SharedManager.currentUser).Then (response => {
 				UserManager.SharedManager.saveCurrentUser();
 				if (successCallback != null) {
@@ -65,6 +66,7 @@ namespace Common.Managers.Net
 				}
 				return;
 			}
+			addTokenHeaders ();
 			UpdateMoneyRequest updateModel = new UpdateMoneyRequest();
 			updateModel.addBitcoins = addBitcoins;
 			updateModel.countBitcoins = UserManager.SharedManager.currentUser.countBitcoins;
