@@ -48,6 +48,8 @@ namespace HackmeGameUtils
 			}
 			Type dataType = New.newDataTypes[(int)newDataType];
 			var newsData = jsonNews.ToObject(dataType);
+			// The item keeps the type it is read as, which picks its cell.
+			((NewData)newsData).type = newDataType;
 
 			return newsData;
         }
