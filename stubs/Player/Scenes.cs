@@ -98,7 +98,9 @@ namespace Player
                 ("Main Camera", typeof(CameraManager)),
                 ("LevelManager", manager),
                 ("LevelManager", typeof(MenPooler)),
-                ("LevelUIManager", ui),
+                // The UI manager takes the raycaster of the canvas it sits on.
+                ("Canvas", typeof(UnityEngine.UI.GraphicRaycaster)),
+                ("Canvas/LevelUIManager", ui),
                 ("LevelHouseManager", typeof(LevelHouseManager)),
                 ("LevelSecretsManager", typeof(LevelSecretsManager)),
                 ("LevelSpecialHouseManager", typeof(LevelSpecialHouseManager)),
