@@ -85,7 +85,11 @@ namespace Player
                 {
                     var objects = chapter.id == "endless" ? level(typeof(EndlessLevelManager), typeof(LevelUIManager)) : level(typeof(LevelManager), typeof(LevelUIManager));
                     if (tutorials.TryGetValue(description.id, out var tutorial))
+                    {
                         objects.Add(("TutorialManager", tutorial));
+                        // The shadow the tutorial finds beside its panel, by name.
+                        objects.Add(("TutorialManager/ShadowTutorial", typeof(UnityEngine.UI.Image)));
+                    }
                     SceneManager.RegisterScene(description.nameScene, objects.ToArray());
                 }
         }
