@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-// LogicMinigame waits on Minigame's gaps (LevelManager, Level), so the gates are tested directly,
-// built as LogicMinigame.setupNode links them: childs are the nodes below, parents the ones above.
+// Each gate's rule, tested on the gates themselves: LogicMinigame rerolls every gate but the root
+// within its family and cannot run a root that lights with no leaf on (NOR), so the logic game in a
+// level (LevelTests) covers the tree, the pattern, the limit and the label, and this covers the rules.
+// The gates are linked as LogicMinigame.setupNode links them: childs below, parents above.
 public class LogicMinigameTests
 {
     static NodeLogicMinigame node(string name, RuleLogicMinigameType rule, params NodeLogicMinigame[] above)
@@ -54,51 +55,5 @@ public class LogicMinigameTests
 
         // NOR lights only with every leaf off, and a win needs at least one leaf on.
         Assert.Equal(minimum, NodeLogicMinigame.minimumCountForWin(leaves, root)?.ToArray());
-    }
-
-    [Fact]
-    public void TreeLightsItsRootWithTheMinimumPatternThroughSharedLeaves()
-    {
-        Engine.Reset();
-        // root AND (or: a OR b) (nand: b NAND c), with b feeding both gates.
-        var root = node("root", RuleLogicMinigameType.AND);
-        var or = node("node_or", RuleLogicMinigameType.OR, root);
-        var nand = node("node_nand", RuleLogicMinigameType.NAND, root);
-        var a = node("node_a", RuleLogicMinigameType.AND, or);
-        var b = node("node_b", RuleLogicMinigameType.AND, or, nand);
-        var c = node("node_c", RuleLogicMinigameType.AND, nand);
-        var leaves = new List<NodeLogicMinigame> { a, b, c };
-
-        // All off, as LogicMinigame.resetGame leaves it: the NAND gate lights, the root does not.
-        switchTo(leaves, false, false, false);
-        Assert.True(nand.IsEnabled);
-        Assert.False(root.IsEnabled);
-
-        var pattern = NodeLogicMinigame.minimumCountForWin(leaves, root);
-        Assert.Equal(new[] { true, false, false }, pattern);
-        Assert.False(root.IsEnabled);
-
-        switchTo(leaves, pattern.ToArray());
-        Assert.True(root.IsEnabled);
-        // b and c both on turn the NAND gate off, and with it the root, though b lights the OR gate.
-        switchTo(leaves, false, true, true);
-        Assert.True(or.IsEnabled);
-        Assert.False(root.IsEnabled);
-        switchTo(leaves, false, true, false);
-        Assert.True(root.IsEnabled);
-    }
-
-    [Fact]
-    public void GateShowsItsRuleOnItsTextChild()
-    {
-        Engine.Reset();
-        var gate = node("node", RuleLogicMinigameType.NOR);
-        var label = new GameObject("Text");
-        label.transform.SetParent(gate.transform);
-        var text = label.AddComponent<Text>();
-
-        gate.updateTextToType();
-
-        Assert.Equal("NOR", text.text);
     }
 }
