@@ -117,7 +117,11 @@ namespace Player
                 {
                     var objects = chapter.id == "endless" ? level(typeof(EndlessLevelManager), typeof(LevelUIManager)) : level(typeof(LevelManager), typeof(LevelUIManager));
                     if (tutorials.TryGetValue(description.id, out var tutorial))
+                    {
                         objects.Add(("TutorialManager", tutorial));
+                        // The shadow the tutorial finds beside its panel, by name.
+                        objects.Add(("TutorialManager/ShadowTutorial", typeof(UnityEngine.UI.Image)));
+                    }
                     SceneManager.RegisterScene(description.nameScene, objects.ToArray());
                 }
         }
@@ -149,7 +153,9 @@ namespace Player
                 ("Main Camera", typeof(CameraManager)),
                 ("LevelManager", manager),
                 ("LevelManager", typeof(MenPooler)),
-                ("LevelUIManager", ui),
+                // The UI manager takes the raycaster of the canvas it sits on.
+                ("Canvas", typeof(UnityEngine.UI.GraphicRaycaster)),
+                ("Canvas/LevelUIManager", ui),
                 ("LevelHouseManager", typeof(LevelHouseManager)),
                 ("LevelSecretsManager", typeof(LevelSecretsManager)),
                 ("LevelSpecialHouseManager", typeof(LevelSpecialHouseManager)),
