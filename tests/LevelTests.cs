@@ -53,7 +53,6 @@ public class LevelTests
 
     static void noErrors()
     {
-        LevelScene.ForgiveModificationScene();
         World.NoErrors();
     }
 
@@ -436,7 +435,7 @@ public class LevelTests
         scene = LevelScene.On("Level_3", new[] { 5 });
         World.Load("MainMenu");
         World.Find<Screens.MainMenu.Managers.MainMenuManager>().continueButtonClick();
-        Engine.Step();
+        World.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level_3");
         Engine.Step();
 
         Assert.Equal(ticks + 1, level.countTicks);

@@ -44,7 +44,7 @@ public class LevelScene
         var description = ChapterConfig.SharedConfig.getLevelByChapterAndLevelIds(chapterId, levelId);
         var layout = On(description.nameScene, windows, lines);
         SceneManager.LoadSceneAsync(description.nameScene, LoadSceneMode.Single);
-        Engine.Step();
+        World.RunUntil(() => SceneManager.GetActiveScene().name == description.nameScene);
         World.Find<LevelManager>().setupLevel(Level.initFromConfigLevel(chapterId, description));
         Engine.Run(1.3f); // house taps open 1.2 s after the level starts
         return layout;
@@ -52,10 +52,6 @@ public class LevelScene
 
     // The upgrade screen (Modification), loaded beside every level, throws in its Start until
     // its panels are laid out; that screen is not what these tests are about.
-    public static void ForgiveModificationScene()
-    {
-        Engine.errors.RemoveAll(e => e.TargetSite?.DeclaringType == typeof(Screens.Modification.Managers.ModificationManager));
-    }
 
     static GameObject make(string name, GameObject parent, Vector3 position, params System.Type[] components)
     {
