@@ -158,6 +158,9 @@ namespace UnityEngine
         // Unity's JsonUtility reads and writes the public fields, not properties.
         class FieldsOnly : DefaultContractResolver
         {
+            // Unity's JsonUtility does not call ISerializable.GetObjectData.
+            public FieldsOnly() { IgnoreSerializableInterface = true; }
+
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 return objectType.GetFields(BindingFlags.Instance | BindingFlags.Public)
