@@ -9,7 +9,7 @@ namespace HackmeGameUtils
 {
     /// <summary>
     /// Reads a BossData object as the concrete class chosen by its integer "type" field; writes
-    /// every readable, non-null public property.
+    /// every readable, non-null public property and field.
     /// </summary>
     public class BossConverter : JsonConverter
     {
@@ -25,6 +25,15 @@ namespace HackmeGameUtils
                 if (propVal != null)
                 {
                     jsonBossData.Add(prop.Name, JToken.FromObject(propVal, serializer));
+                }
+            }
+
+            foreach (var field in type.GetFields())
+            {
+                var fieldVal = field.GetValue(value);
+                if (fieldVal != null)
+                {
+                    jsonBossData.Add(field.Name, JToken.FromObject(fieldVal, serializer));
                 }
             }
 
