@@ -569,8 +569,9 @@ namespace UnityEngine
         }
 
         // Gives the serialized references of a game component that nothing assigned a blank
-        // placeholder each; arrays and lists are left empty. A reference to another game
-        // component takes the one of that type in the same scene, if there is one.
+        // placeholder each; arrays and lists are left empty unless the scene holds their items. A
+        // reference to another game component takes the one of that type in the same scene, if
+        // there is one.
         internal static void FillSerializedFields(Component component, int depth)
         {
             var type = component.GetType();
@@ -582,12 +583,20 @@ namespace UnityEngine
                     continue;
                 var fieldType = f.FieldType;
                 object value = null;
-                // A child that the scene holds under the field's name is what the field names.
-                var named = component.transform.children.FirstOrDefault(c => c.name == f.Name)?.gameObject;
-                if (fieldType.IsArray)
-                    value = Array.CreateInstance(fieldType.GetElementType(), 0);
-                else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    value = Activator.CreateInstance(fieldType);
+                // A child that the scene holds under the field's name is what the field names, else
+                // a root object of the scene under that name.
+                var named = component.transform.children.FirstOrDefault(c => c.name == f.Name)?.gameObject ?? sceneRoot(component.gameObject, f.Name);
+                if (fieldType.IsArray || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                {
+                    // A child under the field's name holds the items: its children, in order.
+                    var element = fieldType.IsArray ? fieldType.GetElementType() : fieldType.GetGenericArguments()[0];
+                    var items = named == null ? new List<object>() : named.transform.children
+                        .Select(c => element == typeof(GameObject) ? c.gameObject : (object)c.gameObject.GetComponent(element)).ToList();
+                    var list = fieldType.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(fieldType);
+                    for (int i = 0; i < items.Count; i++)
+                        if (fieldType.IsArray) list[i] = items[i]; else list.Add(items[i]);
+                    value = list;
+                }
                 else if (fieldType == typeof(GameObject) || fieldType == typeof(Object))
                     value = named ?? BlankChild(component.gameObject, f.Name);
                 else if (typeof(Component).IsAssignableFrom(fieldType) && named != null && named.GetComponent(fieldType) != null)
@@ -620,6 +629,12 @@ namespace UnityEngine
                 if (value != null)
                     f.SetValue(component, value);
             }
+        }
+
+        static GameObject sceneRoot(GameObject near, string name)
+        {
+            var root = near.transform.root.gameObject;
+            return root.isAsset ? null : liveObjects.FirstOrDefault(go => go.transform.parent == null && go.sceneHandle == root.sceneHandle && go.name == name);
         }
 
         // A component of this type in the same scene (or the same asset).

@@ -76,7 +76,8 @@ namespace UnityEngine.SceneManagement
         }
 
         // Stand-in only: what the scene of this name holds. Each entry puts a component on the
-        // object at its path ("Managers/MapCreatorManager"), making the objects on the way.
+        // object at its path ("Managers/MapCreatorManager"), making the objects on the way; an
+        // entry with no component makes the object at its path start inactive.
         public static void RegisterScene(string name, params (string path, Type component)[] objects)
         {
             registered.RemoveAll(r => r.name == name);
@@ -146,6 +147,12 @@ namespace UnityEngine.SceneManagement
                 foreach (var (path, type) in registered.First(r => r.name == sceneName).objects)
                 {
                     var go = objectAt(path);
+                    // An entry without a component: the object starts inactive.
+                    if (type == null)
+                    {
+                        go.active = false;
+                        continue;
+                    }
                     var component = Engine.Create(type);
                     go.attach(component);
                     components.Add(component);
