@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Managers;
 using Common.Managers.Net;
+using Assets.Scripts.TableView;
 using Config;
 using Screens.DarkNet.Auth.Managers;
 using Screens.DarkNet.CustomMap.Managers;
@@ -55,17 +56,34 @@ namespace Player
             SceneManager.RegisterScene("MapCreator",
                 ("Main Camera", typeof(CameraManager)),
                 ("Managers/MapCreatorManager", typeof(MapCreatorManager)),
+                ("Managers/MapCreatorManager/tableBackground", typeof(TableView)),
                 ("Managers/HouseDetailManager", typeof(HouseDetailManager)),
+                ("Managers/HouseDetailManager/tableHouses", typeof(TableView)),
                 ("Managers/MarshrutesManager", typeof(MarshrutesManager)),
+                ("Managers/MarshrutesManager/tableMarshrutes", typeof(TableView)),
                 ("Managers/BossDetailManager", typeof(BossDetailManager)),
-                ("Managers/EthernetHomeManager", typeof(EthernetHomeManager)));
-            SceneManager.RegisterScene("CustomLevel", level(typeof(LevelManager), typeof(CustomLevelUIManager))
-                .Concat(new[] {
-                    ("CustomMapSetupManager", typeof(CustomMapSetupManager)),
-                    ("CustomMapSetupManager/bossesContainer", typeof(LevelSpecialHouseManager)),
-                    ("CustomMapSetupManager/bossesContainer", typeof(SpriteRenderer)),
-                    ("CustomMapSetupManager/housesContainer", typeof(SpriteRenderer)),
-                }).ToArray());
+                ("Managers/BossDetailManager/tableBosses", typeof(TableView)),
+                // The boss panels, one per BossType in its order.
+                ("Managers/BossDetailManager/bossPanels/EthernetHomeManager", typeof(EthernetHomeManager)),
+                ("Canvas", typeof(Canvas)));
+            // A map's level: the map is built under the scene's background (its routes), housesContainer
+            // (its houses, for LevelHouseManager) and bossesContainer (its bosses, the special houses).
+            var customLevel = level(typeof(LevelManager), typeof(CustomLevelUIManager));
+            customLevel.RemoveAll(o => o.Item2 == typeof(LevelSpecialHouseManager));
+            customLevel.AddRange(new (string, Type)[] {
+                ("CustomMapSetupManager", typeof(CustomMapSetupManager)),
+                ("CustomMapSetupManager/publishingWinView", typeof(TestPublishingWinLoseView)),
+                ("CustomMapSetupManager/publishingWinView", null),
+                ("CustomMapSetupManager/publishingLoseView", typeof(TestPublishingWinLoseView)),
+                ("CustomMapSetupManager/publishingLoseView", null),
+                ("Canvas/LevelUIManager/winView", typeof(CustomWinLoseView)),
+                ("Canvas/LevelUIManager/loseView", typeof(CustomWinLoseView)),
+                ("background", typeof(SpriteRenderer)),
+                ("housesContainer", typeof(SpriteRenderer)),
+                ("bossesContainer", typeof(LevelSpecialHouseManager)),
+                ("bossesContainer", typeof(SpriteRenderer)),
+            });
+            SceneManager.RegisterScene("CustomLevel", customLevel.ToArray());
 
             var tutorials = new Dictionary<string, Type>
             {
@@ -98,7 +116,16 @@ namespace Player
                 ("Main Camera", typeof(CameraManager)),
                 ("LevelManager", manager),
                 ("LevelManager", typeof(MenPooler)),
-                ("LevelUIManager", ui),
+                ("Canvas", typeof(UnityEngine.UI.GraphicRaycaster)),
+                ("Canvas/LevelUIManager", ui),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Tapper", typeof(TypeMinigameButton)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Tapper/icon", typeof(UnityEngine.UI.Image)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Logic", typeof(TypeMinigameButton)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Logic/icon", typeof(UnityEngine.UI.Image)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Electric", typeof(TypeMinigameButton)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Electric/icon", typeof(UnityEngine.UI.Image)),
+                ("Canvas/LevelUIManager/winView", null),
+                ("Canvas/LevelUIManager/loseView", null),
                 ("LevelHouseManager", typeof(LevelHouseManager)),
                 ("LevelSecretsManager", typeof(LevelSecretsManager)),
                 ("LevelSpecialHouseManager", typeof(LevelSpecialHouseManager)),
