@@ -100,8 +100,10 @@ namespace UnityEngine
         // Destroys every object, as on quitting, and starts an empty world.
         public static void Reset()
         {
-            foreach (var go in liveObjects.Where(go => go.transform.parent == null).ToArray())
-                DestroyNow(go);
+            // An OnDestroy may make an object again (a singleton's getter): that one goes too.
+            for (int pass = 0; pass < 10 && liveObjects.Count > 0; pass++)
+                foreach (var go in liveObjects.Where(go => go.transform.parent == null).ToArray())
+                    DestroyNow(go);
             liveObjects.Clear();
             invokes.Clear();
             coroutines.Clear();
