@@ -34,12 +34,11 @@ namespace Screens.DarkNet.MapCreator.Models
 
 		/// <summary>
 		/// The object must have children named Frame and Delete, and Frame needs Close and Rotate,
-		/// or setup fails.
+		/// or setup fails. The base constructor sets it up through updateGameObject.
 		/// </summary>
 		public House (string prefabPath, GameObject obj) : base(obj)
 		{
 			this.prefabPath = prefabPath;
-			this.setup ();
 		}
 
 		/// <summary>
