@@ -294,8 +294,8 @@ namespace Screens.DarkNet.MapCreator.Managers
             removeSelectedObject();
             removeMovingObject();
 
-            // This runs after the removal, so the indexes of the houses after this one have
-            // already moved down by one.
+            // This runs after the removal: the cables to the houses after this one are moved down
+            // by one with them.
             removeEthernetsFromAllHousesAndBosses(indexHouse);
         }
 

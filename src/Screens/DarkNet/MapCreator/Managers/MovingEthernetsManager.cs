@@ -102,7 +102,7 @@ namespace Screens.DarkNet.MapCreator.Managers
 
 		/// <summary>
 		/// Deletes and destroys every cable that targets the given index in the houses list, or in
-		/// the bosses list when isBoss is set.
+		/// the bosses list when isBoss is set; the cables to later ones follow them down by one.
 		/// </summary>
 		protected void removeEthernetsFromAllHousesAndBosses (int houseIndex, bool isBoss = false)
 		{
@@ -111,6 +111,9 @@ namespace Screens.DarkNet.MapCreator.Managers
 					bool needRemove = (isBoss == e.toBoss && e.toHouseIndex == houseIndex);
 					if (needRemove) {
 						e.delete ();
+					} else if (isBoss == e.toBoss && e.toHouseIndex > houseIndex) {
+						// Its target moved down by one in the list.
+						e.toHouseIndex--;
 					}
 					return needRemove;
 				});
@@ -121,6 +124,9 @@ namespace Screens.DarkNet.MapCreator.Managers
 					bool needRemove = (isBoss == e.toBoss && e.toHouseIndex == houseIndex);
 					if (needRemove) {
 						e.delete ();
+					} else if (isBoss == e.toBoss && e.toHouseIndex > houseIndex) {
+						// Its target moved down by one in the list.
+						e.toHouseIndex--;
 					}
 					return needRemove;
 				});
