@@ -278,12 +278,18 @@ public class MapCreatorTests
         Map.Tap(right);
         Assert.Empty(from.ethernetLines);
 
-        // Deleting the target house takes the cables to it away.
-        Map.Tap(top);
+        // Deleting a house takes the cables to it away; the cables to the houses after it follow
+        // them down.
+        var bottom = new Vector3(0, -2, 0);
+        Map.Drop(editor.tableHouses, 0, bottom);
         editor.addEthernetClick();
         Map.Tap(right);
+        Map.Tap(top);
+        editor.addEthernetClick();
+        Map.Tap(bottom);
         Map.Press(Map.Data.houses[1].linkGameObject, "Frame/Close");
-        Assert.Empty(from.ethernetLines);
+        Assert.Equal(1, Assert.Single(from.ethernetLines).toHouseIndex);
+        Assert.Empty(Map.Data.houses[1].ethernetLines);
         World.NoErrors();
     }
 
