@@ -589,8 +589,9 @@ namespace UnityEngine
                     continue;
                 var fieldType = f.FieldType;
                 object value = null;
-                // A child that the scene holds under the field's name is what the field names.
-                var named = component.transform.children.FirstOrDefault(c => c.name == f.Name)?.gameObject;
+                // A child that the scene holds under the field's name is what the field names, else
+                // a root object of the scene under that name.
+                var named = component.transform.children.FirstOrDefault(c => c.name == f.Name)?.gameObject ?? sceneRoot(component.gameObject, f.Name);
                 bool isList = fieldType.IsArray || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>));
                 var current = f.GetValue(component);
                 if (current != null && !(isList && named != null && ((IList)current).Count == 0))
@@ -641,6 +642,12 @@ namespace UnityEngine
                 if (value != null)
                     f.SetValue(component, value);
             }
+        }
+
+        static GameObject sceneRoot(GameObject near, string name)
+        {
+            var root = near.transform.root.gameObject;
+            return root.isAsset ? null : liveObjects.FirstOrDefault(go => go.transform.parent == null && go.sceneHandle == root.sceneHandle && go.name == name);
         }
 
         // A component of this type in the same scene (or the same asset).
