@@ -569,8 +569,9 @@ namespace UnityEngine
         }
 
         // Gives the serialized references of a game component that nothing assigned a blank
-        // placeholder each; arrays and lists are left empty. A reference to another game
-        // component takes the one of that type in the same scene, if there is one.
+        // placeholder each; arrays and lists are left empty, or hold the children of the child
+        // the scene holds under the field's name. A reference to another game component takes
+        // the one of that type in the same scene, if there is one.
         internal static void FillSerializedFields(Component component, int depth)
         {
             var type = component.GetType();
@@ -578,16 +579,30 @@ namespace UnityEngine
                 return;
             foreach (var f in SerializedFields(type))
             {
-                if (f.GetValue(component) != null || unassigned.Contains((f.DeclaringType, f.Name)))
+                if (unassigned.Contains((f.DeclaringType, f.Name)))
                     continue;
                 var fieldType = f.FieldType;
                 object value = null;
                 // A child that the scene holds under the field's name is what the field names.
                 var named = component.transform.children.FirstOrDefault(c => c.name == f.Name)?.gameObject;
-                if (fieldType.IsArray)
-                    value = Array.CreateInstance(fieldType.GetElementType(), 0);
-                else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    value = Activator.CreateInstance(fieldType);
+                bool isList = fieldType.IsArray || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>));
+                var current = f.GetValue(component);
+                if (current != null && !(isList && named != null && ((IList)current).Count == 0))
+                    continue;
+                if (isList)
+                {
+                    var element = fieldType.IsArray ? fieldType.GetElementType() : fieldType.GetGenericArguments()[0];
+                    var items = (named == null ? new List<Transform>() : named.transform.children)
+                        .Select(c => element == typeof(GameObject) ? (object)c.gameObject : c.gameObject.GetComponent(element))
+                        .Where(item => item != null && element.IsInstanceOfType(item)).ToList();
+                    var list = fieldType.IsArray ? (IList)Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(fieldType);
+                    for (int i = 0; i < items.Count; i++)
+                        if (fieldType.IsArray)
+                            list[i] = items[i];
+                        else
+                            list.Add(items[i]);
+                    value = list;
+                }
                 else if (fieldType == typeof(GameObject) || fieldType == typeof(Object))
                     value = named ?? BlankChild(component.gameObject, f.Name);
                 else if (typeof(Component).IsAssignableFrom(fieldType) && named != null && named.GetComponent(fieldType) != null)
