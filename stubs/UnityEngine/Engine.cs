@@ -46,7 +46,7 @@ namespace UnityEngine
             frame++;
             Time.Advance(frameTime);
 
-            foreach (var op in pendingLoads.ToArray())
+            foreach (var op in pendingLoads.Where(op => op.frame <= frame).ToArray())
             {
                 pendingLoads.Remove(op);
                 op.run();

@@ -65,6 +65,8 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal Action run;
+        // The frame at whose start the load happens.
+        internal int frame;
 
         public bool isDone { get; internal set; }
 

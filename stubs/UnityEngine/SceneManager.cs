@@ -110,7 +110,7 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        // The load happens at the start of the next frame.
+        // The load happens at the start of the frame after the next.
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             if (!registered.Exists(r => r.name == sceneName))
@@ -120,6 +120,8 @@ namespace UnityEngine.SceneManagement
             }
             var op = new AsyncOperation();
             op.run = () => load(sceneName, mode);
+            // As in Unity, loading takes at least one whole frame after the one that asks.
+            op.frame = Engine.frame + 2;
             Engine.pendingLoads.Add(op);
             return op;
         }
