@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Common.Managers;
 using Common.Managers.Net;
 using Config;
@@ -27,6 +28,7 @@ using Screens.Shop.Managers;
 using Screens.UserModification.Managers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Chapter1 = Screens.Levels.Views.Chapters.Chapter_1;
 
 namespace Player
@@ -45,7 +47,7 @@ namespace Player
             SceneManager.RegisterScene("MainMenu", typeof(MainMenuManager), typeof(Settings));
             SceneManager.RegisterScene("LevelMenu", typeof(LevelMenuManager));
             SceneManager.RegisterScene("EndlessMenu", typeof(EndlessLevelMenuManager));
-            SceneManager.RegisterScene("Modification", typeof(ModificationManager));
+            SceneManager.RegisterScene("Modification", upgradeScreen("ModificationManager", typeof(ModificationManager), typeof(Config.Virus)).ToArray());
             SceneManager.RegisterScene("PauseMenu", typeof(PauseMenuManager));
             SceneManager.RegisterScene("Market", ("ShopUIManager", typeof(ShopUIManager)), ("ShopUIManager/shopManagerObject", typeof(ShopManager)));
             SceneManager.RegisterScene("UserModification", typeof(UserModificationManager));
@@ -88,6 +90,25 @@ namespace Player
                         objects.Add(("TutorialManager", tutorial));
                     SceneManager.RegisterScene(description.nameScene, objects.ToArray());
                 }
+        }
+
+        // An upgrade screen: the manager with a tab button per part of its config and, under
+        // virusPanel, a panel per part holding a button per ability with its "Image" and
+        // "Unavailable" children, all named after the config's fields as the manager finds them.
+        static IEnumerable<(string, Type)> upgradeScreen(string root, Type manager, Type config)
+        {
+            yield return (root, manager);
+            foreach (var part in config.GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                yield return (root + "/tabButtons/" + part.Name, typeof(Image));
+                foreach (var ability in part.FieldType.GetFields().Where(f => typeof(Config.Ability).IsAssignableFrom(f.FieldType)))
+                {
+                    var button = root + "/virusPanel/" + part.Name + "/" + ability.Name;
+                    yield return (button, typeof(Button));
+                    yield return (button + "/Image", typeof(Image));
+                    yield return (button + "/Unavailable", typeof(Image));
+                }
+            }
         }
 
         // What every level scene holds.
