@@ -87,7 +87,12 @@ namespace Player
                 {
                     var objects = chapter.id == "endless" ? level(typeof(EndlessLevelManager), typeof(LevelUIManager)) : level(typeof(LevelManager), typeof(LevelUIManager));
                     if (tutorials.TryGetValue(description.id, out var tutorial))
+                    {
+                        // The tutorial panel sits on a canvas beside the shadow it lifts objects over.
+                        objects.Add(("TutorialManager", typeof(Canvas)));
                         objects.Add(("TutorialManager", tutorial));
+                        objects.Add(("TutorialManager/ShadowTutorial", typeof(Image)));
+                    }
                     SceneManager.RegisterScene(description.nameScene, objects.ToArray());
                 }
         }
@@ -111,7 +116,8 @@ namespace Player
             }
         }
 
-        // What every level scene holds.
+        // What every level scene holds; the UI sits on a canvas that takes the raycasts and
+        // holds the minigame type buttons (Tapper, Logic, Electric) with their icons.
         static List<(string, Type)> level(Type manager, Type ui)
         {
             return new List<(string, Type)>
@@ -119,7 +125,14 @@ namespace Player
                 ("Main Camera", typeof(CameraManager)),
                 ("LevelManager", manager),
                 ("LevelManager", typeof(MenPooler)),
-                ("LevelUIManager", ui),
+                ("Canvas", typeof(GraphicRaycaster)),
+                ("Canvas/LevelUIManager", ui),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Tapper/icon", typeof(Image)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Tapper", typeof(TypeMinigameButton)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Logic/icon", typeof(Image)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Logic", typeof(TypeMinigameButton)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Electric/icon", typeof(Image)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Electric", typeof(TypeMinigameButton)),
                 ("LevelHouseManager", typeof(LevelHouseManager)),
                 ("LevelSecretsManager", typeof(LevelSecretsManager)),
                 ("LevelSpecialHouseManager", typeof(LevelSpecialHouseManager)),
