@@ -165,6 +165,7 @@ namespace UnityEngine
         {
             for (int pass = 0; pass < 10 && pendingStart.Count > 0; pass++)
             {
+                int before = pendingStart.Count;
                 foreach (var mb in pendingStart.ToArray())
                 {
                     if (mb.destroyed || mb.started)
@@ -178,6 +179,9 @@ namespace UnityEngine
                     mb.started = true;
                     Send(mb, "Start");
                 }
+                // A pass that starts or drops nothing leaves the next one nothing to do.
+                if (pendingStart.Count == before)
+                    break;
             }
         }
 
