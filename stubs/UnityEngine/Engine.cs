@@ -102,6 +102,9 @@ namespace UnityEngine
         {
             foreach (var go in liveObjects.Where(go => go.transform.parent == null).ToArray())
                 DestroyNow(go);
+            // What an OnDestroy made meanwhile (a singleton asked for again) goes too.
+            foreach (var go in liveObjects.Where(go => go.transform.parent == null).ToArray())
+                markDestroyed(go);
             liveObjects.Clear();
             invokes.Clear();
             coroutines.Clear();
