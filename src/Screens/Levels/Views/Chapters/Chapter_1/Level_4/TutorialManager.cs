@@ -55,9 +55,9 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_4
                 showTutorialWithText(LocalizationManager.SharedManager.getLocalizeStringByKey("chapter_1.level_4.level_inside2"), false);
                 doActionWithDelay(8.0f, () =>
                 {
-                    // Stops only the outer loop; a fade cycle already running may still finish,
-                    // which is why colours are set to opaque after it.
-                    StopCoroutine(enumenator);
+                    // Stops the outer loop and the fade cycle it may have running, so the
+                    // colours set to opaque below stay opaque.
+                    StopAllCoroutines();
                     foreach(var render in renders)
                         render.color = new Color(1, 1, 1, 1);
                     hideTutorialObject();
