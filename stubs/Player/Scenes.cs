@@ -139,9 +139,10 @@ namespace Player
                     objects.Add(("Canvas/LevelUIManager/loseView", typeof(WinLoseView)));
                     if (tutorials.TryGetValue(description.id, out var tutorial))
                     {
+                        // The tutorial panel sits on a canvas beside the shadow it lifts objects over.
+                        objects.Add(("TutorialManager", typeof(Canvas)));
                         objects.Add(("TutorialManager", tutorial));
-                        // The shadow the tutorial finds beside its panel, by name.
-                        objects.Add(("TutorialManager/ShadowTutorial", typeof(UnityEngine.UI.Image)));
+                        objects.Add(("TutorialManager/ShadowTutorial", typeof(Image)));
                     }
                     SceneManager.RegisterScene(description.nameScene, objects.ToArray());
                 }
@@ -166,7 +167,8 @@ namespace Player
             }
         }
 
-        // What every level scene holds.
+        // What every level scene holds; the UI sits on a canvas that takes the raycasts and
+        // holds the minigame type buttons and the end views (Tapper, Logic, Electric) with their icons.
         static List<(string, Type)> level(Type manager, Type ui)
         {
             return new List<(string, Type)>
@@ -174,15 +176,14 @@ namespace Player
                 ("Main Camera", typeof(CameraManager)),
                 ("LevelManager", manager),
                 ("LevelManager", typeof(MenPooler)),
-                // The UI manager takes the raycaster of the canvas it sits on.
-                ("Canvas", typeof(UnityEngine.UI.GraphicRaycaster)),
+                ("Canvas", typeof(GraphicRaycaster)),
                 ("Canvas/LevelUIManager", ui),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Tapper", typeof(TypeMinigameButton)),
-                ("Canvas/LevelUIManager/minigameTypeButtons/Tapper/icon", typeof(UnityEngine.UI.Image)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Tapper/icon", typeof(Image)),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Logic", typeof(TypeMinigameButton)),
-                ("Canvas/LevelUIManager/minigameTypeButtons/Logic/icon", typeof(UnityEngine.UI.Image)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Logic/icon", typeof(Image)),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Electric", typeof(TypeMinigameButton)),
-                ("Canvas/LevelUIManager/minigameTypeButtons/Electric/icon", typeof(UnityEngine.UI.Image)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Electric/icon", typeof(Image)),
                 ("Canvas/LevelUIManager/winView", null),
                 ("Canvas/LevelUIManager/loseView", null),
                 ("LevelHouseManager", typeof(LevelHouseManager)),
