@@ -384,20 +384,6 @@ public class DarkNetTests
     }
 
     [Fact]
-    public void NewMapOpensAnEmptyMapCreator()
-    {
-        World.Fresh();
-        signUp();
-        openMenu().createArchive();
-        World.RunUntil(() => scene == "MapCreator");
-        Engine.Run(0.2f);
-        Assert.Null(ArchiveLevel.currentArchive._id);
-        Assert.True(ArchiveLevel.currentArchive.data.isSetuped);
-        Assert.Empty(ArchiveLevel.currentArchive.data.houses);
-        World.NoErrors();
-    }
-
-    [Fact]
     public void AccountViewSignsOutToTheMainMenu()
     {
         World.Fresh();

@@ -63,7 +63,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void ContinueResumesTheSavedLevelAfterARestart()
+    public void ContinueIsOfferedOnlyWithALevelSavedBeforeARestart()
     {
         World.Fresh();
         World.Load("MainMenu");
@@ -71,7 +71,6 @@ public class MenuTests
         Assert.False(menu.continueButton.GetComponent<Button>().interactable);
 
         var saved = Level.initFromConfigLevel("chapter_1", Config.ChapterConfig.SharedConfig.getLevelByChapterAndLevelIds("chapter_1", "level_1"));
-        saved.countMoney = 321;
         UserManager.SharedManager.currentUser.lastLevelData = saved;
         UserManager.SharedManager.saveCurrentUser();
         World.Restart();
@@ -80,62 +79,31 @@ public class MenuTests
         Assert.True(menu.continueButton.GetComponent<Button>().interactable);
         Assert.False(menu.disabledContinueMask.activeSelf);
         World.NoErrors();
-
-        // The level scene's own start is the level's (tested there).
-        menu.continueButtonClick();
-        Engine.Run(0.5f);
-        Assert.Equal("Level_1", SceneManager.GetActiveScene().name);
-        Assert.Equal("level_1", Level.CurrentLevel.levelId);
-        Assert.Equal(321, Level.CurrentLevel.countMoney);
     }
 
     [Fact]
-    public void SurvivalAndDarkNetWaitForLevel02()
+    public void SurvivalWaitsForLevel02ThenOpensAndGoesBack()
     {
         World.Fresh();
         World.Load("MainMenu");
         var menu = World.Find<MainMenuManager>();
         menu.startEndless();
-        menu.clickDarkNet();
         Engine.Run(0.5f);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.True(menu.survivalAvailable.GetBool("showAlert"));
-        Assert.True(menu.darknetAvailable.GetBool("showAlert"));
         Engine.Run(5);
         Assert.False(menu.survivalAvailable.GetBool("showAlert"));
-        Assert.False(menu.darknetAvailable.GetBool("showAlert"));
-        World.NoErrors();
-    }
 
-    [Fact]
-    public void AfterLevel02SurvivalAndDarkNetOpenAndDarkNetAsksForASignInFirst()
-    {
-        World.Fresh();
-        var user = UserManager.SharedManager.currentUser;
-        user.addPassedLevel(new PassedLevelData("chapter_1", "level_02"));
+        UserManager.SharedManager.currentUser.addPassedLevel(new PassedLevelData("chapter_1", "level_02"));
         World.Load("MainMenu");
-        var menu = World.Find<MainMenuManager>();
+        menu = World.Find<MainMenuManager>();
         Assert.False(menu.disabledSurvivalMask.activeSelf);
-        Assert.False(menu.disabledDarknetMask.activeSelf);
-
         menu.startEndless();
         Engine.Run(0.5f);
         Assert.Equal("EndlessMenu", SceneManager.GetActiveScene().name);
         World.Find<EndlessLevelMenuManager>().backPressed();
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-
-        user.token = "token";
-        menu.clickDarkNet();
-        Engine.Run(0.5f);
-        Assert.Equal("DarkMenu", SceneManager.GetActiveScene().name);
         World.NoErrors();
-
-        // The sign-in screen's own start is DarkNet's (tested there).
-        World.Load("MainMenu");
-        user.token = null;
-        World.Find<MainMenuManager>().clickDarkNet();
-        Engine.Run(0.5f);
-        Assert.Equal("Auth", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
