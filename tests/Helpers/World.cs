@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
-// A fresh start of the game for each test: an empty engine, an empty data folder, the game's
-// singletons cleared, and the scenes registered as the start registers them.
+// A fresh start of the game for each test: an empty engine, an empty data folder, an empty
+// server, the game's singletons cleared, and the scenes registered as the start registers them.
 public static class World
 {
     static Stubs.GameServer server;
@@ -30,6 +30,9 @@ public static class World
 
     public static void Fresh()
     {
+        // Each test has a server of its own, with nothing in it.
+        server?.Stop();
+        server = null;
         Engine.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Application.systemLanguage = SystemLanguage.English;
