@@ -495,7 +495,7 @@ namespace UnityEngine
             var to = (RectTransform)copy.transform;
             map[from] = to;
             to.localPosition = from.localPosition;
-            to.localRotation = from.localRotation;
+            to.localRot = from.localRot;
             to.localScale = from.localScale;
             to.anchoredPosition = from.anchoredPosition;
             to.sizeDelta = from.sizeDelta;

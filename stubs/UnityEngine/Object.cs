@@ -247,8 +247,8 @@ namespace UnityEngine
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
         Vector3 local;
-        Quaternion localRot = Quaternion.identity;
-        Vector3 scale = Vector3.one;
+        internal Quaternion localRot = Quaternion.identity;
+        Vector3 scale = new Vector3(1, 1, 1);
 
         public Transform parent
         {
@@ -271,8 +271,6 @@ namespace UnityEngine
             get { return parentTransform == null ? local : parentTransform.position + Vector3.Scale(parentTransform.lossyScale, local); }
             set { local = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
         }
-
-        public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
 
         public Quaternion rotation
         {

@@ -16,24 +16,20 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
+        public static float realtimeSinceStartup { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
 
         internal static void Advance(float frame)
         {
-            frameCount++;
             deltaTime = frame * timeScale;
             time += deltaTime;
-            unscaledTime += frame;
+            realtimeSinceStartup += frame;
         }
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = 0;
+            time = deltaTime = realtimeSinceStartup = 0;
             timeScale = 1f;
-            frameCount = 0;
         }
     }
 
@@ -56,7 +52,6 @@ namespace UnityEngine
     public static class Input
     {
         static Touch[] touches = new Touch[0];
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         // Stand-in only: the touches on the screen from now on, set by the start or a test.
         public static void SetTouches(params Touch[] current)
@@ -66,16 +61,14 @@ namespace UnityEngine
                 mousePosition = current[0].position;
         }
 
-        // Stand-in only: the value an axis reads ("Mouse X", "Horizontal").
-        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
-
         public static int touchCount { get { return touches.Length; } }
 
         public static Touch GetTouch(int index) { return touches[index]; }
 
         public static Vector3 mousePosition { get; set; }
 
-        public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out var v) ? v : 0f; }
+        // No keyboard or mouse moves here: every axis reads 0.
+        public static float GetAxis(string axisName) { return 0f; }
     }
 
     public static class Screen
