@@ -214,7 +214,7 @@ namespace Assets.Scripts.TableView
             }
         }
 
-        internal TableViewCell cellAt(int row)
+        private TableViewCell cellAt(int row)
         {
             if (row < 0 || row >= this.rowCells.Count)
             {
@@ -239,7 +239,6 @@ namespace Assets.Scripts.TableView
                 throw new InvalidOperationException("The prefab registered for " + identifier + " has no TableViewCell");
             }
 
-            cell.table = this;
             cell.identifier = identifier;
             this.madeCells.Add(cell);
             return cell;

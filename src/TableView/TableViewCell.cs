@@ -9,9 +9,8 @@ namespace Assets.Scripts.TableView
     public abstract class TableViewCell : MonoBehaviour
     {
         /// <summary>
-        /// The table that made this cell, and the identifier it made the cell for.
+        /// The identifier the table made this cell for.
         /// </summary>
-        internal TableView table;
         internal string identifier;
 
         /// <summary>
@@ -39,27 +38,5 @@ namespace Assets.Scripts.TableView
         /// Called by the view each time it lays the cell out in its row, after RowNumber is set.
         /// </summary>
         public abstract void Display();
-
-        /// <summary>
-        /// Has the view highlight this cell's row (what a press on the cell calls).
-        /// </summary>
-        public void Highlight()
-        {
-            if (this.table != null && this.table.cellAt(this.RowNumber) == this)
-            {
-                this.table.HighlightRow(this.RowNumber);
-            }
-        }
-
-        /// <summary>
-        /// Has the view select this cell's row (what a tap on the cell calls).
-        /// </summary>
-        public void Select()
-        {
-            if (this.table != null && this.table.cellAt(this.RowNumber) == this)
-            {
-                this.table.SelectRow(this.RowNumber);
-            }
-        }
     }
 }
