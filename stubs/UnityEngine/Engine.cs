@@ -589,9 +589,9 @@ namespace UnityEngine
                     continue;
                 var fieldType = f.FieldType;
                 object value = null;
-                // A child that the scene holds under the field's name is what the field names, else
-                // a root object of the scene under that name.
-                var named = component.transform.children.FirstOrDefault(c => c.name == f.Name)?.gameObject ?? sceneRoot(component.gameObject, f.Name);
+                // An object that the scene holds under the field's name is what the field names:
+                // the nearest below the component, else one elsewhere in the scene.
+                var named = below(component.transform, f.Name)?.gameObject ?? sceneObject(component.gameObject, f.Name);
                 bool isList = fieldType.IsArray || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>));
                 var current = f.GetValue(component);
                 if (current != null && !(isList && named != null && ((IList)current).Count == 0))
@@ -644,10 +644,28 @@ namespace UnityEngine
             }
         }
 
-        static GameObject sceneRoot(GameObject near, string name)
+        static Transform below(Transform parent, string name)
+        {
+            for (var level = parent.children.ToList(); level.Count > 0; level = level.SelectMany(t => t.children).ToList())
+                if (level.FirstOrDefault(t => t.name == name) is Transform found)
+                    return found;
+            return null;
+        }
+
+        // An object the scene holds (not a placeholder) under this name, a root object first.
+        static GameObject sceneObject(GameObject near, string name)
         {
             var root = near.transform.root.gameObject;
-            return root.isAsset ? null : liveObjects.FirstOrDefault(go => go.transform.parent == null && go.sceneHandle == root.sceneHandle && go.name == name);
+            return root.isAsset ? null : liveObjects.Where(go => go.name == name && !go.isPlaceholder && go.transform.root.gameObject.sceneHandle == root.sceneHandle)
+                .OrderBy(go => go.transform.parent == null ? 0 : 1).FirstOrDefault();
+        }
+
+        // A component of this type on a root object of the same scene.
+        internal static Component OnSceneRoot(GameObject near, Type type)
+        {
+            var root = near.transform.root.gameObject;
+            return liveObjects.Where(go => !root.isAsset && go.transform.parent == null && go.sceneHandle == root.sceneHandle)
+                .SelectMany(go => go.components).FirstOrDefault(type.IsInstanceOfType);
         }
 
         // A component of this type in the same scene (or the same asset).

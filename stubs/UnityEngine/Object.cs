@@ -94,7 +94,8 @@ namespace UnityEngine
         internal int sceneHandle;
         // An asset (a loaded prefab) lives outside every scene and gets no messages.
         internal bool isAsset;
-        // A blank placeholder hands out a blank component or a named child when asked for one.
+        // A blank placeholder hands out a blank component (or the scene's manager of that type)
+        // or a named child when asked for one.
         internal bool isPlaceholder;
 
         public GameObject() : this("New Game Object") { }
@@ -159,8 +160,9 @@ namespace UnityEngine
             foreach (var c in components)
                 if (type.IsInstanceOfType(c))
                     return c;
+            // A game component that a root object of the scene holds (a manager) is that one.
             if (isPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
-                return Engine.AddBlankComponent(this, type);
+                return (Engine.IsEngineType(type) ? null : Engine.OnSceneRoot(this, type)) ?? Engine.AddBlankComponent(this, type);
             return null;
         }
 
