@@ -2,15 +2,24 @@
 // the server address, registers the scenes, loads MainMenu and then reads typed lines:
 //   Type.method [args]   calls a public method of the active scene's component of that type, as a
 //                        button does (Type#n.method: the n-th one)
+//   press NAME Type.method [args]
+//                        presses the object of that name (or path, "minigamesButtons/logic"):
+//                        selects it, as a tap on it does, then calls the handler (on the
+//                        object itself when it holds a component of that type)
 //   wait SECONDS         runs frames
-//   tap X Y              touches a screen point
+//   tap X Y              touches a screen point (tap NAME: the point where that object is)
 //   show                 prints the active scene's active objects with their texts
+// A handler that takes a pointer event takes its screen point as two numbers. After each line
+// the start runs frames until the game's requests to its server are answered.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -47,7 +56,7 @@ namespace Player
                 {
                     Console.WriteLine("error: " + (e is TargetInvocationException t ? t.InnerException : e).Message);
                 }
-                Engine.Run(0.2f);
+                settle();
             }
             server?.Stop();
             return 0;
@@ -59,10 +68,15 @@ namespace Player
             switch (words[0])
             {
                 case "wait":
-                    Engine.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
+                    Engine.Run(number(words[1]));
                     return;
                 case "tap":
-                    tap(new Vector2(float.Parse(words[1]), float.Parse(words[2])));
+                    tap(words.Length == 2 ? screenPoint(find(words[1]).transform.position) : new Vector2(number(words[1]), number(words[2])));
+                    return;
+                case "press":
+                    var pressed = find(words[1]);
+                    EventSystem.current.SetSelectedGameObject(pressed);
+                    call(words[2], words.Skip(3).ToArray(), pressed);
                     return;
                 case "show":
                     foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
@@ -70,6 +84,43 @@ namespace Player
                     return;
             }
             call(words[0], words.Skip(1).ToArray());
+        }
+
+        // Runs the frames of a line, then, in real time, until the server has answered what the
+        // game asked (and the frames that answer starts).
+        static void settle()
+        {
+            Engine.Run(0.2f);
+            var end = DateTime.Now.AddSeconds(10);
+            while (Proyecto26.RestClient.Pending > 0 && DateTime.Now < end)
+            {
+                Thread.Sleep((int)(Engine.frameTime * 1000));
+                Engine.Step();
+                if (Proyecto26.RestClient.Pending == 0)
+                    Engine.Run(0.2f);
+            }
+        }
+
+        // The active object of the active scene with this name, or whose path ends with this one.
+        static GameObject find(string path)
+        {
+            return SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(root => root.GetComponentsInChildren<Transform>(false))
+                .FirstOrDefault(t => ("/" + pathOf(t)).EndsWith("/" + path))?.gameObject
+                ?? throw new ArgumentException("no active " + path + " in the active scene");
+        }
+
+        static string pathOf(Transform t)
+        {
+            return t.parent == null ? t.name : pathOf(t.parent) + "/" + t.name;
+        }
+
+        // Where a point of the map is on the screen, through the main camera.
+        static Vector2 screenPoint(Vector3 world)
+        {
+            var camera = Camera.main;
+            float pixelsPerUnit = Screen.height / (2 * camera.orthographicSize);
+            return new Vector2(Screen.width / 2f + (world.x - camera.transform.position.x) * pixelsPerUnit,
+                Screen.height / 2f + (world.y - camera.transform.position.y) * pixelsPerUnit);
         }
 
         // A finger down for a few frames and lifted, as TouchesManager reads a tap.
@@ -99,7 +150,12 @@ namespace Player
                 show(child, indent + "  ");
         }
 
-        static void call(string target, string[] args)
+        static float number(string word)
+        {
+            return float.Parse(word, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        static void call(string target, string[] args, GameObject pressed = null)
         {
             int dot = target.LastIndexOf('.');
             if (dot < 0)
@@ -112,17 +168,38 @@ namespace Player
                 index = int.Parse(typeName.Substring(typeName.IndexOf('#') + 1));
                 typeName = typeName.Substring(0, typeName.IndexOf('#'));
             }
-            var components = SceneManager.GetActiveScene().GetRootGameObjects()
-                .SelectMany(root => root.GetComponentsInChildren<MonoBehaviour>(false))
-                .Where(c => c.GetType().Name == typeName || c.GetType().FullName == typeName).ToList();
+            // A component of that type or of a type derived from it; a handler on the pressed
+            // object itself is that object's.
+            Func<MonoBehaviour, bool> named = c =>
+            {
+                for (var t = c.GetType(); t != null; t = t.BaseType)
+                    if (t.Name == typeName || t.FullName == typeName)
+                        return true;
+                return false;
+            };
+            var components = pressed?.GetComponentsInChildren<MonoBehaviour>(false).Where(c => c.gameObject == pressed && named(c)).ToList();
+            if (components == null || components.Count == 0)
+                components = SceneManager.GetActiveScene().GetRootGameObjects()
+                    .SelectMany(root => root.GetComponentsInChildren<MonoBehaviour>(false)).Where(named).ToList();
             if (index >= components.Count)
                 throw new ArgumentException("no " + typeName + (index > 0 ? "#" + index : "") + " in the active scene");
             var component = components[index];
+            // A pointer event takes two words: its screen point.
+            Func<ParameterInfo, int> words = p => p.ParameterType == typeof(PointerEventData) ? 2 : 1;
             var method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length)
+                .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Sum(words) == args.Length)
                 ?? throw new ArgumentException(typeName + " has no public " + methodName + " taking " + args.Length + " arguments");
-            var values = method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-            method.Invoke(component, values);
+            var values = new List<object>();
+            int next = 0;
+            foreach (var p in method.GetParameters())
+            {
+                if (p.ParameterType == typeof(PointerEventData))
+                    values.Add(new PointerEventData(EventSystem.current) { position = new Vector2(number(args[next]), number(args[next + 1])) });
+                else
+                    values.Add(Convert.ChangeType(args[next], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture));
+                next += words(p);
+            }
+            method.Invoke(component, values.ToArray());
         }
     }
 }

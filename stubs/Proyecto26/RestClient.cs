@@ -32,6 +32,10 @@ namespace Proyecto26
             set { defaultRequestHeaders = value; }
         }
 
+        // Stand-in only: the requests whose answer has not been delivered yet (the start waits
+        // for them before it reads the next line).
+        public static int Pending { get; private set; }
+
         public static IPromise<T> Get<T>(string url) { return Request<T>(HttpMethod.Get, url, null, parse<T>); }
 
         public static IPromise<T[]> GetArray<T>(string url) { return Request<T[]>(HttpMethod.Get, url, null, parse<T[]>); }
@@ -58,6 +62,7 @@ namespace Proyecto26
                 var json = body as string ?? JsonConvert.SerializeObject(body);
                 request.Content = new StringContent(json, Encoding.UTF8, "application/json");
             }
+            Pending++;
             var sending = Task.Run(() => send(request));
             StaticCoroutine.StartCoroutine(deliver(sending, promise, read));
             return promise;
@@ -92,6 +97,7 @@ namespace Proyecto26
                 yield return null;
             }
             while (!sending.IsCompleted);
+            Pending--;
 
             if (sending.IsFaulted || sending.IsCanceled)
             {
