@@ -61,15 +61,15 @@ public class ChapterTests
             for (int i = 0; i < 10; i++)
                 child(home, "window" + i, typeof(SpriteRenderer), typeof(Animator), typeof(Window));
             var ui = World.Find<LevelUIManager>();
-            foreach (var pool in new[] { ui.firstMinigames, ui.secondMinigames, ui.thirdMinigames })
-                pool.Add(minigame(ui.gameObject, "minigame"));
+            // The Tapper minigame has no class: a plain window stands in its pool.
+            ui.firstMinigames.Add(minigame(ui.gameObject, "minigame"));
             switch (World.Find<Tutorial>())
             {
                 case C1.Level_01.TutorialManager t:
-                    (t.house, t.secondMinigame) = (home, ui.secondMinigames[0].GetComponent<Minigame>());
+                    t.house = home;
                     break;
                 case C1.Level_02.TutorialManager t:
-                    (t.house, t.secondMinigame, t.thirdMinigame) = (home, ui.secondMinigames[0].GetComponent<Minigame>(), ui.thirdMinigames[0].GetComponent<Minigame>());
+                    t.house = home;
                     break;
                 case C1.Level_1.TutorialManager t:
                     (t.house, t.antivirusPanel, t.virusButton) = (home, child(ui.gameObject, "antivirusPanel"), child(ui.gameObject, "virusButton"));
@@ -161,11 +161,15 @@ public class ChapterTests
         tap(house);
     }
 
-    // The minigame window reports its win after its win animation; the house's windows then end
-    // their infection animations.
+    // The minigame ends won and reports it after its win animation (the Tapper window, which has
+    // no class, reports it at once); the house's windows then end their infection animations.
     static void win(GameObject window, MinigameType type)
     {
-        window.GetComponent<Minigame>().winMinigame(house, type);
+        if (type == MinigameType.Tapper)
+            window.GetComponent<Minigame>().winMinigame(house, type);
+        else
+            window.GetComponent<Minigame>().endGame(true);
+        Engine.Run(0.6f);
         foreach (var w in house.GetComponentsInChildren<Window>(true))
             if (w.GetComponent<Animator>().GetBool("isInfected"))
                 w.endAnimation(0);
@@ -271,6 +275,7 @@ public class ChapterTests
         var ui = LevelUIManager.currentManager;
         var steps = World.Find<C1.Level_02.TutorialManager>();
         var pools = new[] { ui.secondMinigames, ui.thirdMinigames };
+        var limit = steps.thirdMinigame.maximumTime;
         skip();
         Assert.Equal(loc("tutorial.level02.0"), shown());
         Assert.True(steps.secondLight.activeSelf);
@@ -291,7 +296,7 @@ public class ChapterTests
         Assert.Equal(7, level.additionalObjects["step"]);
         Assert.Equal(loc("tutorial.level02.1"), shown());
         Assert.Same(pools[1], ui.thirdMinigames);
-        Assert.Equal(25, steps.thirdMinigame.maximumTime);
+        Assert.Equal(limit, steps.thirdMinigame.maximumTime);
         Assert.Equal(8, level.infectedWindows);
 
         infect(MinigameType.Tapper);

@@ -131,9 +131,6 @@ public class CustomMapTests
 
         play(archive, false, false);
         var view = World.Find<CustomLevelUIManager>().winView.GetComponent<CustomWinLoseView>();
-        var stars = view.rateView.starView.stars;
-        for (int i = 0; i < 5; i++)
-            stars.Add(new GameObject("star").AddComponent<Image>());
         infect(0, 2);
         infect(1, 2);
         World.RunUntil(() => view.scoresTableView.GetComponentsInChildren<ScoreCell>().Length == 1 && view.rateView.commentTextfield.text != "");

@@ -65,20 +65,10 @@ public class DarkNetTests
         World.RunUntil(() => done);
     }
 
-    // The DarkNet menu with its three list buttons (top, recent, my), as the scene lays them out.
     static DarkNetMenuManager openMenu()
     {
         World.Load("DarkMenu");
-        var menu = World.Find<DarkNetMenuManager>();
-        foreach (var title in new[] { "top", "recent", "my" })
-        {
-            var button = new GameObject(title);
-            button.AddComponent<Button>();
-            new GameObject("white").transform.SetParent(button.transform);
-            new GameObject("lumen").transform.SetParent(button.transform);
-            menu.typeMapsButtons.Add(button.AddComponent<ButtonWithLumen>());
-        }
-        return menu;
+        return World.Find<DarkNetMenuManager>();
     }
 
     static void tab(DarkNetMenuManager menu, int index)

@@ -141,11 +141,11 @@ public class LevelTests
         Engine.Run(1.1f);
         Assert.Equal(1, player.pauseSeconds);
 
-        send(player, "OnTriggerEnter2D", electric.pointObjects[0].AddComponent<CircleCollider2D>());
+        send(player, "OnTriggerEnter2D", electric.pointObjects[0].GetComponent<CircleCollider2D>());
         Assert.False(electric.pointObjects[0].activeSelf);
         Engine.Run(0.6f);
         Assert.Same(electric.gameObject, ui.activeMinigameWindow);
-        send(player, "OnTriggerEnter2D", electric.pointObjects[1].AddComponent<CircleCollider2D>());
+        send(player, "OnTriggerEnter2D", electric.pointObjects[1].GetComponent<CircleCollider2D>());
         Engine.Run(0.6f);
         Assert.Null(ui.activeMinigameWindow);
         Assert.Equal(5, infecting(scene));

@@ -105,21 +105,10 @@ static class Map
             entry.callback.Invoke(null);
     }
 
-    // The House and Boss tab buttons with their panels, as the editor's canvas holds them.
+    // The House and Boss tab buttons, as the editor's scene holds them.
     public static GameObject[] Tabs(MapCreatorManager editor)
     {
-        var tabs = new[] { "House", "Boss" }.Select(name =>
-        {
-            var tab = new GameObject(name);
-            tab.AddComponent<Button>();
-            new GameObject("lumen").transform.SetParent(tab.transform);
-            new GameObject("white").transform.SetParent(tab.transform);
-            editor.typeEditingButtons.Add(tab.AddComponent<ButtonWithLumen>());
-            editor.typeEditingPanels.Add(new GameObject(name + "Panel"));
-            return tab;
-        }).ToArray();
-        Engine.Step();
-        return tabs;
+        return editor.typeEditingButtons.Select(b => b.gameObject).ToArray();
     }
 }
 

@@ -398,17 +398,14 @@ public class MenuTests
         return LocalizationManager.SharedManager.getLocalizeStringByKey(key);
     }
 
-    // The rate view the level menu fades in, once it is in, with five stars built as its scene holds them.
+    // The rate view the level menu fades in, once it is in.
     static RatingStarsView ShownRating()
     {
         var rateView = World.Find<LevelMenuManager>().rateView;
         Assert.InRange(rateView.alpha, 0.01f, 0.99f);
         Engine.Run(0.5f);
         Assert.Equal(1f, rateView.alpha);
-        var rating = rateView.GetComponent<RatingStarsView>();
-        for (int i = 0; i < 5; i++)
-            rating.starView.stars.Add(new GameObject("star" + i).AddComponent<Image>());
-        return rating;
+        return rateView.GetComponent<RatingStarsView>();
     }
 
     // A touch on the star view at this x (the view spans -50..50, five stars).

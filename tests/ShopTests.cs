@@ -32,6 +32,8 @@ public class ShopTests
     {
         World.Fresh();
         var shop = openShopFromMenu(1);
+        // Outside a level there is no money to trade for, nor a money video.
+        Assert.False(shop.moneyVideoReward.gameObject.activeInHierarchy);
         World.Press(shop.bitcoinButtons[2], shop.clickBitcoinButton);
         Engine.Step();
         Assert.Equal(1, UserManager.SharedManager.currentUser.countBitcoins);

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using Common.Managers;
 using Common.Managers.Net;
+using Common.Views;
 using Assets.Scripts.TableView;
 using Config;
 using Screens.DarkNet.Auth.Managers;
@@ -49,24 +50,30 @@ namespace Player
 
             SceneManager.RegisterScene("MainMenu", ("MainMenuManager", typeof(MainMenuManager)),
                 ("Settings", typeof(Settings)), ("Settings", typeof(Button)), ("Settings", typeof(Animator)));
-            SceneManager.RegisterScene("LevelMenu", ("LevelMenuManager", typeof(LevelMenuManager)),
+            SceneManager.RegisterScene("LevelMenu", new[] { ("LevelMenuManager", typeof(LevelMenuManager)),
                 ("LevelMenuManager/rateView", typeof(CanvasGroup)), ("LevelMenuManager/rateView", typeof(RatingStarsView)),
-                ("LevelMenuManager/AdviceText", typeof(Text)), ("LevelMenuManager/AdviceText", typeof(AdviceText)));
+                ("LevelMenuManager/AdviceText", typeof(Text)), ("LevelMenuManager/AdviceText", typeof(AdviceText)) }
+                .Concat(starView("LevelMenuManager/rateView/starView")).ToArray());
             SceneManager.RegisterScene("EndlessMenu", typeof(EndlessLevelMenuManager));
             SceneManager.RegisterScene("Modification", upgradeScreen("ModificationManager", typeof(ModificationManager), typeof(Config.Virus)).ToArray());
             SceneManager.RegisterScene("PauseMenu", typeof(PauseMenuManager));
             SceneManager.RegisterScene("Market", new[] { ("ShopUIManager", typeof(ShopUIManager)), ("ShopUIManager/shopManagerObject", typeof(ShopManager)),
-                    ("ShopUIManager/bitcoinToMoneyObjects/transfer", typeof(Image)), ("Canvas", typeof(Canvas)) }
+                    ("ShopUIManager/bitcoinToMoneyObjects/transfer", typeof(Image)), ("ShopUIManager/bitcoinToMoneyObjects/moneyVideoReward", typeof(Button)),
+                    ("ShopUIManager/bitcoinToMoneyObjects/moneyVideoReward/countMoneyVideoReward", typeof(Text)),
+                    ("ShopUIManager/bitcoinToMoneyObjects/moneyVideoReward/moneyVideoRewardCam", typeof(Image)),
+                    ("ShopUIManager/bitcoinToMoneyObjects/moneyVideoReward/moneyVideoRewardLastTime", typeof(Text)),
+                    ("Canvas", typeof(Canvas)) }
                 .Concat(Enumerable.Range(1, 7).SelectMany(i => new[] { ("ShopUIManager/bitcoinButtons/" + i, typeof(Button)), ("ShopUIManager/bitcoinPriceLabels/" + i, typeof(Text)) }))
                 .ToArray());
             SceneManager.RegisterScene("UserModification", upgradeScreen("UserModificationManager", typeof(UserModificationManager), typeof(Config.UserModification))
-                .Concat(Enumerable.Range(1, 10).SelectMany(i => new[] {
+                .Concat(Enumerable.Range(1, 10).SelectMany(i => new[] { ("UserModificationManager/skinButtons/" + i, typeof(Button)),
                     ("UserModificationManager/skinButtons/" + i + "/Price", typeof(Text)), ("UserModificationManager/skinButtons/" + i + "/Select", typeof(Image)),
                     ("UserModificationManager/skinButtons/" + i + "/Sold", typeof(Image)), ("UserModificationManager/skinExamples/" + i, typeof(Image)) }))
                 .ToArray());
-            var help = new List<(string, Type)> { ("HelpManager", typeof(HelpManager)) };
+            var help = new List<(string, Type)> { ("HelpManager", typeof(HelpManager)), ("HelpManager/infoButton", typeof(Button)), ("HelpManager/infoButton/Image", typeof(Image)) };
             foreach (var minigame in new[] { "firewall", "logic", "ball" })
             {
+                help.Add(("HelpManager/minigamesButtons/" + minigame, typeof(Button)));
                 help.Add(("HelpManager/minigamesButtons/" + minigame + "/Image", typeof(Image)));
                 help.Add(("HelpManager/minigamesExamples/" + minigame, typeof(Image)));
             }
@@ -78,13 +85,15 @@ namespace Player
                     .SelectMany(f => new[] { ("AuthManager/" + f, typeof(LoginInputFieldWithError)), ("AuthManager/" + f + "/Mistake", typeof(Image)), ("AuthManager/" + f + "/Advice", typeof(Text)) }))
                 .ToArray());
             // The map list, the news and the reviews are three tables; the canvas holds the loading
-            // and error overlays.
-            SceneManager.RegisterScene("DarkMenu", ("Canvas", typeof(Canvas)),
+            // and error overlays; a tab a list (top, recent, my), the user's name and avatar.
+            SceneManager.RegisterScene("DarkMenu", new[] { ("Canvas", typeof(Canvas)),
                 ("DarkNetMenuManager", typeof(DarkNetMenuManager)), ("DarkNetMenuManager/table", typeof(TableView)),
+                ("DarkNetMenuManager/usernameLabels/name", typeof(Text)), ("DarkNetMenuManager/imageUsers/avatar", typeof(Image)),
                 ("NewsView", typeof(NewsView)), ("NewsView/tableView", typeof(TableView)),
                 ("FeedbackView", typeof(FeedbackView)), ("FeedbackView/tableView", typeof(TableView)),
-                ("SpamView", typeof(SpamView)));
-            SceneManager.RegisterScene("MapCreator",
+                ("SpamView", typeof(SpamView)) }
+                .Concat(tabs("DarkNetMenuManager/typeMapsButtons", "top", "recent", "my")).ToArray());
+            SceneManager.RegisterScene("MapCreator", new[] {
                 ("Main Camera", typeof(CameraManager)),
                 ("Managers/MapCreatorManager", typeof(MapCreatorManager)),
                 ("Managers/MapCreatorManager/tableBackground", typeof(TableView)),
@@ -96,7 +105,10 @@ namespace Player
                 ("Managers/BossDetailManager/tableBosses", typeof(TableView)),
                 // The boss panels, one per BossType in its order.
                 ("Managers/BossDetailManager/bossPanels/EthernetHomeManager", typeof(EthernetHomeManager)),
-                ("Canvas", typeof(Canvas)));
+                ("Managers/MapCreatorManager/typeEditingPanels/HousePanel", typeof(Image)),
+                ("Managers/MapCreatorManager/typeEditingPanels/BossPanel", typeof(Image)),
+                ("Canvas", typeof(Canvas)) }
+                .Concat(tabs("Managers/MapCreatorManager/typeEditingButtons", "House", "Boss")).ToArray());
             // A map's level: the map is built under the scene's background (its routes), housesContainer
             // (its houses, for LevelHouseManager) and bossesContainer (its bosses, the special houses).
             var customLevel = level(typeof(LevelManager), typeof(CustomLevelUIManager));
@@ -106,16 +118,21 @@ namespace Player
                 ("CustomMapSetupManager/publishingWinView", typeof(TestPublishingWinLoseView)),
                 ("CustomMapSetupManager/publishingWinView", null),
                 ("CustomMapSetupManager/publishingWinView/successPublishing", null),
+                ("CustomMapSetupManager/publishingWinView/errorPublishing", null),
                 ("CustomMapSetupManager/publishingLoseView", typeof(TestPublishingWinLoseView)),
                 ("CustomMapSetupManager/publishingLoseView", null),
                 ("CustomMapSetupManager/publishingLoseView/successPublishing", null),
+                ("CustomMapSetupManager/publishingLoseView/errorPublishing", null),
                 ("Canvas/LevelUIManager/winView", typeof(CustomWinLoseView)),
+                ("Canvas/LevelUIManager/winView/rateView", typeof(RateView)),
                 ("Canvas/LevelUIManager/loseView", typeof(CustomWinLoseView)),
+                ("Canvas/LevelUIManager/loseView/rateView", typeof(RateView)),
                 ("background", typeof(SpriteRenderer)),
                 ("housesContainer", typeof(SpriteRenderer)),
                 ("bossesContainer", typeof(LevelSpecialHouseManager)),
                 ("bossesContainer", typeof(SpriteRenderer)),
             });
+            customLevel.AddRange(starView("Canvas/LevelUIManager/winView/rateView/starView").Concat(starView("Canvas/LevelUIManager/loseView/rateView/starView")));
             SceneManager.RegisterScene("CustomLevel", customLevel.ToArray());
 
             var tutorials = new Dictionary<string, Type>
@@ -167,10 +184,35 @@ namespace Player
             }
         }
 
+        // Tab buttons that light up when selected (their "lumen" and "white" children), in order.
+        static IEnumerable<(string, Type)> tabs(string parent, params string[] names)
+        {
+            foreach (var name in names)
+            {
+                yield return (parent + "/" + name, typeof(Button));
+                yield return (parent + "/" + name, typeof(ButtonWithLumen));
+                yield return (parent + "/" + name + "/white", typeof(Image));
+                yield return (parent + "/" + name + "/lumen", typeof(Image));
+            }
+        }
+
+        // A star view with its five stars.
+        static IEnumerable<(string, Type)> starView(string path)
+        {
+            yield return (path, typeof(StarView));
+            foreach (var i in Enumerable.Range(1, 5))
+                yield return (path + "/stars/" + i, typeof(Image));
+        }
+
         // What every level scene holds; the UI sits on a canvas that takes the raycasts and
-        // holds the minigame type buttons and the end views (Tapper, Logic, Electric) with their icons.
+        // holds the minigame type buttons (Tapper, Logic, Electric) with their icons, the end
+        // views, and a window of each minigame that has a class, hidden until a house opens it
+        // (named as the tutorials' fields name them): a small logic tree (root AND (leaf a, gate
+        // of leaves b and c)), and the ball game with its player, stick, two points, a wall and a
+        // starting point.
         static List<(string, Type)> level(Type manager, Type ui)
         {
+            const string logic = "Canvas/LevelUIManager/secondMinigames/secondMinigame", electric = "Canvas/LevelUIManager/thirdMinigames/thirdMinigame";
             return new List<(string, Type)>
             {
                 ("Main Camera", typeof(CameraManager)),
@@ -179,11 +221,36 @@ namespace Player
                 ("Canvas", typeof(GraphicRaycaster)),
                 ("Canvas/LevelUIManager", ui),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Tapper", typeof(TypeMinigameButton)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Tapper", typeof(Button)),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Tapper/icon", typeof(Image)),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Logic", typeof(TypeMinigameButton)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Logic", typeof(Button)),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Logic/icon", typeof(Image)),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Electric", typeof(TypeMinigameButton)),
+                ("Canvas/LevelUIManager/minigameTypeButtons/Electric", typeof(Button)),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Electric/icon", typeof(Image)),
+                (logic, null),
+                (logic, typeof(Animator)),
+                (logic, typeof(LogicMinigame)),
+                (logic + "/bg", typeof(Image)),
+                (logic + "/root", typeof(NodeLogicMinigame)),
+                (logic + "/root/node_a", typeof(NodeLogicMinigame)),
+                (logic + "/root/node_gate", typeof(NodeLogicMinigame)),
+                (logic + "/root/node_gate/Text", typeof(Text)),
+                (logic + "/root/node_gate/node_b", typeof(NodeLogicMinigame)),
+                (logic + "/root/node_gate/node_c", typeof(NodeLogicMinigame)),
+                (electric, null),
+                (electric, typeof(Animator)),
+                (electric, typeof(ElectricMinigame)),
+                (electric + "/bg", typeof(Image)),
+                (electric + "/player", typeof(Image)),
+                (electric + "/player", typeof(Rigidbody2D)),
+                (electric + "/player", typeof(ElectricMinigamePlayer)),
+                (electric + "/joystick", typeof(VirtualJoystick)),
+                (electric + "/pointObjects/point_1", typeof(CircleCollider2D)),
+                (electric + "/pointObjects/point_2", typeof(CircleCollider2D)),
+                (electric + "/enemyWalls/wall", typeof(Image)),
+                (electric + "/beginPoints/begin", typeof(Image)),
                 ("Canvas/LevelUIManager/winView", null),
                 ("Canvas/LevelUIManager/loseView", null),
                 ("LevelHouseManager", typeof(LevelHouseManager)),

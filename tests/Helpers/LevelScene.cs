@@ -12,8 +12,7 @@ using Screens.Levels.Views;
 
 // The layout a level scene file holds, built each time the scene loads (no scene file is
 // written): a route of points under the background, houses with windows and cables under the
-// houses container, the three minigame type buttons, a logic window (root AND (leaf a, gate of
-// leaves b and c)) and an electric window (two points, one wall).
+// houses container; and the scene's minigame type buttons and windows.
 public class LevelScene
 {
     public List<GameObject> houses = new List<GameObject>();
@@ -49,9 +48,6 @@ public class LevelScene
         Engine.Run(1.3f); // house taps open 1.2 s after the level starts
         return layout;
     }
-
-    // The upgrade screen (Modification), loaded beside every level, throws in its Start until
-    // its panels are laid out; that screen is not what these tests are about.
 
     static GameObject make(string name, GameObject parent, Vector3 position, params System.Type[] components)
     {
@@ -98,46 +94,12 @@ public class LevelScene
             endless.housePrefab.countWindows = 2;
             endless.housePrefab.sizeVertical = 2;
         }
-        buttons = Enumerable.Range(0, 3).Select(i =>
-        {
-            var button = make("type_" + i, ui.gameObject, Vector3.zero, typeof(TypeMinigameButton));
-            make("icon", button, Vector3.zero, typeof(Image));
-            return button;
-        }).ToList();
-        ui.minigameTypeButtons = buttons;
-
-        var window = make("logic", ui.gameObject, Vector3.zero, typeof(Animator), typeof(LogicMinigame));
-        logic = window.GetComponent<LogicMinigame>();
-        minigameParts(logic);
-        logic.lastCountLabel = make("count", window, Vector3.zero, typeof(Text));
-        logic.root = make("root", window, Vector3.zero, typeof(NodeLogicMinigame));
-        make("node_a", logic.root, Vector3.zero, typeof(NodeLogicMinigame));
-        var gate = make("node_gate", logic.root, Vector3.zero, typeof(NodeLogicMinigame));
-        gate.GetComponent<NodeLogicMinigame>().ruleType = RuleLogicMinigameType.NAND;
-        make("Text", gate, Vector3.zero, typeof(Text));
-        make("node_b", gate, Vector3.zero, typeof(NodeLogicMinigame));
-        make("node_c", gate, Vector3.zero, typeof(NodeLogicMinigame));
-        ui.secondMinigames = new List<GameObject> { window };
-
-        window = make("electric", ui.gameObject, Vector3.zero, typeof(Animator), typeof(ElectricMinigame));
-        electric = window.GetComponent<ElectricMinigame>();
-        minigameParts(electric);
-        electric.player = make("player", window, Vector3.zero, typeof(Image), typeof(Rigidbody2D), typeof(ElectricMinigamePlayer)).GetComponent<ElectricMinigamePlayer>();
-        electric.player.VirtualJoystick = make("joystick", window, Vector3.zero, typeof(VirtualJoystick)).GetComponent<VirtualJoystick>();
-        electric.pointObjects = new List<GameObject> { make("point_1", window, Vector3.zero), make("point_2", window, Vector3.zero) };
-        electric.enemyWalls = new List<GameObject> { make("wall", window, Vector3.zero) };
-        electric.beginPoints = new List<RectTransform> { (RectTransform)make("begin", window, Vector3.zero).transform };
-        ui.thirdMinigames = new List<GameObject> { window };
-
-        logic.gameObject.SetActive(false);
-        electric.gameObject.SetActive(false);
-    }
-
-    static void minigameParts(Minigame minigame)
-    {
-        make("bg", minigame.gameObject, Vector3.zero, typeof(Image));
-        minigame.timeLabel = make("time", minigame.gameObject, Vector3.zero, typeof(Text));
-        minigame.closeButton = make("close", minigame.gameObject, Vector3.zero, typeof(Button));
+        // The scene's minigame windows; these tests' gate is of the NAND family, so leaf a alone
+        // lights the root.
+        buttons = ui.minigameTypeButtons;
+        logic = ui.secondMinigames[0].GetComponent<LogicMinigame>();
+        electric = ui.thirdMinigames[0].GetComponent<ElectricMinigame>();
+        Leaf("node_gate").GetComponent<NodeLogicMinigame>().ruleType = RuleLogicMinigameType.NAND;
     }
 
     // A touch on this point of the map, held for the frames the touches manager takes to call it a tap.
