@@ -478,6 +478,30 @@ public class LevelTests
     }
 
     [Fact]
+    public void AHardSurvivalLevelRestartsHardAndItsPauseMenuLeavesForTheSurvivalList()
+    {
+        World.Fresh();
+        LevelScene.On("Endless_1", new[] { 2 });
+        World.Load("EndlessMenu");
+        var menu = World.Find<Screens.EndlessLevels.Managers.EndlessLevelMenuManager>();
+        menu.tableView.GetComponentsInChildren<Screens.LevelMenu.Views.LevelDescriptionCell>().Single(c => c.RowNumber == 0).clickImage();
+        menu.clickHard();
+        World.RunUntil(() => level != null);
+        Engine.Run(0.3f);
+        ui.clickMenu();
+        World.Find<Screens.PauseMenu.Managers.PauseMenuManager>().restartClick();
+        World.RunUntil(() => level != null);
+        Engine.Run(0.3f);
+        Assert.Equal((LevelDifficult.Hard, 2.9), (level.difficult, level.coefAntivirus));
+
+        ui.clickMenu();
+        World.Find<Screens.PauseMenu.Managers.PauseMenuManager>().exitClick();
+        Engine.Run(0.3f);
+        Assert.Equal("EndlessMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        noErrors();
+    }
+
+    [Fact]
     public void SurvivalAddsAHouseForEveryClearedWaveUntilTheAntivirusWins()
     {
         World.Fresh();

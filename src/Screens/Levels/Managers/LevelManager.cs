@@ -138,8 +138,12 @@ namespace Screens.Levels.Managers
 				var currentGameManager = scene.GetRootGameObjects().First(obj => obj.GetComponent<LevelManager>() != null).GetComponent<LevelManager>();
 				var oldConfigLevel = ChapterConfig.SharedConfig.getLevelByChapterAndLevelIds(oldLevel.chapterId, oldLevel.levelId);
 				// The level is rebuilt from config rather than reused, so progress from the
-				// abandoned run does not carry over.
+				// abandoned run does not carry over; its difficulty and return scene do.
 				Level level = Level.initFromConfigLevel(oldLevel.chapterId, oldConfigLevel);
+				level.difficult = oldLevel.difficult;
+				level.procentForActivateAntivirus = oldLevel.procentForActivateAntivirus;
+				level.coefAntivirus = oldLevel.coefAntivirus;
+				currentGameManager.prevSceneName = prevSceneName;
 				currentGameManager.setupLevel(level);
 				// Must be set before Destroy, because OnDestroy reads it to decide whether to null
 				// the static reference.

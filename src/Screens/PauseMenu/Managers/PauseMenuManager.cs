@@ -8,7 +8,7 @@ using Screens.Levels.Views.UI;
 namespace Screens.PauseMenu.Managers {
 /// <summary>
 /// Pause screen: continue returns to the level scene, restart runs the given event, exit leaves for
-/// the level menu.
+/// the scene that opened the level.
 /// </summary>
 public class PauseMenuManager : MonoBehaviour {
     
@@ -41,7 +41,7 @@ public class PauseMenuManager : MonoBehaviour {
         SoundManager.SharedManager.playClick();
         // The current level is cleared before leaving so the menu starts without it.
         Common.Models.Level.CurrentLevel = null;
-        StartCoroutine (Utils.loadScene("LevelMenu", false));
+        StartCoroutine (Utils.loadScene(Screens.Levels.Managers.LevelManager.currentManager.prevSceneName, false));
     }
 
     #endregion
