@@ -117,6 +117,20 @@ public class CustomMapTests
     }
 
     [Fact]
+    public void ThePauseMenuRestartsTheMapInItsMode()
+    {
+        World.Fresh();
+        play(map(false), false, true);
+        var level = Level.CurrentLevel;
+        World.Find<CustomLevelUIManager>().clickMenu();
+        World.Find<Screens.PauseMenu.Managers.PauseMenuManager>().restartClick();
+        World.RunUntil(() => Level.CurrentLevel != null && Level.CurrentLevel != level && LevelHouseManager.currentManager?.Houses.Count == 2);
+        Engine.Run(0.5f);
+        Assert.True(World.Find<CustomLevelUIManager>().isTesting);
+        World.NoErrors();
+    }
+
+    [Fact]
     public void WinningAPublicMapSubmitsTheScorePaysFourBitcoinsAndTakesARate()
     {
         World.Fresh();

@@ -15,6 +15,7 @@ using Common.Models;
 using Screens.Modification.Managers;
 using Screens.PauseMenu.Managers;
 using Common.Managers;
+using Screens.DarkNet.CustomMap.Managers;
 
 namespace Screens.Levels.Managers
 {
@@ -564,7 +565,7 @@ namespace Screens.Levels.Managers
 				var secondScene = SceneManager.GetSceneByName("PauseMenu");
 				var pauseManager = secondScene.GetRootGameObjects().First(obj => obj.GetComponent<PauseMenuManager>() != null).GetComponent<PauseMenuManager>();
 				pauseManager.sceneLevelName = currentLevel.nameScene;
-				pauseManager.restartLevel += restartLevel;
+				pauseManager.restartLevel += currentLevel.isCustom ? CustomMapSetupManager.currentManager.restartLevel : (RestartLevel)restartLevel;
 				HackmeGameUtils.Utils.deactivateScene(SceneManager.GetSceneByName("PauseMenu"), true);
 			}));
 		}
