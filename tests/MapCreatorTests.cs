@@ -484,6 +484,16 @@ public class MapCreatorTests
         NetLevelManager.SharedManager.getLevelsByType(TypeMaps.my, 0, list => mine = list);
         World.RunUntil(() => mine != null);
         Assert.Equal("Town 2", Assert.Single(mine).name);
+
+        // Left by its menu button, the map is let go: a new map in the editor starts empty.
+        Level.CurrentLevel.isLose = true;
+        Engine.Run(1.1f);
+        World.Find<CustomLevelUIManager>().goToMenuClick();
+        Map.WaitFor("DarkMenu");
+        Assert.Null(Level.CurrentLevel);
+        World.Find<DarkNetMenuManager>().createArchive();
+        Map.WaitFor("MapCreator");
+        Assert.Equal(0, World.Find<HouseDetailManager>().housesContainer.transform.childCount);
         World.NoErrors();
     }
 }

@@ -71,6 +71,9 @@ namespace Screens.DarkNet.CustomMap.Managers
 
 		public void goToMenuClick() 
 		{
+            // Both are cleared so the next map and a new map in the editor start without this one.
+            Level.CurrentLevel = null;
+            ArchiveLevel.currentArchive = null;
             StartCoroutine(Utils.loadScene("DarkMenu"));
 		}
 	}
