@@ -384,11 +384,13 @@ public class DarkNetTests
     }
 
     [Fact]
-    public void AccountViewSignsOutToTheMainMenu()
+    public void AccountViewSignsOutToTheMainMenuAndTheNextUserHasOnlyHisOwnMaps()
     {
         World.Fresh();
         signUp();
+        save(map("mine"));
         var menu = openMenu();
+        World.RunUntil(() => User.myMaps.items.Count == 1);
         menu.exitView.SetActive(false);
         menu.userClick();
         Assert.True(menu.exitView.activeSelf);
@@ -398,6 +400,11 @@ public class DarkNetTests
         Assert.Equal("MainMenu", scene);
         Assert.False(user.isAuth());
         Assert.False(new UserManager().currentUser.isAuth());
+
+        signUp();
+        openMenu();
+        World.RunUntil(() => User.myMaps.isLoaded);
+        Assert.Empty(User.myMaps.items);
         World.NoErrors();
     }
 

@@ -117,6 +117,7 @@ namespace Common.Models
         public void signOut()
         {
             token = null;
+            myMaps = new LoadingList<ArchiveLevel>();
         }
 
         public double CountMoney
