@@ -15,6 +15,7 @@ using Common.Models;
 using Screens.Modification.Managers;
 using Screens.PauseMenu.Managers;
 using Common.Managers;
+using Screens.DarkNet.CustomMap.Managers;
 
 namespace Screens.Levels.Managers
 {
@@ -138,8 +139,12 @@ namespace Screens.Levels.Managers
 				var currentGameManager = scene.GetRootGameObjects().First(obj => obj.GetComponent<LevelManager>() != null).GetComponent<LevelManager>();
 				var oldConfigLevel = ChapterConfig.SharedConfig.getLevelByChapterAndLevelIds(oldLevel.chapterId, oldLevel.levelId);
 				// The level is rebuilt from config rather than reused, so progress from the
-				// abandoned run does not carry over.
+				// abandoned run does not carry over; its difficulty and return scene do.
 				Level level = Level.initFromConfigLevel(oldLevel.chapterId, oldConfigLevel);
+				level.difficult = oldLevel.difficult;
+				level.procentForActivateAntivirus = oldLevel.procentForActivateAntivirus;
+				level.coefAntivirus = oldLevel.coefAntivirus;
+				currentGameManager.prevSceneName = prevSceneName;
 				currentGameManager.setupLevel(level);
 				// Must be set before Destroy, because OnDestroy reads it to decide whether to null
 				// the static reference.
@@ -560,7 +565,7 @@ namespace Screens.Levels.Managers
 				var secondScene = SceneManager.GetSceneByName("PauseMenu");
 				var pauseManager = secondScene.GetRootGameObjects().First(obj => obj.GetComponent<PauseMenuManager>() != null).GetComponent<PauseMenuManager>();
 				pauseManager.sceneLevelName = currentLevel.nameScene;
-				pauseManager.restartLevel += restartLevel;
+				pauseManager.restartLevel += currentLevel.isCustom ? CustomMapSetupManager.currentManager.restartLevel : (RestartLevel)restartLevel;
 				HackmeGameUtils.Utils.deactivateScene(SceneManager.GetSceneByName("PauseMenu"), true);
 			}));
 		}
