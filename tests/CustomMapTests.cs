@@ -136,7 +136,7 @@ public class CustomMapTests
             stars.Add(new GameObject("star").AddComponent<Image>());
         infect(0, 2);
         infect(1, 2);
-        World.RunUntil(() => view.scoresTableView.GetComponentsInChildren<ScoreCell>().Length == 1 && view.rateView.commentTextfield.text != "");
+        World.RunUntil(() => view.scoresTableView.GetComponentsInChildren<ScoreCell>().Length == 1 && view.rateView.commentTextfield.text != "" && UserManager.SharedManager.currentUser.countBitcoins == bitcoins + 4);
 
         Assert.True(view.gameObject.activeSelf);
         Assert.Equal(bitcoins + 4, UserManager.SharedManager.currentUser.countBitcoins);
