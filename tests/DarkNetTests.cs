@@ -422,6 +422,8 @@ public class DarkNetTests
         var menu = openMenu();
         tab(menu, 2);
         settle(menu, maps[2].name);
+        // The main menu loaded behind asks the server for the daily bitcoin; until the reply its loading indicator keeps the error view from showing.
+        World.RunUntil(() => user.countBitcoins == 1);
 
         cell(menu, maps[1]).playClick();
         Engine.Run(0.5f);
