@@ -36,6 +36,8 @@ public static class World
         Engine.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Application.systemLanguage = SystemLanguage.English;
+        // The men walk the same way in every run.
+        UnityEngine.Random.InitState(1);
         clearGame();
         Player.Scenes.Register(ServerUrl);
     }
