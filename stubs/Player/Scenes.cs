@@ -85,7 +85,8 @@ namespace Player
                     .SelectMany(f => new[] { ("AuthManager/" + f, typeof(LoginInputFieldWithError)), ("AuthManager/" + f + "/Mistake", typeof(Image)), ("AuthManager/" + f + "/Advice", typeof(Text)) }))
                 .ToArray());
             // The map list, the news and the reviews are three tables; the canvas holds the loading
-            // and error overlays; a tab a list (top, recent, my), the user's name and avatar.
+            // and error overlays; beside them the tab buttons of the lists (top, recent, my) and the
+            // user's name and avatar.
             SceneManager.RegisterScene("DarkMenu", new[] { ("Canvas", typeof(Canvas)),
                 ("DarkNetMenuManager", typeof(DarkNetMenuManager)), ("DarkNetMenuManager/table", typeof(TableView)),
                 ("DarkNetMenuManager/usernameLabels/name", typeof(Text)), ("DarkNetMenuManager/imageUsers/avatar", typeof(Image)),
