@@ -39,7 +39,7 @@ namespace Player
             }
             Scenes.Register(api);
             SceneManager.LoadSceneAsync("MainMenu", LoadSceneMode.Single);
-            Engine.Run(0.5f);
+            settle(0.5f);
 
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -56,7 +56,7 @@ namespace Player
                 {
                     Console.WriteLine("error: " + (e is TargetInvocationException t ? t.InnerException : e).Message);
                 }
-                settle();
+                settle(0.2f);
             }
             server?.Stop();
             return 0;
@@ -86,11 +86,11 @@ namespace Player
             call(words[0], words.Skip(1).ToArray());
         }
 
-        // Runs the frames of a line, then, in real time, until the server has answered what the
-        // game asked (and the frames that answer starts).
-        static void settle()
+        // Runs these frames, then, in real time, until the server has answered what the game
+        // asked (and the frames that answer starts).
+        static void settle(float seconds)
         {
-            Engine.Run(0.2f);
+            Engine.Run(seconds);
             var end = DateTime.Now.AddSeconds(10);
             while (Proyecto26.RestClient.Pending > 0 && DateTime.Now < end)
             {
