@@ -45,8 +45,7 @@ public class ChapterTests
     }
 
     // Before the next scene's objects start, lays out what its scene file would hold: a route,
-    // a house with ten windows, a hidden minigame window of each type, the tutorial's references
-    // to them, and what `build` adds.
+    // a house with ten windows, the tutorial's references to it, and what `build` adds.
     static void layOut(Action build)
     {
         UnityAction<Scene, Scene> layout = null;
@@ -61,8 +60,6 @@ public class ChapterTests
             for (int i = 0; i < 10; i++)
                 child(home, "window" + i, typeof(SpriteRenderer), typeof(Animator), typeof(Window));
             var ui = World.Find<LevelUIManager>();
-            // The Tapper minigame has no class: a plain window stands in its pool.
-            ui.firstMinigames.Add(minigame(ui.gameObject, "minigame"));
             switch (World.Find<Tutorial>())
             {
                 case C1.Level_01.TutorialManager t:
@@ -161,12 +158,14 @@ public class ChapterTests
         tap(house);
     }
 
-    // The minigame ends won and reports it after its win animation (the Tapper window, which has
-    // no class, reports it at once); the house's windows then end their infection animations.
+    // The minigame ends won (the firewalls broken by taps) and reports it after its win
+    // animation; the house's windows then end their infection animations.
     static void win(GameObject window, MinigameType type)
     {
+        var tapper = window.GetComponent<TapperMinigame>();
         if (type == MinigameType.Tapper)
-            window.GetComponent<Minigame>().winMinigame(house, type);
+            while (tapper.firewalls.Exists(f => f.activeSelf))
+                World.Press(tapper.firewalls.Find(f => f.activeSelf), tapper.clickFirewall);
         else
             window.GetComponent<Minigame>().endGame(true);
         Engine.Run(0.6f);
@@ -240,6 +239,7 @@ public class ChapterTests
         skip();
         Assert.Equal(loc("tutorial.welcome"), shown());
         Assert.False(LevelManager.currentManager.tapHouseEnabled);
+        var limit = ui.firstMinigames[0].GetComponent<Minigame>().maximumTime;
         skip();
         Assert.Equal(-1, ui.firstMinigames[0].GetComponent<Minigame>().maximumTime);
 
@@ -248,7 +248,7 @@ public class ChapterTests
         Assert.Equal(2, level.additionalObjects["step"]);
         Assert.Equal(loc("tutorial.level01.1"), shown());
         Assert.True(steps.secondLight.activeSelf);
-        Assert.Equal(25, ui.firstMinigames[0].GetComponent<Minigame>().maximumTime);
+        Assert.Equal(limit, ui.firstMinigames[0].GetComponent<Minigame>().maximumTime);
 
         skip();
         Assert.Equal(loc("tutorial.level01.2"), shown());

@@ -89,6 +89,48 @@ public class LevelTests
         noErrors();
     }
 
+    // Taps the firewalls that are left until none is; the taps it took.
+    static int breakFirewalls(TapperMinigame tapper)
+    {
+        int taps = 0;
+        for (; tapper.firewalls.Exists(f => f.activeSelf); taps++)
+            World.Press(tapper.firewalls.Find(f => f.activeSelf), tapper.clickFirewall);
+        return taps;
+    }
+
+    [Fact]
+    public void AFirewallWinTakesFiveTapsAFirewallAndFewerFirewallsAndTapsWithUpgrades()
+    {
+        World.Fresh();
+        var scene = open(10);
+        var tapper = scene.tapper;
+        LevelScene.Tap(scene.houses[0].transform.position);
+        Assert.Same(tapper.gameObject, ui.activeMinigameWindow);
+        Assert.Equal(5, tapper.firewalls.Count(f => f.activeSelf));
+
+        // A tap while paused counts nothing.
+        ui.clickPause();
+        World.Press(tapper.firewalls[0], tapper.clickFirewall);
+        ui.clickNormal();
+        Assert.Equal(25, breakFirewalls(tapper));
+        Engine.Run(0.9f);
+        Assert.Null(ui.activeMinigameWindow);
+        Assert.Equal(1, infecting(scene));
+        scene.EndWindows();
+
+        // Both upgrades at their top level: a firewall of five is hidden, and a tap counts 1.45.
+        var upgrades = UserManager.SharedManager.currentUser.modification.firstMinigame;
+        for (int i = 0; i < 3; i++)
+        {
+            upgrades.firewallsHidden.progress();
+            upgrades.speedPlayer.progress();
+        }
+        LevelScene.Tap(scene.houses[0].transform.position);
+        Assert.Equal(4, tapper.firewalls.Count(f => f.activeSelf));
+        Assert.Equal(16, breakFirewalls(tapper));
+        noErrors();
+    }
+
     [Fact]
     public void ALogicWinInfectsThreeWindowsAndEachPaysOnce()
     {

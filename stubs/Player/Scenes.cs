@@ -207,14 +207,15 @@ namespace Player
 
         // What every level scene holds; the UI sits on a canvas that takes the raycasts and
         // holds the minigame type buttons (Tapper, Logic, Electric) with their icons, the end
-        // views, and a window of each minigame that has a class, hidden until a house opens it
-        // (named as the tutorials' fields name them): a small logic tree (root AND (leaf a, gate
-        // of leaves b and c)), and the ball game with its player, stick, two points, a wall and a
-        // starting point.
+        // views, and a window of each minigame, hidden until a house opens it (named as the
+        // tutorials' fields name them): the firewall game with five firewall buttons, a small
+        // logic tree (root AND (leaf a, gate of leaves b and c)), and the ball game with its
+        // player, stick, two points, a wall and a starting point.
         static List<(string, Type)> level(Type manager, Type ui)
         {
+            const string tapper = "Canvas/LevelUIManager/firstMinigames/firstMinigame";
             const string logic = "Canvas/LevelUIManager/secondMinigames/secondMinigame", electric = "Canvas/LevelUIManager/thirdMinigames/thirdMinigame";
-            return new List<(string, Type)>
+            var objects = new List<(string, Type)>
             {
                 ("Main Camera", typeof(CameraManager)),
                 ("LevelManager", manager),
@@ -230,6 +231,10 @@ namespace Player
                 ("Canvas/LevelUIManager/minigameTypeButtons/Electric", typeof(TypeMinigameButton)),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Electric", typeof(Button)),
                 ("Canvas/LevelUIManager/minigameTypeButtons/Electric/icon", typeof(Image)),
+                (tapper, null),
+                (tapper, typeof(Animator)),
+                (tapper, typeof(TapperMinigame)),
+                (tapper + "/bg", typeof(Image)),
                 (logic, null),
                 (logic, typeof(Animator)),
                 (logic, typeof(LogicMinigame)),
@@ -258,6 +263,9 @@ namespace Player
                 ("LevelSecretsManager", typeof(LevelSecretsManager)),
                 ("LevelSpecialHouseManager", typeof(LevelSpecialHouseManager)),
             };
+            foreach (var i in Enumerable.Range(1, 5))
+                objects.Add((tapper + "/firewalls/" + i, typeof(Button)));
+            return objects;
         }
     }
 }

@@ -16,6 +16,7 @@ using Screens.Levels.Views;
 public class LevelScene
 {
     public List<GameObject> houses = new List<GameObject>();
+    public TapperMinigame tapper;
     public LogicMinigame logic;
     public ElectricMinigame electric;
     public List<GameObject> buttons;
@@ -97,6 +98,7 @@ public class LevelScene
         // The scene's minigame windows; these tests' gate is of the NAND family, so leaf a alone
         // lights the root.
         buttons = ui.minigameTypeButtons;
+        tapper = ui.firstMinigames[0].GetComponent<TapperMinigame>();
         logic = ui.secondMinigames[0].GetComponent<LogicMinigame>();
         electric = ui.thirdMinigames[0].GetComponent<ElectricMinigame>();
         Leaf("node_gate").GetComponent<NodeLogicMinigame>().ruleType = RuleLogicMinigameType.NAND;
