@@ -140,7 +140,7 @@ public class DarkNetTests
         user.signOut();
         World.Load("Auth");
         var auth = World.Find<AuthManager>();
-        auth.errorLoginView.SetActive(false);
+        Assert.False(auth.errorLoginView.activeSelf);
         auth.changeVisibleLoginScreen(false);
         Assert.True(auth.signUpView.activeSelf);
         Assert.False(auth.loginView.activeSelf);
@@ -206,11 +206,14 @@ public class DarkNetTests
         Assert.Equal(username, user.username);
         Assert.True(user.isAuth());
         var menu = World.Find<DarkNetMenuManager>();
-        // The notice is shown once: showing it clears the sign-up mark.
+        // The notice is shown once, and no other overlay: showing it clears the sign-up mark.
         Assert.True(menu.isZeroView.activeSelf);
+        Assert.False(menu.exitView.activeSelf || menu.deleteConfirm.activeSelf || menu.feedbackView.gameObject.activeSelf || menu.spamView.gameObject.activeSelf);
         Assert.False(UserManager.isSignedUp);
         menu.clickHideZeroView();
         Assert.False(menu.isZeroView.activeSelf);
+        World.RunUntil(() => Proyecto26.RestClient.Pending == 0);
+        Assert.False(openMenu().isZeroView.activeSelf);
         World.NoErrors();
     }
 
@@ -302,7 +305,6 @@ public class DarkNetTests
         Assert.Equal("nice", review.descriptionLabel.text);
 
         var spam = menu.spamView;
-        spam.gameObject.SetActive(false);
         review.spamClick();
         Assert.True(spam.gameObject.activeSelf);
         Assert.False(spam.sendButton.interactable);
@@ -351,7 +353,7 @@ public class DarkNetTests
         Assert.True(dropped.editButton.interactable && dropped.deleteButton.interactable && dropped.publishButton.gameObject.activeSelf);
         Assert.False(dropped.published.activeSelf);
 
-        menu.deleteConfirm.SetActive(false);
+        Assert.False(menu.deleteConfirm.activeSelf);
         dropped.deleteClick();
         Assert.True(menu.deleteConfirm.activeSelf);
         menu.clickNoDelete();
@@ -370,6 +372,19 @@ public class DarkNetTests
         Engine.Run(0.2f);
         Assert.Equal(maps[0]._id, ArchiveLevel.currentArchive._id);
         Assert.Single(ArchiveLevel.currentArchive.data.houses);
+
+        // Back in the menu, the list of the menu that was left puts no rows in the new one.
+        World.Find<Screens.DarkNet.MapCreator.Managers.MapCreatorManager>().clickClose();
+        World.RunUntil(() => scene == "DarkMenu" && Proyecto26.RestClient.Pending == 0);
+        menu = World.Find<DarkNetMenuManager>();
+        tab(menu, 2);
+        settle(menu, maps[2].name);
+        Assert.Equal(new[] { maps[0].name, maps[2].name }.OrderBy(n => n), names(menu).OrderBy(n => n));
+        Assert.Empty(SceneManager.GetActiveScene().GetRootGameObjects().Where(o => o.GetComponent<TableViewCell>() != null));
+        ((MyLevelCell)cell(menu, maps[0])).deleteClick();
+        menu.clickYesDelete();
+        World.RunUntil(() => !names(menu).Contains(maps[0].name));
+        Assert.Equal(new[] { maps[2].name }, names(menu));
         World.NoErrors();
     }
 
@@ -381,7 +396,7 @@ public class DarkNetTests
         save(map("mine"));
         var menu = openMenu();
         World.RunUntil(() => User.myMaps.items.Count == 1);
-        menu.exitView.SetActive(false);
+        Assert.False(menu.exitView.activeSelf);
         menu.userClick();
         Assert.True(menu.exitView.activeSelf);
         menu.backgroundUserViewClick();

@@ -43,9 +43,10 @@ static class Map
 
     public static DataArchiveLevel Data { get { return ArchiveLevel.currentArchive.data; } }
 
+    // Until the scene is active and has its answers from the server, as a player waits for them.
     public static void WaitFor(string scene)
     {
-        World.RunUntil(() => SceneManager.GetActiveScene().name == scene);
+        World.RunUntil(() => SceneManager.GetActiveScene().name == scene && Proyecto26.RestClient.Pending == 0);
         Engine.Run(0.3f);
     }
 

@@ -1,6 +1,7 @@
 // The scenes of the game, as the start registers them with the engine stand-in: no scene file is
 // written, so each scene is the components on its objects (the rest of its references become
-// blank placeholders), and the game's server address is set from a setting.
+// blank placeholders; the overlays that the game opens itself start hidden), and the game's
+// server address is set from a setting.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,8 +54,13 @@ namespace Player
             SceneManager.RegisterScene("LevelMenu", new[] { ("LevelMenuManager", typeof(LevelMenuManager)),
                 ("LevelMenuManager/rateView", typeof(CanvasGroup)), ("LevelMenuManager/rateView", typeof(RatingStarsView)),
                 ("LevelMenuManager/AdviceText", typeof(Text)), ("LevelMenuManager/AdviceText", typeof(AdviceText)) }
-                .Concat(starView("LevelMenuManager/rateView/starView")).ToArray());
-            SceneManager.RegisterScene("EndlessMenu", typeof(EndlessLevelMenuManager));
+                .Concat(starView("LevelMenuManager/rateView/starView"))
+                .Concat(new[] { "thankYouView", "rateAppStoreView" }.SelectMany(v => new[] {
+                    ("LevelMenuManager/rateView/" + v, typeof(CanvasGroup)), ("LevelMenuManager/rateView/" + v, typeof(RateComponent)), ("LevelMenuManager/rateView/" + v, (Type)null) }))
+                .Concat(levelMenuOverlays("LevelMenuManager")).ToArray());
+            SceneManager.RegisterScene("EndlessMenu", new[] { ("EndlessLevelMenuManager", typeof(EndlessLevelMenuManager)),
+                ("EndlessLevelMenuManager/rateView", typeof(CanvasGroup)) }
+                .Concat(levelMenuOverlays("EndlessLevelMenuManager")).ToArray());
             SceneManager.RegisterScene("Modification", upgradeScreen("ModificationManager", typeof(ModificationManager), typeof(Config.Virus)).ToArray());
             SceneManager.RegisterScene("PauseMenu", typeof(PauseMenuManager));
             SceneManager.RegisterScene("Market", new[] { ("ShopUIManager", typeof(ShopUIManager)), ("ShopUIManager/shopManagerObject", typeof(ShopManager)),
@@ -62,13 +68,15 @@ namespace Player
                     ("ShopUIManager/bitcoinToMoneyObjects/moneyVideoReward/countMoneyVideoReward", typeof(Text)),
                     ("ShopUIManager/bitcoinToMoneyObjects/moneyVideoReward/moneyVideoRewardCam", typeof(Image)),
                     ("ShopUIManager/bitcoinToMoneyObjects/moneyVideoReward/moneyVideoRewardLastTime", typeof(Text)),
-                    ("Canvas", typeof(Canvas)) }
+                    ("ShopUIManager/rootWindow", null), ("Canvas", typeof(Canvas)) }
                 .Concat(Enumerable.Range(1, 7).SelectMany(i => new[] { ("ShopUIManager/bitcoinButtons/" + i, typeof(Button)), ("ShopUIManager/bitcoinPriceLabels/" + i, typeof(Text)) }))
                 .ToArray());
             SceneManager.RegisterScene("UserModification", upgradeScreen("UserModificationManager", typeof(UserModificationManager), typeof(Config.UserModification))
                 .Concat(Enumerable.Range(1, 10).SelectMany(i => new[] { ("UserModificationManager/skinButtons/" + i, typeof(Button)),
                     ("UserModificationManager/skinButtons/" + i + "/Price", typeof(Text)), ("UserModificationManager/skinButtons/" + i + "/Select", typeof(Image)),
                     ("UserModificationManager/skinButtons/" + i + "/Sold", typeof(Image)), ("UserModificationManager/skinExamples/" + i, typeof(Image)) }))
+                .Concat(new[] { ("UserModificationManager/skinExamples", (Type)null), ("UserModificationManager/videoRewardView", typeof(RewardForVideoView)),
+                    ("UserModificationManager/videoRewardView", null) })
                 .ToArray());
             var help = new List<(string, Type)> { ("HelpManager", typeof(HelpManager)), ("HelpManager/infoButton", typeof(Button)), ("HelpManager/infoButton/Image", typeof(Image)) };
             foreach (var minigame in new[] { "firewall", "logic", "ball" })
@@ -80,19 +88,20 @@ namespace Player
             SceneManager.RegisterScene("Help", help.ToArray());
             // Each input field of the auth screen is its own object, with the error border and text
             // its Start looks for.
-            SceneManager.RegisterScene("Auth", new[] { ("AuthManager", typeof(AuthManager)) }
+            SceneManager.RegisterScene("Auth", new[] { ("AuthManager", typeof(AuthManager)), ("AuthManager/errorLoginView", null) }
                 .Concat(new[] { "signInLoginText", "signInPasswordText", "signUpLoginText", "signUpPasswordText", "signUpEmailText" }
                     .SelectMany(f => new[] { ("AuthManager/" + f, typeof(LoginInputFieldWithError)), ("AuthManager/" + f + "/Mistake", typeof(Image)), ("AuthManager/" + f + "/Advice", typeof(Text)) }))
                 .ToArray());
             // The map list, the news and the reviews are three tables; the canvas holds the loading
-            // and error overlays; beside them the tab buttons of the lists (top, recent, my) and the
-            // user's name and avatar.
+            // and error overlays and the reviews and report windows; beside them the tab buttons of
+            // the lists (top, recent, my) and the user's name and avatar.
             SceneManager.RegisterScene("DarkMenu", new[] { ("Canvas", typeof(Canvas)),
                 ("DarkNetMenuManager", typeof(DarkNetMenuManager)), ("DarkNetMenuManager/table", typeof(TableView)),
                 ("DarkNetMenuManager/usernameLabels/name", typeof(Text)), ("DarkNetMenuManager/imageUsers/avatar", typeof(Image)),
                 ("NewsView", typeof(NewsView)), ("NewsView/tableView", typeof(TableView)),
-                ("FeedbackView", typeof(FeedbackView)), ("FeedbackView/tableView", typeof(TableView)),
-                ("SpamView", typeof(SpamView)) }
+                ("Canvas/FeedbackView", typeof(FeedbackView)), ("Canvas/FeedbackView/tableView", typeof(TableView)),
+                ("Canvas/SpamView", typeof(SpamView)), ("Canvas/FeedbackView", null), ("Canvas/SpamView", null), ("DarkNetMenuManager/exitView", null),
+                ("DarkNetMenuManager/deleteConfirm", null), ("DarkNetMenuManager/isZeroView", null) }
                 .Concat(tabs("DarkNetMenuManager/typeMapsButtons", "top", "recent", "my")).ToArray());
             SceneManager.RegisterScene("MapCreator", new[] {
                 ("Main Camera", typeof(CameraManager)),
@@ -106,6 +115,12 @@ namespace Player
                 ("Managers/BossDetailManager/tableBosses", typeof(TableView)),
                 // The boss panels, one per BossType in its order.
                 ("Managers/BossDetailManager/bossPanels/EthernetHomeManager", typeof(EthernetHomeManager)),
+                ("Managers/BossDetailManager/bossPanels/EthernetHomeManager/infoAdding", null),
+                ("Managers/HouseDetailManager/houseDetail", null),
+                ("Managers/HouseDetailManager/infoEthenetPanel", null),
+                ("Managers/HouseDetailManager/cancelEthernetPanel", null),
+                ("Managers/MarshrutesManager/readyButton", null),
+                ("Managers/BossDetailManager/bossDetail", null),
                 ("Managers/MapCreatorManager/typeEditingPanels/HousePanel", typeof(Image)),
                 ("Managers/MapCreatorManager/typeEditingPanels/BossPanel", typeof(Image)),
                 ("Canvas", typeof(Canvas)) }
@@ -197,6 +212,13 @@ namespace Player
             }
         }
 
+        // The level lists' panels that a selected level or the screen's own checks open.
+        static IEnumerable<(string, Type)> levelMenuOverlays(string root)
+        {
+            foreach (var overlay in new[] { "buyLevelPanel", "rateView", "openDarknetView" })
+                yield return (root + "/" + overlay, null);
+        }
+
         // A star view with its five stars.
         static IEnumerable<(string, Type)> starView(string path)
         {
@@ -259,6 +281,9 @@ namespace Player
                 (electric + "/beginPoints/begin", typeof(Image)),
                 ("Canvas/LevelUIManager/winView", null),
                 ("Canvas/LevelUIManager/loseView", null),
+                ("Canvas/LevelUIManager/secretsView", null),
+                ("Canvas/LevelUIManager/codesView", null),
+                ("Canvas/LevelUIManager/playButton", null),
                 ("LevelHouseManager", typeof(LevelHouseManager)),
                 ("LevelSecretsManager", typeof(LevelSecretsManager)),
                 ("LevelSpecialHouseManager", typeof(LevelSpecialHouseManager)),

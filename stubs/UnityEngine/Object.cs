@@ -209,13 +209,29 @@ namespace UnityEngine
         }
     }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Component : Object
     {
         internal GameObject owner;
 
-        public GameObject gameObject { get { return owner; } }
+        // As in Unity, a destroyed component no longer reaches its object.
+        public GameObject gameObject { get { return alive.owner; } }
 
-        public Transform transform { get { return owner.transform; } }
+        public Transform transform { get { return alive.owner.transform; } }
+
+        Component alive
+        {
+            get
+            {
+                if (destroyed)
+                    throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+                return this;
+            }
+        }
 
         public override string name { get { return owner.name; } set { owner.name = value; } }
 

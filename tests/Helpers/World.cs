@@ -67,13 +67,17 @@ public static class World
             info.SetValue(null, info.FieldType.IsValueType ? Activator.CreateInstance(info.FieldType) : null);
         }
         Common.Models.User.myMaps = new Screens.DarkNet.Menu.Models.LoadingList<Screens.DarkNet.MapCreator.Models.ArchiveLevel>();
+        // The requests of the engine that was reset are never delivered.
+        typeof(Proyecto26.RestClient).GetProperty("Pending").SetValue(null, 0);
     }
 
-    // Loads a scene as the game does and runs its first frames.
+    // Loads a scene as the game does and runs its first frames, until the server has answered
+    // what they asked (as the start waits after each line).
     public static void Load(string scene)
     {
         SceneManager.LoadSceneAsync(scene, LoadSceneMode.Single);
         Engine.Run(0.2f);
+        RunUntil(() => Proyecto26.RestClient.Pending == 0);
     }
 
     // The component of this type in the active scene.
