@@ -219,19 +219,17 @@ namespace UnityEngine
         internal GameObject owner;
 
         // As in Unity, a destroyed component no longer reaches its object.
-        public GameObject gameObject { get { return alive.owner; } }
-
-        public Transform transform { get { return alive.owner.transform; } }
-
-        Component alive
+        public GameObject gameObject
         {
             get
             {
                 if (destroyed)
                     throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
-                return this;
+                return owner;
             }
         }
+
+        public Transform transform { get { return gameObject.transform; } }
 
         public override string name { get { return owner.name; } set { owner.name = value; } }
 
