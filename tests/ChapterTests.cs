@@ -162,10 +162,8 @@ public class ChapterTests
     // animation; the house's windows then end their infection animations.
     static void win(GameObject window, MinigameType type)
     {
-        var tapper = window.GetComponent<TapperMinigame>();
         if (type == MinigameType.Tapper)
-            while (tapper.firewalls.Exists(f => f.activeSelf))
-                World.Press(tapper.firewalls.Find(f => f.activeSelf), tapper.clickFirewall);
+            LevelScene.BreakFirewalls(window.GetComponent<TapperMinigame>());
         else
             window.GetComponent<Minigame>().endGame(true);
         Engine.Run(0.6f);

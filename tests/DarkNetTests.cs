@@ -212,7 +212,7 @@ public class DarkNetTests
         Assert.False(UserManager.isSignedUp);
         menu.clickHideZeroView();
         Assert.False(menu.isZeroView.activeSelf);
-        World.RunUntil(() => Proyecto26.RestClient.Pending == 0);
+        Map.WaitFor("DarkMenu");
         Assert.False(openMenu().isZeroView.activeSelf);
         World.NoErrors();
     }
@@ -375,7 +375,7 @@ public class DarkNetTests
 
         // Back in the menu, the list of the menu that was left puts no rows in the new one.
         World.Find<Screens.DarkNet.MapCreator.Managers.MapCreatorManager>().clickClose();
-        World.RunUntil(() => scene == "DarkMenu" && Proyecto26.RestClient.Pending == 0);
+        Map.WaitFor("DarkMenu");
         menu = World.Find<DarkNetMenuManager>();
         tab(menu, 2);
         settle(menu, maps[2].name);

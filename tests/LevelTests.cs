@@ -89,15 +89,6 @@ public class LevelTests
         noErrors();
     }
 
-    // Taps the firewalls that are left until none is; the taps it took.
-    static int breakFirewalls(TapperMinigame tapper)
-    {
-        int taps = 0;
-        for (; tapper.firewalls.Exists(f => f.activeSelf); taps++)
-            World.Press(tapper.firewalls.Find(f => f.activeSelf), tapper.clickFirewall);
-        return taps;
-    }
-
     [Fact]
     public void AFirewallWinTakesFiveTapsAFirewallAndFewerFirewallsAndTapsWithUpgrades()
     {
@@ -112,7 +103,7 @@ public class LevelTests
         ui.clickPause();
         World.Press(tapper.firewalls[0], tapper.clickFirewall);
         ui.clickNormal();
-        Assert.Equal(25, breakFirewalls(tapper));
+        Assert.Equal(25, LevelScene.BreakFirewalls(tapper));
         Engine.Run(0.9f);
         Assert.Null(ui.activeMinigameWindow);
         Assert.Equal(1, infecting(scene));
@@ -127,7 +118,7 @@ public class LevelTests
         }
         LevelScene.Tap(scene.houses[0].transform.position);
         Assert.Equal(4, tapper.firewalls.Count(f => f.activeSelf));
-        Assert.Equal(16, breakFirewalls(tapper));
+        Assert.Equal(16, LevelScene.BreakFirewalls(tapper));
         noErrors();
     }
 

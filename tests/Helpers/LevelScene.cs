@@ -122,6 +122,15 @@ public class LevelScene
         return logic.root.GetComponentsInChildren<NodeLogicMinigame>(true).First(n => n.name == name).gameObject;
     }
 
+    // Taps the firewalls that are left until none is; the taps it took.
+    public static int BreakFirewalls(TapperMinigame tapper)
+    {
+        int taps = 0;
+        for (; tapper.firewalls.Exists(f => f.activeSelf); taps++)
+            World.Press(tapper.firewalls.Find(f => f.activeSelf), tapper.clickFirewall);
+        return taps;
+    }
+
     // Plays the logic minigame in this house and wins it: leaf a lights the root.
     public void WinLogic(GameObject house)
     {
