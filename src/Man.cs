@@ -89,7 +89,9 @@ public class Man: MonoBehaviour
         }
     }
 
-    void Start()
+    // Runs when the figure is created, before the pool hands it out and its type and setup set
+    // the lifetime; Start would run later and overwrite that lifetime.
+    void Awake()
     {
         ttl = UnityEngine.Random.Range(8f, 10f);
         currentCollider = GetComponent<CircleCollider2D>();

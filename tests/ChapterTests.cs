@@ -762,4 +762,18 @@ public class ChapterTests
         Assert.True(LevelUIManager.currentManager.winView.activeSelf);
         World.NoErrors();
     }
+
+    [Fact]
+    public void AManWhoWalksOutOfTheVirusManOnAFreshFigureKeepsHisLifetimeOfFourToSixSeconds()
+    {
+        World.Fresh();
+        play("level_2");
+        Man walker = null;
+        World.RunUntil(() => (walker = man(TypeMan.processingInfecting)) != null);
+        float born = Time.time, gone = 0;
+        walker.manDestroy += m => gone = gone > 0 ? gone : Time.time;
+        World.RunUntil(() => gone > 0);
+        Assert.InRange(gone - born, 4f, 6.1f);
+        World.NoErrors();
+    }
 }

@@ -158,10 +158,12 @@ namespace Screens.Levels.Views
 		}
 		
 		/// <summary>
-		/// Вызывается при старте.
+		/// Вызывается при создании объекта.
 		/// </summary>
-		void Start()
+		void Awake()
 		{
+			// Set when the pool creates the man, so the lifetime that Type and setup give him
+			// later in the frame he is handed out is kept.
 			this.ttl = UnityEngine.Random.Range(8f, 10f);
 			currentCollider = this.GetComponent<CircleCollider2D>();
 		}
