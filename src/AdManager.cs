@@ -85,12 +85,12 @@ public class AdManager : IRewardedVideoAdListener, IBannerAdListener
 
 	public void onRewardedVideoFailedToLoad()
 	{
-		// The callback is left set after a load failure, so a later close event can call it a
-		// second time.
 		if (lastCompleteAction != null)
 		{
 			lastCompleteAction(false);
 		}
+		// Cleared after the failure so a later close event does not call it a second time.
+		lastCompleteAction = null;
 	}
 
 	public void onRewardedVideoShown()

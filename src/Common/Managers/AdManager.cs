@@ -111,9 +111,10 @@ namespace Common.Managers
 
         public void onRewardedVideoFailedToLoad()
         {
-            // The callback is not cleared here; it stays set until onRewardedVideoClosed or the
-            // next showAdForPurchase.
             if (lastCompleteAction != null) lastCompleteAction(false);
+
+            // Cleared so a later close event does not call it a second time.
+            lastCompleteAction = null;
         }
 
         public void onRewardedVideoShown()
