@@ -241,9 +241,12 @@ namespace Chapter_1.Level_1
         void showAntivirusIncrease()
         {
             // Restores the timer and list that showSecondManualInfecting saved before the forced
-            // logic minigame.
-            secondMinigame.maximumTime = lastMaximumTime;
-            LevelUIManager.currentManager.secondMinigames = lastGames;
+            // logic minigame; nothing was saved when the minigame ended before that callback ran.
+            if (lastGames != null)
+            {
+                secondMinigame.maximumTime = lastMaximumTime;
+                LevelUIManager.currentManager.secondMinigames = lastGames;
+            }
             var beg = new List<GameObject>() { antivirusPanel };
 
             showTutorialWithText(LocalizationManager.SharedManager.getLocalizeStringByKey("tutorial.level1.logicdescr2"), false);
@@ -286,9 +289,15 @@ namespace Chapter_1.Level_1
             }));
 
             // Saving and replacing are deferred to the same 10 second callback, so the forced
-            // single minigame only starts when the hint that points at it appears.
+            // single minigame only starts when the hint that points at it appears; once the
+            // minigame has ended (step 4 on), neither it nor the hint is needed any more.
             StartCoroutine(Utils.asyncActionWithDelay(10f, () =>
             {
+                if (step > 3)
+                {
+                    return;
+                }
+
                 lastMaximumTime = secondMinigame.maximumTime;
                 secondMinigame.maximumTime = -1;
 
