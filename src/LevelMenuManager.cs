@@ -170,8 +170,8 @@ public class LevelMenuManager : MonoBehaviour, IPointerDownHandler  {
 		SoundManager.SharedManager.playClick ();
 		string levelId = EventSystem.current.currentSelectedGameObject.name.ToLower();
 		string chapterId = EventSystem.current.currentSelectedGameObject.transform.parent.gameObject.name.ToLower();
-		selectedChapter = config.chapters.Find(ch => ch.id == chapterId);
-		selectedLevel = selectedChapter.levels.Find(lev => lev.id == levelId);
+		selectedChapter = config.chapters.Find(ch => ch.id.ToLower() == chapterId);
+		selectedLevel = selectedChapter.levels.Find(lev => lev.id.ToLower() == levelId);
 		updateCardInfo ();
 	}
 
@@ -213,7 +213,7 @@ public class LevelMenuManager : MonoBehaviour, IPointerDownHandler  {
 	/// level was mapped in buttonLevels.
 	/// </summary>
 	private void updatePassedLevel(string chapterId, string levelId, PassedLevelData levelData){
-		GameObject butOpenLevel = buttonLevels[chapterId].Find(but => but.name.ToLower() == levelId);
+		GameObject butOpenLevel = buttonLevels[chapterId.ToLower()].Find(but => but.name.ToLower() == levelId.ToLower());
 		List<GameObject> objButton = butOpenLevel.childrenGameObjects ();
 		objButton.Find (obj => obj.name == "TextEnabled").SetActive (true);
 		objButton.Find (obj => obj.name == "TextDisabled").SetActive (false);
@@ -232,7 +232,7 @@ public class LevelMenuManager : MonoBehaviour, IPointerDownHandler  {
 	/// Levels with no matching button are logged and skipped instead of failing.
 	/// </summary>
 	private void updateOpenLevel(string chapterId, string levelId) {
-		GameObject butOpenLevel = buttonLevels[chapterId].Find(but => but.name.ToLower() == levelId);
+		GameObject butOpenLevel = buttonLevels[chapterId.ToLower()].Find(but => but.name.ToLower() == levelId.ToLower());
 		if (butOpenLevel == null) {
 			Debug.Log("Level "+levelId+" is empty");
 			return;
