@@ -76,6 +76,11 @@ public class UserManager
                 Debug.Log("user serialization bug");
             }
             file.Close();
+            // An unreadable save is kept aside, since the new user made instead is saved over it.
+            if (resultUser == null)
+            {
+                File.Copy(Application.persistentDataPath + pathToUserFile, Application.persistentDataPath + pathToUserFile + ".bak", true);
+            }
         }
 
         if (File.Exists(Application.persistentDataPath + pathToLevelFile) && resultUser != null)
@@ -90,6 +95,7 @@ public class UserManager
             catch
             {
                 Debug.Log("level serialization bug");
+                file.Close();
                 File.Delete(Application.persistentDataPath + pathToLevelFile);
             }
             file.Close();
