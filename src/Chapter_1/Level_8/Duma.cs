@@ -43,7 +43,6 @@ namespace Chapter_1.Level_8
             // which are still needed for the "done/total" labels.
             lastCountsPeopleForInfecting = countsPeopleForInfecting.Select((obj) => obj).ToList();
 
-            trySetup();
             // Each route is the ordered list of child objects under one route object; its index
             // matches the index of the quota, the text and the line.
             foreach (GameObject obj in electingMarshrutObjects)
@@ -65,6 +64,10 @@ namespace Chapter_1.Level_8
             {
                 t.text = string.Empty;
             }
+
+            // Runs after the routes and texts are collected and blanked, so a setup done here
+            // fills the texts.
+            trySetup();
         }
 
 
@@ -134,7 +137,8 @@ namespace Chapter_1.Level_8
                 int config = lastCountsPeopleForInfecting.IndexOf(exists[randomNum]);
 
                 // Every infected phone not yet represented by an infected man is turned into one
-                // and spent here; if the count is zero or negative, nobody spawns.
+                // and spent here; if the count is zero or negative, nobody spawns and nothing is
+                // spent.
                 int count = Level.CurrentLevel.infectedPhones - LevelManager.currentManager.infectedMen.Count;
                 for (int left = count; left > 0; left--)
                 {
@@ -149,7 +153,7 @@ namespace Chapter_1.Level_8
                     man.GetComponent<Man>().manEndPath += manEndPath;
                 }
 
-                Level.CurrentLevel.infectedPhones -= count;
+                Level.CurrentLevel.infectedPhones -= Math.Max(count, 0);
             }
         }
 
