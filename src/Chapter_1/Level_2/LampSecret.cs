@@ -46,8 +46,8 @@ namespace Chapter_1.Level_2
                 return;
             }
 
-            // A short ray down from the tap point picks the 2D collider under the finger.
-            var hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), -Vector2.up);
+            // A ray of no length at the tap point picks the 2D collider under the finger.
+            var hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), Vector2.zero);
 
             if (hit.collider != null)
             {

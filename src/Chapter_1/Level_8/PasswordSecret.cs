@@ -56,9 +56,9 @@ namespace Chapter_1.Level_8
                 return;
             }
 
-            // A short downward ray from the tap's world point detects which collider is under the
+            // A ray of no length at the tap's world point detects which collider is under the
             // finger.
-            RaycastHit2D hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), -Vector2.up);
+            RaycastHit2D hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), Vector2.zero);
             if (hit.collider != null && hit.collider.gameObject == gameObject)
             {
                 if (duma.lastCountsPeopleForInfecting.Exists((obj) => obj > 0) == false)
