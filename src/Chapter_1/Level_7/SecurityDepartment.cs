@@ -70,9 +70,9 @@ namespace Chapter_1.Level_7
                     countInfectedHouses++;
                 }
 
-                // The lines list can be shorter than the house list, because houses without a
-                // connector child are skipped.
-                if (i < lines.Count)
+                // Houses without a connector child hold null in lines, so each line stays at its
+                // house's index.
+                if (i < lines.Count && lines[i] != null)
                 {
                     lines[i].GetComponent<Animator>().SetBool("isShowed", part > rangePartForInfecting);
                 }
@@ -115,10 +115,7 @@ namespace Chapter_1.Level_7
                     GameObject obj = LevelHouseManager.currentManager.Houses[i];
 
                     GameObject line = obj.childrenGameObjects().Find((obj2) => obj2.name == "PentagonConnect");
-                    if (line != null)
-                    {
-                        lines.Add(line);
-                    }
+                    lines.Add(line);
                 }
 
                 updateHouseFilling();
