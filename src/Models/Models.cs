@@ -759,7 +759,7 @@ namespace Models {
       if (this.codes.countTicksInvisibility > 0) {
         // Turns ticks into days at 12 ticks per day, rounded up for any remainder: 1..12 ticks
         // give 1 day, 13 gives 2.
-        return (this.codes.countTicksInvisibility / 12) + 1;
+        return (this.codes.countTicksInvisibility + 11) / 12;
       }
       return 0;
     }

@@ -78,14 +78,14 @@ namespace Common.Models
         }
 
         /// <summary>
-        /// Turns the remaining tick count into a whole count rounded up by one. Example: 25 ticks
-        /// give 25 / 12 + 1 = 3; zero or fewer give 0.
+        /// Turns the remaining tick count into days of 12 ticks, rounded up. Example: 12 ticks
+        /// give 1, 25 ticks give 3; zero or fewer give 0.
         /// </summary>
         public int lastCodeTime()
         {
             if (this.codes.countTicksInvisibility > 0)
             {
-                return this.codes.countTicksInvisibility / 12 + 1;
+                return (this.codes.countTicksInvisibility + 11) / 12;
             }
 
             return 0;
