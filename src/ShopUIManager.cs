@@ -62,6 +62,12 @@ public class ShopUIManager : MonoBehaviour
             isSetuped = true;
             progressIndicator.SetActive(false);
         }
+        // While a video reward waits out its time, its minutes count down and its button comes
+        // back when the time is over.
+        if (!bitcoinVideoReward.interactable || !moneyVideoReward.interactable)
+        {
+            updateUI();
+        }
     }
 
     public void restorePurchases()

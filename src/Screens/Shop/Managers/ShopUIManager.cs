@@ -104,6 +104,10 @@ namespace Screens.Shop.Managers
 				isSetuped = true;
 				ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
 			}
+			// While a video reward waits out its time, its minutes count down and its button comes
+			// back when the time is over.
+			if (!bitcoinVideoReward.interactable || !moneyVideoReward.interactable)
+				updateUI();
 		}
 		#endregion
 
