@@ -46,7 +46,7 @@ namespace Chapter_1.Level_3
                 return;
             }
 
-            var hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), -Vector2.up);
+            var hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), Vector2.zero);
 
             if (hit.collider != null && hit.collider.gameObject == gameObject)
             {

@@ -49,7 +49,7 @@ namespace Chapter_1.Level_4
                 return;
             }
 
-            var hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), -Vector2.up);
+            var hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), Vector2.zero);
             // IndexOf gives -1 when specialHouse isn't listed, and indexing with that throws.
             int indexHouse = LevelSpecialHouseManager.currentManager.houses.IndexOf(specialHouse);
             if (hit.collider != null)

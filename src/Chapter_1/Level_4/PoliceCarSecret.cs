@@ -43,7 +43,7 @@ namespace Chapter_1.Level_4
                 return;
             }
 
-            var hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), -Vector2.up);
+            var hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), Vector2.zero);
 
             if (hit.collider != null && hit.collider.gameObject == gameObject)
             {

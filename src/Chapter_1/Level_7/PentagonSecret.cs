@@ -37,7 +37,7 @@ namespace Chapter_1.Level_7 {
                 || !canTouch) {
                 return;;
             }
-            RaycastHit2D hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), -Vector2.up);
+            RaycastHit2D hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(pos), Vector2.zero);
             if (hit.collider != null) {
                 GameObject obj = hit.collider.gameObject;
                 if (obj == gameObject) {

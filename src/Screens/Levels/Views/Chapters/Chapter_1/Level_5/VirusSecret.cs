@@ -83,8 +83,8 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_5 {
                 return;
             }
 
-            // A ray cast straight down from the tap point finds the collider under the finger.
-            var hit = Physics2D.Raycast (Camera.main.ScreenToWorldPoint (pos), -Vector2.up);
+            // A ray of no length at the tap point finds the collider under the finger.
+            var hit = Physics2D.Raycast (Camera.main.ScreenToWorldPoint (pos), Vector2.zero);
 
             if (hit.collider != null && hit.collider.gameObject == this.gameObject) {
                 disableInterations ();
