@@ -4,7 +4,7 @@ namespace Common.Managers.Net
 {
 	public class NetManager : MonoBehaviour
 	{
-		public static string urlBaseApi = "http://203.0.113.10:4040/api";
+		public static string urlBaseApi = "https://203.0.113.10:4040/api";
 
 		public static NetManager SharedManager;
 		// Use this for initialization
