@@ -220,6 +220,11 @@ public class UpgradeTests
         screen.buyClick();
         Assert.Equal(28, user.countBitcoins);
         Assert.Equal(15, user.modification.progressingAbility.priceSkip);
+        // Nothing else is bought, nor its skip price set, while an upgrade runs.
+        World.Press(button(screen, "thirdMinigame/wallsHidden"), screen.tapAbility);
+        screen.buyClick();
+        Assert.Equal(28, user.countBitcoins);
+        Assert.Equal(15, user.modification.progressingAbility.priceSkip);
         screen.boostTimeTab();
         screen.buyClick();
         Assert.Equal(13, user.countBitcoins);

@@ -249,7 +249,8 @@ public class ModificationManager : MonoBehaviour {
     }
 
     public virtual void buyClick() {
-        if (selectedAbility == null) {
+        // One upgrade progresses at a time: nothing is bought while another one runs.
+        if (selectedAbility == null || currentModificationObject.ProgressingAbility != null) {
             return;
         }
 

@@ -300,10 +300,11 @@ namespace Screens.UserModification.Managers {
 				SoundManager.SharedManager.playBuyModification ();
 				return;
 			}
+			ProgressingAbility runningAbility = currentModificationObject.ProgressingAbility;
 			base.buyClick ();
 			// After a purchase starts an upgrade, its skip price is set from the level of the
 			// bought ability.
-			if (currentModificationObject.ProgressingAbility != null) {
+			if (currentModificationObject.ProgressingAbility != null && currentModificationObject.ProgressingAbility != runningAbility) {
 				Common.Models.Ability ability = currentModificationObject.getAbilityByName (selectedNameTab, selectedNameAbility);
 				currentModificationObject.ProgressingAbility.priceSkip = skipPrices [ability.currentLevel];
 				updateMainInfo ();
