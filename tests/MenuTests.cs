@@ -52,11 +52,16 @@ public class MenuTests
         cells[1].clickImage();
         Engine.Run(0.2f);
         Assert.True(menu.buyLevelPanel.activeSelf);
+        // The daily bitcoin is fewer than the price: the level stays closed.
+        var user = UserManager.SharedManager.currentUser;
+        menu.clickOpenLevelForMoney();
+        Assert.Equal(1, user.countBitcoins);
+        Assert.DoesNotContain(user.openLevels, l => l.levelId == "level_02");
+
+        user.countBitcoins = Config.ChapterConfig.SharedConfig.getLevelByChapterAndLevelIds("chapter_1", "level_02").priceBitcoins + 1;
         menu.clickOpenLevelForMoney();
         Engine.Run(0.2f);
-
-        var user = UserManager.SharedManager.currentUser;
-        Assert.Equal(1 - Config.ChapterConfig.SharedConfig.getLevelByChapterAndLevelIds("chapter_1", "level_02").priceBitcoins, user.countBitcoins);
+        Assert.Equal(1, user.countBitcoins);
         Assert.Contains(user.openLevels, l => l.chapterId == "chapter_1" && l.levelId == "level_02");
         Assert.True(menu.cardPanel.activeSelf);
         World.NoErrors();

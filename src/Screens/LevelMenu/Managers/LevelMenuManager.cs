@@ -286,6 +286,12 @@ namespace Screens.LevelMenu.Managers
 
 		public void clickOpenLevelForMoney()
 		{
+			// With fewer bitcoins than the price the level stays closed.
+			if (selectedLevel.priceBitcoins > UserManager.SharedManager.currentUser.countBitcoins)
+			{
+				return;
+			}
+
 			UserManager.SharedManager.currentUser.countBitcoins -= selectedLevel.priceBitcoins;
 
 			updateMainInfo ();
