@@ -320,7 +320,7 @@ public class MenuTests
         World.Load("LevelMenu");
         Assert.Equal(1f, World.Find<LevelMenuManager>().rateView.alpha);
 
-        UserManager.SharedManager.currentUser.addPassedLevel(new PassedLevelData("chapter_1", "level_2"));
+        UserManager.SharedManager.currentUser.addPassedLevel(new PassedLevelData("chapter_1", "level_02"));
         UserManager.SharedManager.saveCurrentUser();
         World.Load("LevelMenu");
         var rating = ShownRating();

@@ -199,7 +199,7 @@ namespace Screens.LevelMenu.Managers
 				DateTime.TryParse (stringDate, out date);
 			}
 
-			bool havePassedLevels = UserManager.SharedManager.currentUser.passedLevels.Find (obj => obj.chapterId == "chapter_1" && obj.levelId == "level_2") != null;
+			bool havePassedLevels = UserManager.SharedManager.currentUser.passedLevels.Find (obj => obj.chapterId == "chapter_1" && obj.levelId == "level_02") != null;
 
 			// A stored "rated" value of 1 suppresses the prompt for good.
 			if (!isRated && PlayerPrefs.GetInt ("rated", -1) != 1) 
