@@ -324,6 +324,8 @@ public class MenuTests
         UserManager.SharedManager.saveCurrentUser();
         World.Load("LevelMenu");
         var rating = ShownRating();
+        Tap(rating, -80);
+        Assert.Equal(0f, rating.starView.Stars);
         Tap(rating, -10);
         rating.rateDown();
         Engine.Run(0.6f);

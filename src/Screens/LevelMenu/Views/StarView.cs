@@ -78,6 +78,8 @@ namespace Screens.LevelMenu.Views
                 // Rounds up so touching anywhere inside a star fills it: 2.3 becomes 3.
                 if (wholeNumbers) { count = (int)count + 1; }
                 if (count > stars.Count) { count = stars.Count; }
+                // A touch left of the first star gives no stars.
+                if (count < 0) { count = 0; }
                 for (int i = 0; i < (int)count; i++)
                 {
                     stars[i].fillAmount = 1;
