@@ -111,6 +111,7 @@ namespace Common.Managers {
 					level = (Level) formatter.Deserialize(file);
 				} catch {
 					Debug.Log("level serialization bug");
+					file.Close();
 					File.Delete(Application.persistentDataPath + pathToLevelFile);
 				}
 
