@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Common.Managers;
 using Common.Models;
@@ -111,6 +112,20 @@ public class DataTests
         }
         Assert.NotEqual(said[0], said[1]);
         Assert.All(said, s => Assert.Contains("<color=", s));
+        World.NoErrors();
+    }
+
+    [Fact]
+    public void AnUnreadableUserFileIsKeptAsideBeforeANewUserIsSaved()
+    {
+        World.Fresh();
+        var path = Application.persistentDataPath + "/user.hack";
+        UserManager.SharedManager.saveCurrentUser();
+        var broken = File.ReadAllBytes(path).Take(300).ToArray();
+        File.WriteAllBytes(path, broken);
+        World.Restart();
+        Assert.NotNull(UserManager.SharedManager.currentUser);
+        Assert.Equal(broken, File.ReadAllBytes(path + ".bak"));
         World.NoErrors();
     }
 

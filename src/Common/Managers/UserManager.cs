@@ -101,6 +101,10 @@ namespace Common.Managers {
 				}
 
 				file.Close();
+				// An unreadable user file is kept aside, since a new user is saved over it.
+				if (user == null) {
+					File.Copy(Application.persistentDataPath + pathToUserFile, Application.persistentDataPath + pathToUserFile + ".bak", true);
+				}
 			}
 
 			if (File.Exists(Application.persistentDataPath + pathToLevelFile) && user != null) {
