@@ -52,6 +52,9 @@ namespace HackmeGameUtils {
 
         public void showErrorView(string title, string description, RectTransform parent = null) {
             var errorView = getAndShowGameObjectType(ProgressIndicatorType.error, parent);
+            if (errorView == null) {
+                return;
+            }
             var errorViewScript = errorView.GetComponent<ErrorView>();
             errorViewScript.titleLabel.text = title;
             errorViewScript.descriptionLabel.text = description;
@@ -69,8 +72,8 @@ namespace HackmeGameUtils {
                 trans = canvas.gameObject.GetComponent<RectTransform>();
             }
 
-            // Only one indicator can be on a parent at a time; further requests return null.
-            // showErrorView then fails when it reads the component from that null result.
+            // Only one indicator can be on a parent at a time; further requests return null, and
+            // showErrorView then shows nothing.
             if (activeIndicators.ContainsKey(trans.gameObject)) {
                 return null;
             }
