@@ -78,7 +78,7 @@ namespace HackmeGameUtils {
                 return null;
             }
 
-            GameObject indicator = loadingIndicators[(int)type].Find(obj=>!obj.activeInHierarchy);
+            GameObject indicator = loadingIndicators[(int)type].Find(obj=>!obj.activeSelf);
             if (indicator == null) {
                 indicator = Instantiate(prefabsList[(int)type]);
                 loadingIndicators[(int)type].Add(indicator);
