@@ -348,17 +348,21 @@ public class ModificationManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// A tab always opens with one ability selected: the first visible one if the first is
-    /// hidden, the first available code on the codes tab, else the first button. Find returns
-    /// null when none qualifies, and b.name then throws.
+    /// A tab opens with one ability selected: the first visible one if the first is hidden, the
+    /// first available code on the codes tab, else the first button. When none qualifies, the
+    /// tab opens with none selected.
     /// </summary>
     protected virtual void selectFirstAvailableAbility () {
         if (Common.Models.Level.CurrentLevel.hiddenAbilities.Contains (buttonAbilities[selectedNameTab] [0].name.ToLower ())) {
             GameObject b = buttonAbilities[selectedNameTab].Find(obj => Common.Models.Level.CurrentLevel.hiddenAbilities.Contains(obj.name.ToLower()) == false);
-            selectAbility(b.name);
+            if (b != null) {
+                selectAbility(b.name);
+            }
         } else if (selectedNameTab == codesName) {
             GameObject b = buttonAbilities[selectedNameTab].Find(obj => Common.Models.Level.CurrentLevel.availableCodes.Contains(obj.name.ToLower()));
-            selectAbility(b.name);
+            if (b != null) {
+                selectAbility(b.name);
+            }
         } else {
             selectAbility(buttonAbilities[selectedNameTab] [0].name);
         }
