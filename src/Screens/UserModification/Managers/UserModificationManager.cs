@@ -51,7 +51,7 @@ namespace Screens.UserModification.Managers {
 			// Default skip price, shown whenever the running upgrade has no positive priceSkip of
 			// its own.
 			boostDevPrice = 30;
-
+			priceSkipDevLabel.GetComponent<Text> ().text = boostDevPrice.ToString ("N0");
 
 			currentModificationObject = UserManager.SharedManager.currentUser.modification;
 			objectWithMoney = UserManager.SharedManager.currentUser as ObjectWithMoneyInterface;
@@ -64,7 +64,6 @@ namespace Screens.UserModification.Managers {
 			// Unsubscribed in OnDestroy so the static scene event does not keep calling a
 			// destroyed manager.
 			SceneManager.activeSceneChanged += activeSceneChanged;
-			priceSkipDevLabel.GetComponent<Text> ().text = boostDevPrice.ToString ("N0");
 			updateSkinViews ();
 			UserManager.SharedManager.currentUser.modification.makeProgressingAbility(false);
 		}
