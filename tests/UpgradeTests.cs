@@ -234,6 +234,16 @@ public class UpgradeTests
     }
 
     [Fact]
+    public void APlayerUpgradeKeepsItsSkipPriceAfterARestart()
+    {
+        World.Fresh();
+        openPlayerUpgrades(100).buyClick();
+        World.Restart();
+        Assert.Equal(7, UserManager.SharedManager.currentUser.modification.progressingAbility.priceSkip);
+        World.NoErrors();
+    }
+
+    [Fact]
     public void SkinsArePickedWhenOwnedAndBoughtWhenThereAreBitcoins()
     {
         World.Fresh();

@@ -307,6 +307,7 @@ namespace Screens.UserModification.Managers {
 				Common.Models.Ability ability = currentModificationObject.getAbilityByName (selectedNameTab, selectedNameAbility);
 				currentModificationObject.ProgressingAbility.priceSkip = skipPrices [ability.currentLevel];
 				updateMainInfo ();
+				UserManager.SharedManager.saveCurrentUser ();
 			}
 		}
 		#endregion
