@@ -52,11 +52,16 @@ public class MenuTests
         cells[1].clickImage();
         Engine.Run(0.2f);
         Assert.True(menu.buyLevelPanel.activeSelf);
+        // The daily bitcoin is fewer than the price: the level stays closed.
+        var user = UserManager.SharedManager.currentUser;
+        menu.clickOpenLevelForMoney();
+        Assert.Equal(1, user.countBitcoins);
+        Assert.DoesNotContain(user.openLevels, l => l.levelId == "level_02");
+
+        user.countBitcoins = Config.ChapterConfig.SharedConfig.getLevelByChapterAndLevelIds("chapter_1", "level_02").priceBitcoins + 1;
         menu.clickOpenLevelForMoney();
         Engine.Run(0.2f);
-
-        var user = UserManager.SharedManager.currentUser;
-        Assert.Equal(1 - Config.ChapterConfig.SharedConfig.getLevelByChapterAndLevelIds("chapter_1", "level_02").priceBitcoins, user.countBitcoins);
+        Assert.Equal(1, user.countBitcoins);
         Assert.Contains(user.openLevels, l => l.chapterId == "chapter_1" && l.levelId == "level_02");
         Assert.True(menu.cardPanel.activeSelf);
         World.NoErrors();
@@ -315,10 +320,12 @@ public class MenuTests
         World.Load("LevelMenu");
         Assert.Equal(1f, World.Find<LevelMenuManager>().rateView.alpha);
 
-        UserManager.SharedManager.currentUser.addPassedLevel(new PassedLevelData("chapter_1", "level_2"));
+        UserManager.SharedManager.currentUser.addPassedLevel(new PassedLevelData("chapter_1", "level_02"));
         UserManager.SharedManager.saveCurrentUser();
         World.Load("LevelMenu");
         var rating = ShownRating();
+        Tap(rating, -80);
+        Assert.Equal(0f, rating.starView.Stars);
         Tap(rating, -10);
         rating.rateDown();
         Engine.Run(0.6f);

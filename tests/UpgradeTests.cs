@@ -220,11 +220,26 @@ public class UpgradeTests
         screen.buyClick();
         Assert.Equal(28, user.countBitcoins);
         Assert.Equal(15, user.modification.progressingAbility.priceSkip);
+        // Nothing else is bought, nor its skip price set, while an upgrade runs.
+        World.Press(button(screen, "thirdMinigame/wallsHidden"), screen.tapAbility);
+        screen.buyClick();
+        Assert.Equal(28, user.countBitcoins);
+        Assert.Equal(15, user.modification.progressingAbility.priceSkip);
         screen.boostTimeTab();
         screen.buyClick();
         Assert.Equal(13, user.countBitcoins);
         Assert.Null(user.modification.progressingAbility);
         Assert.True(screen.shopAlertAnimator.GetBool("showAlert"));
+        World.NoErrors();
+    }
+
+    [Fact]
+    public void APlayerUpgradeKeepsItsSkipPriceAfterARestart()
+    {
+        World.Fresh();
+        openPlayerUpgrades(100).buyClick();
+        World.Restart();
+        Assert.Equal(7, UserManager.SharedManager.currentUser.modification.progressingAbility.priceSkip);
         World.NoErrors();
     }
 
