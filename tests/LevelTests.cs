@@ -303,6 +303,27 @@ public class LevelTests
     }
 
     [Fact]
+    public void AWindowBeingHealedCountsOnceSoTheTownIsNotWonWhileAWindowIsLeft()
+    {
+        World.Fresh();
+        var scene = open(4);
+        level.infectedPhones = level.countPhones;
+        scene.WinLogic(scene.houses[0]);
+        scene.EndWindows();
+
+        // Every phone and 3 of 4 windows, one of them being healed: 63 of 64.
+        level.liveAntivirus = true;
+        level.ticksLivingAntivirus = 45;
+        tick();
+        level.ticksLivingAntivirus = 0;
+        Assert.Equal(1, level.processingHealthWindows);
+        Assert.Equal(98, level.procentInfected());
+        tick();
+        Assert.False(level.isWin);
+        noErrors();
+    }
+
+    [Fact]
     public void PhonesAreCaughtByTapOrBluetoothAndAHealingOneIsTappedBack()
     {
         World.Fresh();

@@ -418,9 +418,9 @@ namespace Common.Models
         {
             if (countWindows + countPhones == 0)
                 return 0;
-            // Windows still being processed count as infected, so this can reach 100 before every
-            // infection finishes.
-            return 100 * (infectedPhones + infectedWindows + processingWindows) / (countPhones + countWindows);
+            // Windows still being infected count as infected, so this can reach 100 before every
+            // infection finishes; windows being healed are already in infectedWindows.
+            return 100 * (infectedPhones + infectedWindows + processingWindows - processingHealthWindows) / (countPhones + countWindows);
         }
 
         public int procentWindowsInfected()
@@ -429,7 +429,7 @@ namespace Common.Models
             // win.
             if (countWindows == 0)
                 return 100;
-            return 100 * (infectedWindows + processingWindows) / countWindows;
+            return 100 * (infectedWindows + processingWindows - processingHealthWindows) / countWindows;
         }
 
         public int procentPhonesInfected()
