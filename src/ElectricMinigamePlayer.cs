@@ -46,7 +46,7 @@ public class ElectricMinigamePlayer : MonoBehaviour
 		
 		Vector3 inputVector = Vector3.zero;
 		inputVector.x = Input.GetAxis("Horizontal");
-		inputVector.z = Input.GetAxis("Vertical");
+		inputVector.y = Input.GetAxis("Vertical");
 		
 		//Normalise movement vector
 		if(inputVector.magnitude > 1)
