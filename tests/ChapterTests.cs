@@ -234,6 +234,7 @@ public class ChapterTests
         play("level_01");
         var ui = LevelUIManager.currentManager;
         var steps = World.Find<C1.Level_01.TutorialManager>();
+        var (pool, logicLimit) = (ui.secondMinigames, steps.secondMinigame.maximumTime);
         skip();
         Assert.Equal(loc("tutorial.welcome"), shown());
         Assert.False(LevelManager.currentManager.tapHouseEnabled);
@@ -251,6 +252,7 @@ public class ChapterTests
         skip();
         Assert.Equal(loc("tutorial.level01.2"), shown());
         Assert.Equal(new[] { steps.secondMinigame.gameObject }, ui.secondMinigames);
+        Assert.Equal(-1, steps.secondMinigame.maximumTime);
         Engine.Run(0.5f);
         Assert.False(LevelManager.currentManager.tapHouseEnabled);
         open(MinigameType.Logic);
@@ -262,6 +264,9 @@ public class ChapterTests
         Assert.Equal(4, level.infectedWindows);
         Assert.Equal(5, level.additionalObjects["step"]);
         Assert.Equal(loc("tutorial.level01.3"), shown());
+        // Later Logic games come from the level's own windows again, with their time limit.
+        Assert.Same(pool, ui.secondMinigames);
+        Assert.Equal(logicLimit, steps.secondMinigame.maximumTime);
         World.NoErrors();
     }
 

@@ -141,7 +141,8 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_01
 
 		/// <summary>
 		/// Runs when the tutorial's Logic game is won. It stops any pending delayed text, turns off
-		/// the hint lights and unsubscribes, so it counts only once.
+		/// the hint lights, puts back the Logic pool and time limit if the tutorial replaced them,
+		/// and unsubscribes, so it counts only once.
 		/// </summary>
 		void endMinigame(GameObject house, MinigameType type)
 		{
@@ -154,6 +155,12 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_01
 			foreach (GameObject obj in lightSecondMinigame)
 				obj.SetActive (false);
 			
+			if (lastGames != null)
+			{
+				secondMinigame.maximumTime = lastMaximumTime;
+				LevelUIManager.currentManager.secondMinigames = lastGames;
+			}
+
 			step++;
 			secondMinigame.winMinigame -= endMinigame;
 			secondMinigame.startMinigame -= startMinigame;
@@ -227,7 +234,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_01
 				List<GameObject> elements = new List<GameObject>(new GameObject[] { secondMinigame.gameObject, secondButton, house});
 				lastGames = LevelUIManager.currentManager.secondMinigames;
 				// Replaces the Logic pool with only the tutorial window, so the scripted game is
-				// the one that opens. The old pool is kept in lastGames.
+				// the one that opens. The old pool is kept in lastGames until endMinigame.
 				LevelUIManager.currentManager.secondMinigames = new List<GameObject>(new GameObject[] { secondMinigame.gameObject });
 				
 				showTutorialWithText (
