@@ -307,6 +307,9 @@ public class ChapterTests
         Engine.Run(1.1f);
         Assert.True(level.isWin);
         Assert.Equal(loc("tutorial.level02.win"), shown());
+        // The win text stays its own 8 s, though the hint before it was still waiting to hide.
+        Engine.Run(7.5f);
+        Assert.Equal(loc("tutorial.level02.win"), shown());
         World.NoErrors();
     }
 
@@ -349,6 +352,9 @@ public class ChapterTests
         tap(caught.gameObject);
         Assert.Equal(1, level.infectedPhones);
         Assert.Equal(loc("tutorial.level2.third"), shown());
+        // Skip closes it: the hints shown before on their timers do not come again.
+        skip();
+        Assert.Null(shown());
         Engine.Run(1.1f);
 
         resume();

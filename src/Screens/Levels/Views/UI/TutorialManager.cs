@@ -183,9 +183,15 @@ namespace Screens.Levels.Views.UI
 
         /// <summary>
         /// A delay of zero or less only stores the action; it then runs only when skip is pressed.
+        /// A delayed action still pending is dropped.
         /// </summary>
         protected void doActionWithDelay(float delay, Action action)
         {
+            if (currentEnumenator != null)
+            {
+                StopCoroutine(currentEnumenator);
+                currentEnumenator = null;
+            }
             nextAction = action;
             if (delay > 0)
             {
@@ -193,7 +199,12 @@ namespace Screens.Levels.Views.UI
                 {
                     if (nextAction != null)
                     {
+                        var delayed = nextAction;
                         nextAction();
+                        if (nextAction == delayed)
+                        {
+                            nextAction = null;
+                        }
                     }
                 }
                 );
