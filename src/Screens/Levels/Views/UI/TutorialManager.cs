@@ -266,11 +266,11 @@ namespace Screens.Levels.Views.UI
                     RectTransform tr = lastObjectsOnTop[i].GetComponent<RectTransform>();
                     tr.parent = parentsTransforms[lastObjectsOnTop[i]];
                     parentsTransforms.Remove(lastObjectsOnTop[i]);
-                    // lastPositions[0] is the sibling index only for objects without a
-                    // SpriteRenderer; for sprites index 0 holds the sorting layer.
-                    tr.SetSiblingIndex(lastPositions[0]);
+                    // The sibling index was saved last, after any sprite layers and orders.
+                    tr.SetSiblingIndex(lastPositions[lastPositions.Count - 1]);
                 }
             }
+            previousPositionsObjects.Clear();
         }
 
         /// <summary>
