@@ -172,6 +172,8 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_1
             if (step == 22)
             {
                 step++;
+                this.spamAbility.GetComponent<UnityEngine.UI.Button>().onClick.RemoveListener(this.clickButton);
+
                 // Gives the player at least the first price of the selected ability, so the guided
                 // purchase can be afforded.
                 Common.Models.Level.CurrentLevel.countMoney =
