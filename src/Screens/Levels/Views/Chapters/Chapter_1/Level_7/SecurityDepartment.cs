@@ -97,9 +97,9 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_7
 					countOfInfectedHouses++;
 				}
 
-				// Lines hold only the houses that have a "PentagonConnect" child, so this index
-				// check keeps houses without one from going out of range.
-				if (i < this.lines.Count)
+				// Lines hold an entry per house, null for a house without a "PentagonConnect"
+				// child.
+				if (this.lines[i] != null)
 				{
 					this.lines[i].GetComponent<Animator>().SetBool("isShowed", countOfInfectedWindows > rangePartForInfecting);
 				}
@@ -148,9 +148,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_7
 					// Houses are read by index from the house manager, so it must list at least as
 					// many objects as the level's house count.
 					GameObject connectPentagon = house.childrenGameObjects().Find(obj => obj.name == "PentagonConnect");
-					if (connectPentagon != null) {
-						lines.Add(connectPentagon);
-					}
+					lines.Add(connectPentagon);
 				}
 
 				this.updateHouseFilling();
