@@ -104,10 +104,6 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_8
 			// per-route targets that updateTexts divides against.
 			this.lastCountsPeopleForInfecting = this.countsPeopleForInfecting.Select(obj => obj).ToList();
 
-			// Setup may succeed here before routes and texts are built below. Its updateTexts call
-			// then loops over an empty text list.
-			this.trySetup();
-
 			// Each route object's children become the waypoints of one route, in child order.
 			// Route i pairs with line i, text i and target i.
 			foreach (var electingGameObject in electingMarshrutObjects)
@@ -128,6 +124,9 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_8
 			foreach (var text in texts) {
 				text.text = string.Empty;
 			}
+
+			// Setup runs after routes and texts are built, so its updateTexts fills them.
+			this.trySetup();
 		}
 		
 		/// <summary>
