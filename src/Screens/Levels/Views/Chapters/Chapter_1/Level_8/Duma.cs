@@ -211,8 +211,9 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_8
 				int take = indexesElectings[lastIndex];
 
 				// Only the excess of infected phones over the infected people already walking is
-				// spawned. The phone count is then reduced by that number.
-				int addInfectedMen = Level.CurrentLevel.infectedPhones - LevelManager.currentManager.infectedMen.Count;
+				// spawned, none when they outnumber the phones. The phone count is then reduced by
+				// that number.
+				int addInfectedMen = Mathf.Max(0, Level.CurrentLevel.infectedPhones - LevelManager.currentManager.infectedMen.Count);
 
 				int countMen = addInfectedMen;
 
