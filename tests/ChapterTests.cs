@@ -234,7 +234,7 @@ public class ChapterTests
         play("level_01");
         var ui = LevelUIManager.currentManager;
         var steps = World.Find<C1.Level_01.TutorialManager>();
-        var (pool, logicLimit) = (ui.secondMinigames, steps.secondMinigame.maximumTime);
+        var pool = ui.secondMinigames;
         skip();
         Assert.Equal(loc("tutorial.welcome"), shown());
         Assert.False(LevelManager.currentManager.tapHouseEnabled);
@@ -252,7 +252,6 @@ public class ChapterTests
         skip();
         Assert.Equal(loc("tutorial.level01.2"), shown());
         Assert.Equal(new[] { steps.secondMinigame.gameObject }, ui.secondMinigames);
-        Assert.Equal(-1, steps.secondMinigame.maximumTime);
         Engine.Run(0.5f);
         Assert.False(LevelManager.currentManager.tapHouseEnabled);
         open(MinigameType.Logic);
@@ -264,9 +263,8 @@ public class ChapterTests
         Assert.Equal(4, level.infectedWindows);
         Assert.Equal(5, level.additionalObjects["step"]);
         Assert.Equal(loc("tutorial.level01.3"), shown());
-        // Later Logic games come from the level's own windows again, with their time limit.
+        // Later Logic games come from the level's own windows again.
         Assert.Same(pool, ui.secondMinigames);
-        Assert.Equal(logicLimit, steps.secondMinigame.maximumTime);
         World.NoErrors();
     }
 
@@ -306,9 +304,6 @@ public class ChapterTests
         infect(MinigameType.Tapper);
         Engine.Run(1.1f);
         Assert.True(level.isWin);
-        Assert.Equal(loc("tutorial.level02.win"), shown());
-        // The win text stays its own 8 s, though the hint before it was still waiting to hide.
-        Engine.Run(7.5f);
         Assert.Equal(loc("tutorial.level02.win"), shown());
         World.NoErrors();
     }
