@@ -234,6 +234,7 @@ public class ChapterTests
         play("level_01");
         var ui = LevelUIManager.currentManager;
         var steps = World.Find<C1.Level_01.TutorialManager>();
+        var pool = ui.secondMinigames;
         skip();
         Assert.Equal(loc("tutorial.welcome"), shown());
         Assert.False(LevelManager.currentManager.tapHouseEnabled);
@@ -262,6 +263,8 @@ public class ChapterTests
         Assert.Equal(4, level.infectedWindows);
         Assert.Equal(5, level.additionalObjects["step"]);
         Assert.Equal(loc("tutorial.level01.3"), shown());
+        // Later Logic games come from the level's own windows again.
+        Assert.Same(pool, ui.secondMinigames);
         World.NoErrors();
     }
 
@@ -344,6 +347,9 @@ public class ChapterTests
         tap(caught.gameObject);
         Assert.Equal(1, level.infectedPhones);
         Assert.Equal(loc("tutorial.level2.third"), shown());
+        // Skip closes it: the hints shown before on their timers do not come again.
+        skip();
+        Assert.Null(shown());
         Engine.Run(1.1f);
 
         resume();

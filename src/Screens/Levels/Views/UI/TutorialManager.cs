@@ -183,9 +183,15 @@ namespace Screens.Levels.Views.UI
 
         /// <summary>
         /// A delay of zero or less only stores the action; it then runs only when skip is pressed.
+        /// A delayed action still pending is dropped.
         /// </summary>
         protected void doActionWithDelay(float delay, Action action)
         {
+            if (currentEnumenator != null)
+            {
+                StopCoroutine(currentEnumenator);
+                currentEnumenator = null;
+            }
             nextAction = action;
             if (delay > 0)
             {
@@ -193,7 +199,12 @@ namespace Screens.Levels.Views.UI
                 {
                     if (nextAction != null)
                     {
+                        var delayed = nextAction;
                         nextAction();
+                        if (nextAction == delayed)
+                        {
+                            nextAction = null;
+                        }
                     }
                 }
                 );
@@ -255,11 +266,11 @@ namespace Screens.Levels.Views.UI
                     RectTransform tr = lastObjectsOnTop[i].GetComponent<RectTransform>();
                     tr.parent = parentsTransforms[lastObjectsOnTop[i]];
                     parentsTransforms.Remove(lastObjectsOnTop[i]);
-                    // lastPositions[0] is the sibling index only for objects without a
-                    // SpriteRenderer; for sprites index 0 holds the sorting layer.
-                    tr.SetSiblingIndex(lastPositions[0]);
+                    // The sibling index was saved last, after any sprite layers and orders.
+                    tr.SetSiblingIndex(lastPositions[lastPositions.Count - 1]);
                 }
             }
+            previousPositionsObjects.Clear();
         }
 
         /// <summary>
