@@ -444,7 +444,9 @@ public class MapCreatorTests
         Assert.NotNull(archive._id);
         Assert.NotEmpty(Convert.FromBase64String(archive.thumbnail));
         Assert.Same(archive, Assert.Single(User.myMaps.items));
-        Assert.True(World.Find<CustomLevelUIManager>().isPublishing);
+        // Play runs the map as a test, not as a publishing run.
+        Assert.True(World.Find<CustomLevelUIManager>().isTesting);
+        Assert.False(World.Find<CustomLevelUIManager>().isPublishing);
         Assert.Equal("MapCreator", World.Find<LevelManager>().prevSceneName);
 
         var copy = new ArchiveLevel { _id = archive._id };

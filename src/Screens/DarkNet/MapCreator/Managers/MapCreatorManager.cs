@@ -313,8 +313,8 @@ namespace Screens.DarkNet.MapCreator.Managers
             {
                 if (res)
                 {
-                    // Play also passes true, the same as Publish.
-                    playLevel(true);
+                    // Play runs the map as a test; only Publish runs it for publishing.
+                    playLevel(false);
                 }
             });
         }
