@@ -306,6 +306,16 @@ public class MapCreatorTests
         Assert.Single(Map.Data.marshrutes);
         Assert.Equal(top.y, Map.Data.marshrutes[0].points[0].originPos.y, 3);
         Assert.False(routes.readyButton.activeSelf);
+
+        // A route deleted or cleared away while it is edited gives the taps back to the map's
+        // objects, as Stop does, now that Stop is hidden.
+        routes.clickAddMarshrute();
+        Map.Cell<MarshruteCell>(routes.tableMarshrutes, 1).clickDelete();
+        Assert.False(routes.readyButton.activeSelf);
+        Assert.True(editor.allowTouchForSelectingMovingObject);
+        routes.clickAddMarshrute();
+        editor.clickClearAll();
+        Assert.True(editor.allowTouchForSelectingMovingObject);
         World.NoErrors();
     }
 

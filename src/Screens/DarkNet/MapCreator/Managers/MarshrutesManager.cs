@@ -58,6 +58,7 @@ namespace Screens.DarkNet.MapCreator.Managers
 			this.tableMarshrutes.ReloadData ();
 			this.allMarshrutePoints.Clear ();
 			this.readyButton.SetActive (false);
+			MapCreatorManager.currentManager.allowTouchForSelectingMovingObject = true;
 		}
 
 		//******* PRIVATE METHODS *******//	
@@ -182,6 +183,8 @@ namespace Screens.DarkNet.MapCreator.Managers
 			this.selectedRowMarshrute = -1;
 			this.readyButton.SetActive (false);
 			this.tableMarshrutes.ReloadData ();
+			// Editing stops with the route, so touches go back to map objects, as on Stop.
+			MapCreatorManager.currentManager.allowTouchForSelectingMovingObject = true;
 		}
 		//******* END CALLBACK DELEGATES *******//
 
