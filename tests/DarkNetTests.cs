@@ -275,6 +275,10 @@ public class DarkNetTests
         Assert.True(menu.typeMapsButtons[1].transform.Find("lumen").gameObject.activeSelf);
         Assert.False(menu.typeMapsButtons[0].transform.Find("lumen").gameObject.activeSelf);
 
+        // Leaving the tab and coming back while its next page is on the way asks for that page
+        // once, so no map is listed twice.
+        tab(menu, 2);
+        tab(menu, 0);
         tab(menu, 2);
         settle(menu, shared.name);
         var shown = rows<MyLevelCell>(menu.table);
@@ -296,10 +300,17 @@ public class DarkNetTests
         tab(menu, 1);
         settle(menu, rated.name);
 
+        var asked = new List<string>();
+        World.Server.Log = line => { lock (asked) asked.Add(line); };
         cell(menu, rated).showReviewsClick();
         var feedback = menu.feedbackView;
         Assert.True(feedback.gameObject.activeSelf);
+        // The loading row shown again while its page is on the way (as a scroll shows it) asks
+        // for that page once.
+        World.RunUntil(() => rows<LoadingMoreCell>(feedback.tableView).Count == 1);
+        feedback.tableView.ReloadData();
         World.RunUntil(() => rows<RateCell>(feedback.tableView).Count == 1 && rows<LoadingMoreCell>(feedback.tableView).Count == 0);
+        lock (asked) Assert.Single(asked, l => l.Contains("/listRates?skip=1 "));
         var review = rows<RateCell>(feedback.tableView)[0];
         Assert.Equal(author, review.nameLabel.text);
         Assert.Equal("nice", review.descriptionLabel.text);

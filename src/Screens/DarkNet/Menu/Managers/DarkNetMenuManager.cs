@@ -33,6 +33,8 @@ namespace Screens.DarkNet.Menu.Managers
 		public List<ButtonWithLumen> typeMapsButtons;
         private List<LoadingList<ArchiveLevel>> loadingLists = new List<LoadingList<ArchiveLevel>>();
         private LoadingList<ArchiveLevel> currentList;
+        // The categories with a page on its way, so a loading row shown again asks for it only once.
+        private HashSet<Common.Managers.Net.TypeMaps> loadingTypes = new HashSet<Common.Managers.Net.TypeMaps>();
         private LoadingListTableDataSource<ArchiveLevel> dataSource;
         public GameObject deleteConfirm;
         private ArchiveLevel deletingArchive;
@@ -209,11 +211,16 @@ namespace Screens.DarkNet.Menu.Managers
         }
 
         private void loadMapsOfType(Common.Managers.Net.TypeMaps type) {
+            if (!this.loadingTypes.Add(type)) {
+                return;
+            }
             // The offset is the count already loaded, so each response appends the next page.
             NetLevelManager.SharedManager.getLevelsByType(type, this.loadingLists[(int)type].items.Count, delegate (List<ArchiveLevel> res) {
+                this.loadingTypes.Remove(type);
                 this.loadingLists[(int)type].addItems(res);
                 showLoadingIndicatorIfNeed();
             }, delegate (Exception exc) {
+                this.loadingTypes.Remove(type);
                 showLoadingIndicatorIfNeed();
             });
         }

@@ -22,6 +22,11 @@ namespace Screens.DarkNet.Menu.Views {
 
         private RateCell exCell;
 
+        /// <summary>
+        /// Set while a page is on its way, so a loading row shown again asks for it only once.
+        /// </summary>
+        private bool isLoading;
+
         public void closeClick() {
             this.gameObject.SetActive(false);
         }
@@ -74,6 +79,8 @@ namespace Screens.DarkNet.Menu.Views {
             // The old level's reviews are dropped before loading, so the next request starts from
             // offset zero.
             ratesList.reset();
+            // The new level pages from its start, whatever the last one still waits for.
+            isLoading = false;
 
             this.loadRates();
 
@@ -94,18 +101,25 @@ namespace Screens.DarkNet.Menu.Views {
         }
 
         private void loadRates() {
+            if (this.isLoading) {
+                return;
+            }
+            this.isLoading = true;
+
             this.showLoadingIndicatorIfNeed();
 
             // The offset is the number of reviews already held, so each call asks for the next
             // page.
             Common.Managers.Net.NetLevelManager.SharedManager.getRates(this.currentArchive, this.ratesList.items.Count,
             (List<Rate> res) => {
+                this.isLoading = false;
                 this.ratesList.addItems(res, false);
 
                 this.showLoadingIndicatorIfNeed();
             },
 
             (exc) => {
+                this.isLoading = false;
 
                 this.showLoadingIndicatorIfNeed();
 
