@@ -92,6 +92,12 @@ public class DarkNetTests
         World.RunUntil(() => names(menu).Contains(shown) && rows<LoadingMoreCell>(menu.table).Count == 0);
     }
 
+    // The loading indicator that a table shows over itself.
+    static bool loading(TableView table)
+    {
+        return table.transform.Cast<Transform>().Any(t => t.name.StartsWith("loading") && t.gameObject.activeSelf);
+    }
+
     static ArchiveCell cell(DarkNetMenuManager menu, ArchiveLevel archive)
     {
         return rows<ArchiveCell>(menu.table).Single(c => c.nameLabel.text == archive.name);
@@ -341,6 +347,38 @@ public class DarkNetTests
         Assert.Equal("rude", (string)reports[0]["text"]);
         Assert.Equal("level", (string)reports[1]["field"]);
         Assert.Equal("copied", (string)reports[1]["text"]);
+
+        // Without the server the reviews stop loading and say so.
+        World.Server.Stop();
+        cell(menu, rated).showReviewsClick();
+        World.RunUntil(() => Proyecto26.RestClient.Pending == 0);
+        var error = World.Find<ErrorView>();
+        Assert.True(error.gameObject.activeInHierarchy);
+        Assert.Equal("Server error", error.titleLabel.text);
+        Assert.False(loading(feedback.tableView));
+        World.NoErrors();
+    }
+
+    [Fact]
+    public void WithoutTheServerTheMapListSaysSoInsteadOfLoading()
+    {
+        World.Fresh();
+        user.addPassedLevel(new PassedLevelData("chapter_1", "level_02"));
+        signUp();
+        World.Load("MainMenu");
+        World.RunUntil(() => user.countBitcoins == 1);
+        World.Server.Stop();
+
+        World.Find<MainMenuManager>().clickDarkNet();
+        Map.WaitFor("DarkMenu");
+        var menu = World.Find<DarkNetMenuManager>();
+        var error = World.Find<ErrorView>();
+        Assert.True(error.gameObject.activeInHierarchy);
+        Assert.Equal("Server error", error.titleLabel.text);
+        Assert.False(loading(menu.table));
+        error.okClick();
+        tab(menu, 2);
+        Assert.False(loading(menu.table));
         World.NoErrors();
     }
 

@@ -222,6 +222,8 @@ namespace Screens.DarkNet.Menu.Managers
             }, delegate (Exception exc) {
                 this.loadingTypes.Remove(type);
                 showLoadingIndicatorIfNeed();
+                ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+                ProgressIndicatorManager.SharedManager.showErrorView(LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.server"), LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.unknown"));
             });
         }
 
@@ -253,7 +255,8 @@ namespace Screens.DarkNet.Menu.Managers
 
         private void showLoadingIndicatorIfNeed() {
 
-            if (!this.currentList.isLoaded)
+            // The indicator shows only while the first page of the list is on its way.
+            if (!this.currentList.isLoaded && this.loadingTypes.Contains(this.selectedType))
             {
                 ProgressIndicatorManager.SharedManager.showLoadingIndicator((RectTransform)this.table.gameObject.transform);
             } else {

@@ -123,6 +123,8 @@ namespace Screens.DarkNet.Menu.Views {
 
                 this.showLoadingIndicatorIfNeed();
 
+                ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+                ProgressIndicatorManager.SharedManager.showErrorView(Common.Managers.LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.server"), Common.Managers.LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.unknown"));
             });
         }
 
@@ -131,13 +133,13 @@ namespace Screens.DarkNet.Menu.Views {
                 return;
             }
 
-            if (!ratesList.isLoaded) {
+            if (!ratesList.isLoaded && this.isLoading) {
 
                 ProgressIndicatorManager.SharedManager.showLoadingIndicator((RectTransform)tableView.gameObject.transform);
             } else {
 
-                // The indicator stays up until the list reports it is loaded, on success and on
-                // failure alike.
+                // The indicator stays up while the first page is on its way; it goes once the
+                // list is loaded or the request has failed.
                 ProgressIndicatorManager.SharedManager.hideLoadingIndicator(tableView.gameObject);
             }
         }
