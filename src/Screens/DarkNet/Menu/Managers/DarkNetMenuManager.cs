@@ -194,6 +194,7 @@ namespace Screens.DarkNet.Menu.Managers
 				}
 			}, delegate (Exception exc) {
 				ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+				ProgressIndicatorManager.SharedManager.showErrorView(LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.server"), LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.unknown"));
 			});
 		}
 
@@ -341,13 +342,14 @@ namespace Screens.DarkNet.Menu.Managers
                 ProgressIndicatorManager.SharedManager.showLoadingIndicator();
                 NetLevelManager.SharedManager.loadLevel(archive, delegate (ArchiveLevel obj)
                 {
-                    // nextAction runs only on success; on failure the loading indicator is simply
-                    // hidden.
+                    // nextAction runs only on success; on failure the loading indicator is hidden
+                    // and the error is shown.
                     nextAction();
                     ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
                 }, delegate (Exception err)
                 {
                     ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+                    ProgressIndicatorManager.SharedManager.showErrorView(LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.server"), LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.unknown"));
                 });
             }
             else
