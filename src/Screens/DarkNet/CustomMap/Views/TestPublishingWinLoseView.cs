@@ -37,8 +37,9 @@ namespace Screens.DarkNet.CustomMap.Views
 				successPublishing.SetActive(true);
 			}, (exc) => 
 			{
-                // On failure the spinner is hidden and no message is shown.
+                // On failure the spinner is hidden and the error panel is shown.
                 ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+                errorPublishing.SetActive(true);
 			});
 		}
 	}
