@@ -87,15 +87,16 @@ public class BossEthernetManager : BossManager
 	private void tick() 
 	{
 		bool isAllFull = true;
+		int line = 0;
 		foreach (ProgressInterface house in houses) 
 		{
 			float percentFull = house.Progress;
 			// The threshold is divided by 100, so procInfected is treated as a percentage compared
 			// against Progress on a 0..1 scale.
 			isAllFull = isAllFull && (percentFull > (((float)rangePartForInfecting) / 100));
-			// lineAnimators was filled in the same order as houses, so the index of a house picks
-			// its own line.
-			lineAnimators[houses.IndexOf(house)].GetComponent<Animator>().SetBool("isShowed", percentFull > (((float)rangePartForInfecting) / 100));
+			// lineAnimators was filled in the same order as houses, so the position of a house in
+			// the loop picks its own line, even when two lines end at the same house.
+			lineAnimators[line++].GetComponent<Animator>().SetBool("isShowed", percentFull > (((float)rangePartForInfecting) / 100));
 		}
 		// One tick adds 100 / ticksForInfecting; with 1500 ticks that is about 0.067 per tick.
 		float addedProgress = 1f / ticksForInfecting * 100;
