@@ -243,9 +243,6 @@ namespace Screens.DarkNet.MapCreator.Managers {
 
 		public override void screenshotDone() {
 			base.screenshotDone ();
-			// This calls base.prepareForScreenshot, which drops the moving and selected objects
-			// again.
-			base.prepareForScreenshot ();
 			foreach (Boss  house in this.currentArchive.data.bosses) {
 				foreach (Ethernet line in house.ethernetLines) {
 					line.screenshotDone ();

@@ -422,8 +422,6 @@ namespace Screens.DarkNet.MapCreator.Managers
         public override void screenshotDone()
         {
             base.screenshotDone();
-            // base.prepareForScreenshot is called again right after base.screenshotDone.
-            base.prepareForScreenshot();
 
             foreach (House house in currentArchive.data.houses)
             {
