@@ -60,7 +60,7 @@ namespace Screens.DarkNet.MapCreator.Managers {
 		}
 
 		private void trySetup() {
-			if (ArchiveLevel.currentArchive != null) {
+			if (ArchiveLevel.currentArchive != null && MapCreatorManager.currentManager != null) {
 				this.initHousesData ();
 				this.currentArchive = ArchiveLevel.currentArchive;
 				// The table callbacks read housesData, so the list is built before the table gets

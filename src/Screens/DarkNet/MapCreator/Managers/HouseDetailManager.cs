@@ -92,7 +92,7 @@ namespace Screens.DarkNet.MapCreator.Managers
 
         private void trySetup()
         {
-            if (ArchiveLevel.currentArchive != null)
+            if (ArchiveLevel.currentArchive != null && MapCreatorManager.currentManager != null)
             {
                 // The house list is built here, not in Start, so that the passed-level flags have
                 // already been set.
