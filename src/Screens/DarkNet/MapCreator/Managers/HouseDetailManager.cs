@@ -166,10 +166,11 @@ namespace Screens.DarkNet.MapCreator.Managers
                 {
 
                     int houseIndex = currentArchive.data.houses.IndexOf(houseLink);
+                    int selectedIndex = currentArchive.data.houses.IndexOf((House)selectedObject);
 
-                    // This checks the target house's own lines for a non-boss cable whose
-                    // toHouseIndex equals the target's own index, and aborts if one is found.
-                    if (houseLink.ethernetLines.Find(eth => eth.toHouseIndex == houseIndex && !eth.toBoss) != null)
+                    // This checks the target house's own lines for a non-boss cable back to the
+                    // selected house, and aborts if one is found.
+                    if (houseLink.ethernetLines.Find(eth => eth.toHouseIndex == selectedIndex && !eth.toBoss) != null)
                     {
                         return;
                     }
