@@ -302,9 +302,8 @@ namespace Screens.DarkNet.MapCreator.Managers
 
         private void updateEthernetButtons()
         {
-            // selectedObject can be a non-house, in which case the cast fails at runtime. The null
-            // check only covers the case where nothing is selected.
-            House house = (House)selectedObject;
+            // A selection that is not a house, like no selection, leaves the buttons as they are.
+            House house = selectedObject as House;
 
             if (house != null)
             {

@@ -35,9 +35,8 @@ namespace Screens.DarkNet.MapCreator.Managers
 		protected override void updateSelectedObject (ContainerGameObject obj)
 		{
 			base.updateSelectedObject (obj);
-			// selectedObject is cast to House, so every selectable object here must be a house or
-			// a boss.
-			House selectedHouse = (House)selectedObject;
+			// Only a house or a boss has cables to move; any other selection has none.
+			House selectedHouse = selectedObject as House;
 			if (selectedHouse != null) {
 				this.swipeEthernets.Clear ();
 				this.swipePointsOfEthernet.Clear ();
