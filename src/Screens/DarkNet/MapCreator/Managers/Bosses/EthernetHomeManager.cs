@@ -24,6 +24,10 @@ namespace Screens.DarkNet.MapCreator.Managers.Bosses {
 			Common.Managers.TouchesManager.SharedManager.tapDelegate += tapMap;
 		}
 
+		void OnDestroy() {
+			Common.Managers.TouchesManager.SharedManager.tapDelegate -= tapMap;
+		}
+
 
 		protected override void setBossData(BossData data) {
 			this.bossData = (EthernetBossData)data;
@@ -43,7 +47,10 @@ namespace Screens.DarkNet.MapCreator.Managers.Bosses {
 						obj.linkGameObject == go
 					);
 				}
-				this.addEthernetToHouseIfNeed (house, isBoss);
+				// Other map objects, such as route points, take no link.
+				if (house != null) {
+					this.addEthernetToHouseIfNeed (house, isBoss);
+				}
 			}
 		}
 
