@@ -413,6 +413,7 @@ namespace Screens.DarkNet.MapCreator.Managers
             Destroy(rt);
 
             byte[] bytes = screenShot.EncodeToJPG();
+            Destroy(screenShot);
             return bytes;
         }
 
