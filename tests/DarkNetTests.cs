@@ -528,9 +528,17 @@ public class DarkNetTests
         World.Server.AddNews("en", new JObject { ["type"] = 0, ["title"] = "english " + id, ["message"] = "-" });
         World.Server.AddNews("ru", new JObject { ["type"] = 1, ["title"] = "write " + id, ["message"] = "-", ["email"] = "maps@game.test", ["subject"] = "My map", ["textButton"] = "Send" });
         World.Server.AddNews("ru", new JObject { ["type"] = 2, ["title"] = "later " + id, ["message"] = "-" });
-        World.Load("DarkMenu");
+        var asked = new List<string>();
+        World.Server.Log = line => { lock (asked) asked.Add(line); };
+        SceneManager.LoadSceneAsync("DarkMenu", LoadSceneMode.Single);
+        World.RunUntil(() => scene == "DarkMenu");
         var news = World.Find<Screens.DarkNet.Menu.Views.NewsView>().tableView;
+        // The loading row shown again while the older news are on the way (as a scroll shows it)
+        // asks for them once.
+        World.RunUntil(() => rows<LoadingMoreCell>(news).Count == 1);
+        news.ReloadData();
         World.RunUntil(() => rows<MessageCell>(news).Any(c => c.titleDescription.text == "later " + id) && rows<LoadingMoreCell>(news).Count == 0);
+        lock (asked) Assert.Single(asked, l => l.Contains("/news/list?lang=ru&skip=3 "));
 
         // Oldest at the top, the newest at the bottom; an unknown type shows as a message.
         var shown = rows<MessageCell>(news).Where(c => c.titleDescription.text.EndsWith(id)).ToList();

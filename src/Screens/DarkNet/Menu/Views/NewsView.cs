@@ -17,6 +17,11 @@ namespace Screens.DarkNet.Menu.Views {
         private List<NewCell> prefabs = new List<NewCell>();
 
         /// <summary>
+        /// Set while a page is on its way, so a loading row shown again asks for it only once.
+        /// </summary>
+        private bool isLoading;
+
+        /// <summary>
         /// Order matters: the list index equals the news type value, and is used for reuse ids,
         /// hidden measuring cells and New.newDataCells.
         /// </summary>
@@ -47,10 +52,16 @@ namespace Screens.DarkNet.Menu.Views {
         }
 
         void loadNews() {
+            if (this.isLoading) {
+                return;
+            }
+            this.isLoading = true;
+
             this.showLoadingIndicatorIfNeed();
 
             NetNewsManager.SharedManager.getNews(currentList.items.Count,
             (List<New> res) => {
+                this.isLoading = false;
                 // Items are added with true here, unlike reviews, and the view jumps to the last
                 // row so the newest stays in view after older items load above.
                 currentList.addItems(res, true);
@@ -62,6 +73,7 @@ namespace Screens.DarkNet.Menu.Views {
             },
 
             (exc) => {
+                this.isLoading = false;
                 this.showLoadingIndicatorIfNeed();
             });
         }
