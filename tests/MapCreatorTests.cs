@@ -363,6 +363,17 @@ public class MapCreatorTests
         Map.Press(Map.Data.bosses[0].linkGameObject, "Frame/Close");
         Assert.Empty(boss.ethernetLines);
         Assert.Single(Map.Data.bosses);
+
+        // A boss placed from the palette takes the panel over: the last boss's link is no longer
+        // offered for removal.
+        Map.Tap(Vector3.zero);
+        panel.addClick();
+        Map.Tap(right);
+        panel.doneClick();
+        Assert.True(house.transform.Find("Delete").gameObject.activeSelf);
+        bosses.tableBosses.SelectRow(0);
+        Assert.False(house.transform.Find("Delete").gameObject.activeSelf);
+        Assert.Single(boss.ethernetLines);
         World.NoErrors();
     }
 

@@ -150,6 +150,11 @@ namespace Screens.DarkNet.MapCreator.Managers {
 		}
 
 		private void createHouse(int row, Vector3 pos) {
+			// The new boss takes the panel, so the last boss lets it go first, as on a map tap.
+			if (this.currentManager != null) {
+				this.currentManager.destroy ();
+				this.currentManager = null;
+			}
 			string pathPrefab = this.housesData [row].pathPrefab;
 			Boss boss = new Boss (pathPrefab, this.createHouseGameObject (pathPrefab, pos));
 			boss.rotateHouse += rotateHouse;
