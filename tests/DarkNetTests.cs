@@ -92,6 +92,12 @@ public class DarkNetTests
         World.RunUntil(() => names(menu).Contains(shown) && rows<LoadingMoreCell>(menu.table).Count == 0);
     }
 
+    // The loading indicator that a table shows over itself.
+    static bool loading(TableView table)
+    {
+        return table.transform.Cast<Transform>().Any(t => t.name.StartsWith("loading") && t.gameObject.activeSelf);
+    }
+
     static ArchiveCell cell(DarkNetMenuManager menu, ArchiveLevel archive)
     {
         return rows<ArchiveCell>(menu.table).Single(c => c.nameLabel.text == archive.name);
@@ -275,6 +281,10 @@ public class DarkNetTests
         Assert.True(menu.typeMapsButtons[1].transform.Find("lumen").gameObject.activeSelf);
         Assert.False(menu.typeMapsButtons[0].transform.Find("lumen").gameObject.activeSelf);
 
+        // Leaving the tab and coming back while its next page is on the way asks for that page
+        // once, so no map is listed twice.
+        tab(menu, 2);
+        tab(menu, 0);
         tab(menu, 2);
         settle(menu, shared.name);
         var shown = rows<MyLevelCell>(menu.table);
@@ -296,10 +306,17 @@ public class DarkNetTests
         tab(menu, 1);
         settle(menu, rated.name);
 
+        var asked = new List<string>();
+        World.Server.Log = line => { lock (asked) asked.Add(line); };
         cell(menu, rated).showReviewsClick();
         var feedback = menu.feedbackView;
         Assert.True(feedback.gameObject.activeSelf);
+        // The loading row shown again while its page is on the way (as a scroll shows it) asks
+        // for that page once.
+        World.RunUntil(() => rows<LoadingMoreCell>(feedback.tableView).Count == 1);
+        feedback.tableView.ReloadData();
         World.RunUntil(() => rows<RateCell>(feedback.tableView).Count == 1 && rows<LoadingMoreCell>(feedback.tableView).Count == 0);
+        lock (asked) Assert.Single(asked, l => l.Contains("/listRates?skip=1 "));
         var review = rows<RateCell>(feedback.tableView)[0];
         Assert.Equal(author, review.nameLabel.text);
         Assert.Equal("nice", review.descriptionLabel.text);
@@ -330,6 +347,38 @@ public class DarkNetTests
         Assert.Equal("rude", (string)reports[0]["text"]);
         Assert.Equal("level", (string)reports[1]["field"]);
         Assert.Equal("copied", (string)reports[1]["text"]);
+
+        // Without the server the reviews stop loading and say so.
+        World.Server.Stop();
+        cell(menu, rated).showReviewsClick();
+        World.RunUntil(() => Proyecto26.RestClient.Pending == 0);
+        var error = World.Find<ErrorView>();
+        Assert.True(error.gameObject.activeInHierarchy);
+        Assert.Equal("Server error", error.titleLabel.text);
+        Assert.False(loading(feedback.tableView));
+        World.NoErrors();
+    }
+
+    [Fact]
+    public void WithoutTheServerTheMapListSaysSoInsteadOfLoading()
+    {
+        World.Fresh();
+        user.addPassedLevel(new PassedLevelData("chapter_1", "level_02"));
+        signUp();
+        World.Load("MainMenu");
+        World.RunUntil(() => user.countBitcoins == 1);
+        World.Server.Stop();
+
+        World.Find<MainMenuManager>().clickDarkNet();
+        Map.WaitFor("DarkMenu");
+        var menu = World.Find<DarkNetMenuManager>();
+        var error = World.Find<ErrorView>();
+        Assert.True(error.gameObject.activeInHierarchy);
+        Assert.Equal("Server error", error.titleLabel.text);
+        Assert.False(loading(menu.table));
+        error.okClick();
+        tab(menu, 2);
+        Assert.False(loading(menu.table));
         World.NoErrors();
     }
 
@@ -479,9 +528,17 @@ public class DarkNetTests
         World.Server.AddNews("en", new JObject { ["type"] = 0, ["title"] = "english " + id, ["message"] = "-" });
         World.Server.AddNews("ru", new JObject { ["type"] = 1, ["title"] = "write " + id, ["message"] = "-", ["email"] = "maps@game.test", ["subject"] = "My map", ["textButton"] = "Send" });
         World.Server.AddNews("ru", new JObject { ["type"] = 2, ["title"] = "later " + id, ["message"] = "-" });
-        World.Load("DarkMenu");
+        var asked = new List<string>();
+        World.Server.Log = line => { lock (asked) asked.Add(line); };
+        SceneManager.LoadSceneAsync("DarkMenu", LoadSceneMode.Single);
+        World.RunUntil(() => scene == "DarkMenu");
         var news = World.Find<Screens.DarkNet.Menu.Views.NewsView>().tableView;
+        // The loading row shown again while the older news are on the way (as a scroll shows it)
+        // asks for them once.
+        World.RunUntil(() => rows<LoadingMoreCell>(news).Count == 1);
+        news.ReloadData();
         World.RunUntil(() => rows<MessageCell>(news).Any(c => c.titleDescription.text == "later " + id) && rows<LoadingMoreCell>(news).Count == 0);
+        lock (asked) Assert.Single(asked, l => l.Contains("/news/list?lang=ru&skip=3 "));
 
         // Oldest at the top, the newest at the bottom; an unknown type shows as a message.
         var shown = rows<MessageCell>(news).Where(c => c.titleDescription.text.EndsWith(id)).ToList();

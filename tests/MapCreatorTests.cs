@@ -306,6 +306,16 @@ public class MapCreatorTests
         Assert.Single(Map.Data.marshrutes);
         Assert.Equal(top.y, Map.Data.marshrutes[0].points[0].originPos.y, 3);
         Assert.False(routes.readyButton.activeSelf);
+
+        // A route deleted or cleared away while it is edited gives the taps back to the map's
+        // objects, as Stop does, now that Stop is hidden.
+        routes.clickAddMarshrute();
+        Map.Cell<MarshruteCell>(routes.tableMarshrutes, 1).clickDelete();
+        Assert.False(routes.readyButton.activeSelf);
+        Assert.True(editor.allowTouchForSelectingMovingObject);
+        routes.clickAddMarshrute();
+        editor.clickClearAll();
+        Assert.True(editor.allowTouchForSelectingMovingObject);
         World.NoErrors();
     }
 
@@ -353,6 +363,17 @@ public class MapCreatorTests
         Map.Press(Map.Data.bosses[0].linkGameObject, "Frame/Close");
         Assert.Empty(boss.ethernetLines);
         Assert.Single(Map.Data.bosses);
+
+        // A boss placed from the palette takes the panel over: the last boss's link is no longer
+        // offered for removal.
+        Map.Tap(Vector3.zero);
+        panel.addClick();
+        Map.Tap(right);
+        panel.doneClick();
+        Assert.True(house.transform.Find("Delete").gameObject.activeSelf);
+        bosses.tableBosses.SelectRow(0);
+        Assert.False(house.transform.Find("Delete").gameObject.activeSelf);
+        Assert.Single(boss.ethernetLines);
         World.NoErrors();
     }
 
@@ -444,7 +465,9 @@ public class MapCreatorTests
         Assert.NotNull(archive._id);
         Assert.NotEmpty(Convert.FromBase64String(archive.thumbnail));
         Assert.Same(archive, Assert.Single(User.myMaps.items));
-        Assert.True(World.Find<CustomLevelUIManager>().isPublishing);
+        // Play runs the map as a test, not as a publishing run.
+        Assert.True(World.Find<CustomLevelUIManager>().isTesting);
+        Assert.False(World.Find<CustomLevelUIManager>().isPublishing);
         Assert.Equal("MapCreator", World.Find<LevelManager>().prevSceneName);
 
         var copy = new ArchiveLevel { _id = archive._id };

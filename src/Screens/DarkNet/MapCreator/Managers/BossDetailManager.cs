@@ -60,7 +60,7 @@ namespace Screens.DarkNet.MapCreator.Managers {
 		}
 
 		private void trySetup() {
-			if (ArchiveLevel.currentArchive != null) {
+			if (ArchiveLevel.currentArchive != null && MapCreatorManager.currentManager != null) {
 				this.initHousesData ();
 				this.currentArchive = ArchiveLevel.currentArchive;
 				// The table callbacks read housesData, so the list is built before the table gets
@@ -150,6 +150,11 @@ namespace Screens.DarkNet.MapCreator.Managers {
 		}
 
 		private void createHouse(int row, Vector3 pos) {
+			// The new boss takes the panel, so the last boss lets it go first, as on a map tap.
+			if (this.currentManager != null) {
+				this.currentManager.destroy ();
+				this.currentManager = null;
+			}
 			string pathPrefab = this.housesData [row].pathPrefab;
 			Boss boss = new Boss (pathPrefab, this.createHouseGameObject (pathPrefab, pos));
 			boss.rotateHouse += rotateHouse;
@@ -243,9 +248,6 @@ namespace Screens.DarkNet.MapCreator.Managers {
 
 		public override void screenshotDone() {
 			base.screenshotDone ();
-			// This calls base.prepareForScreenshot, which drops the moving and selected objects
-			// again.
-			base.prepareForScreenshot ();
 			foreach (Boss  house in this.currentArchive.data.bosses) {
 				foreach (Ethernet line in house.ethernetLines) {
 					line.screenshotDone ();

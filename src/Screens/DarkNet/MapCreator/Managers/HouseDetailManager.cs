@@ -92,7 +92,7 @@ namespace Screens.DarkNet.MapCreator.Managers
 
         private void trySetup()
         {
-            if (ArchiveLevel.currentArchive != null)
+            if (ArchiveLevel.currentArchive != null && MapCreatorManager.currentManager != null)
             {
                 // The house list is built here, not in Start, so that the passed-level flags have
                 // already been set.
@@ -166,10 +166,11 @@ namespace Screens.DarkNet.MapCreator.Managers
                 {
 
                     int houseIndex = currentArchive.data.houses.IndexOf(houseLink);
+                    int selectedIndex = currentArchive.data.houses.IndexOf((House)selectedObject);
 
-                    // This checks the target house's own lines for a non-boss cable whose
-                    // toHouseIndex equals the target's own index, and aborts if one is found.
-                    if (houseLink.ethernetLines.Find(eth => eth.toHouseIndex == houseIndex && !eth.toBoss) != null)
+                    // This checks the target house's own lines for a non-boss cable back to the
+                    // selected house, and aborts if one is found.
+                    if (houseLink.ethernetLines.Find(eth => eth.toHouseIndex == selectedIndex && !eth.toBoss) != null)
                     {
                         return;
                     }
@@ -301,9 +302,8 @@ namespace Screens.DarkNet.MapCreator.Managers
 
         private void updateEthernetButtons()
         {
-            // selectedObject can be a non-house, in which case the cast fails at runtime. The null
-            // check only covers the case where nothing is selected.
-            House house = (House)selectedObject;
+            // A selection that is not a house, like no selection, leaves the buttons as they are.
+            House house = selectedObject as House;
 
             if (house != null)
             {
@@ -422,8 +422,6 @@ namespace Screens.DarkNet.MapCreator.Managers
         public override void screenshotDone()
         {
             base.screenshotDone();
-            // base.prepareForScreenshot is called again right after base.screenshotDone.
-            base.prepareForScreenshot();
 
             foreach (House house in currentArchive.data.houses)
             {

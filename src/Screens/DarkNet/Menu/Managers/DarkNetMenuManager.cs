@@ -33,6 +33,8 @@ namespace Screens.DarkNet.Menu.Managers
 		public List<ButtonWithLumen> typeMapsButtons;
         private List<LoadingList<ArchiveLevel>> loadingLists = new List<LoadingList<ArchiveLevel>>();
         private LoadingList<ArchiveLevel> currentList;
+        // The categories with a page on its way, so a loading row shown again asks for it only once.
+        private HashSet<Common.Managers.Net.TypeMaps> loadingTypes = new HashSet<Common.Managers.Net.TypeMaps>();
         private LoadingListTableDataSource<ArchiveLevel> dataSource;
         public GameObject deleteConfirm;
         private ArchiveLevel deletingArchive;
@@ -192,6 +194,7 @@ namespace Screens.DarkNet.Menu.Managers
 				}
 			}, delegate (Exception exc) {
 				ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+				ProgressIndicatorManager.SharedManager.showErrorView(LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.server"), LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.unknown"));
 			});
 		}
 
@@ -209,12 +212,19 @@ namespace Screens.DarkNet.Menu.Managers
         }
 
         private void loadMapsOfType(Common.Managers.Net.TypeMaps type) {
+            if (!this.loadingTypes.Add(type)) {
+                return;
+            }
             // The offset is the count already loaded, so each response appends the next page.
             NetLevelManager.SharedManager.getLevelsByType(type, this.loadingLists[(int)type].items.Count, delegate (List<ArchiveLevel> res) {
+                this.loadingTypes.Remove(type);
                 this.loadingLists[(int)type].addItems(res);
                 showLoadingIndicatorIfNeed();
             }, delegate (Exception exc) {
+                this.loadingTypes.Remove(type);
                 showLoadingIndicatorIfNeed();
+                ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+                ProgressIndicatorManager.SharedManager.showErrorView(LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.server"), LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.unknown"));
             });
         }
 
@@ -246,7 +256,8 @@ namespace Screens.DarkNet.Menu.Managers
 
         private void showLoadingIndicatorIfNeed() {
 
-            if (!this.currentList.isLoaded)
+            // The indicator shows only while the first page of the list is on its way.
+            if (!this.currentList.isLoaded && this.loadingTypes.Contains(this.selectedType))
             {
                 ProgressIndicatorManager.SharedManager.showLoadingIndicator((RectTransform)this.table.gameObject.transform);
             } else {
@@ -331,13 +342,14 @@ namespace Screens.DarkNet.Menu.Managers
                 ProgressIndicatorManager.SharedManager.showLoadingIndicator();
                 NetLevelManager.SharedManager.loadLevel(archive, delegate (ArchiveLevel obj)
                 {
-                    // nextAction runs only on success; on failure the loading indicator is simply
-                    // hidden.
+                    // nextAction runs only on success; on failure the loading indicator is hidden
+                    // and the error is shown.
                     nextAction();
                     ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
                 }, delegate (Exception err)
                 {
                     ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+                    ProgressIndicatorManager.SharedManager.showErrorView(LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.server"), LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.unknown"));
                 });
             }
             else

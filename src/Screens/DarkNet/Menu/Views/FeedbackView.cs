@@ -22,6 +22,11 @@ namespace Screens.DarkNet.Menu.Views {
 
         private RateCell exCell;
 
+        /// <summary>
+        /// Set while a page is on its way, so a loading row shown again asks for it only once.
+        /// </summary>
+        private bool isLoading;
+
         public void closeClick() {
             this.gameObject.SetActive(false);
         }
@@ -74,6 +79,8 @@ namespace Screens.DarkNet.Menu.Views {
             // The old level's reviews are dropped before loading, so the next request starts from
             // offset zero.
             ratesList.reset();
+            // The new level pages from its start, whatever the last one still waits for.
+            isLoading = false;
 
             this.loadRates();
 
@@ -94,21 +101,30 @@ namespace Screens.DarkNet.Menu.Views {
         }
 
         private void loadRates() {
+            if (this.isLoading) {
+                return;
+            }
+            this.isLoading = true;
+
             this.showLoadingIndicatorIfNeed();
 
             // The offset is the number of reviews already held, so each call asks for the next
             // page.
             Common.Managers.Net.NetLevelManager.SharedManager.getRates(this.currentArchive, this.ratesList.items.Count,
             (List<Rate> res) => {
+                this.isLoading = false;
                 this.ratesList.addItems(res, false);
 
                 this.showLoadingIndicatorIfNeed();
             },
 
             (exc) => {
+                this.isLoading = false;
 
                 this.showLoadingIndicatorIfNeed();
 
+                ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+                ProgressIndicatorManager.SharedManager.showErrorView(Common.Managers.LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.server"), Common.Managers.LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.unknown"));
             });
         }
 
@@ -117,13 +133,13 @@ namespace Screens.DarkNet.Menu.Views {
                 return;
             }
 
-            if (!ratesList.isLoaded) {
+            if (!ratesList.isLoaded && this.isLoading) {
 
                 ProgressIndicatorManager.SharedManager.showLoadingIndicator((RectTransform)tableView.gameObject.transform);
             } else {
 
-                // The indicator stays up until the list reports it is loaded, on success and on
-                // failure alike.
+                // The indicator stays up while the first page is on its way; it goes once the
+                // list is loaded or the request has failed.
                 ProgressIndicatorManager.SharedManager.hideLoadingIndicator(tableView.gameObject);
             }
         }
