@@ -414,6 +414,8 @@ public class MapCreatorTests
         };
 
         editor.clickPlay();
+        // A second tap while the error is shown leaves that one error.
+        editor.clickPlay();
         Assert.Equal("Give the map a name.", error());
         editor.nameLevelTextField.text = "Town";
         editor.clickPublish();
