@@ -376,6 +376,7 @@ public class DarkNetTests
         Assert.True(error.gameObject.activeInHierarchy);
         Assert.Equal("Server error", error.titleLabel.text);
         Assert.False(loading(menu.table));
+        Assert.False(loading(World.Find<Screens.DarkNet.Menu.Views.NewsView>().tableView));
         error.okClick();
         tab(menu, 2);
         Assert.False(loading(menu.table));

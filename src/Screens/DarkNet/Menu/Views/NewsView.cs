@@ -75,10 +75,15 @@ namespace Screens.DarkNet.Menu.Views {
             (exc) => {
                 this.isLoading = false;
                 this.showLoadingIndicatorIfNeed();
+
+                HackmeGameUtils.ProgressIndicatorManager.SharedManager.hideLoadingIndicator();
+                HackmeGameUtils.ProgressIndicatorManager.SharedManager.showErrorView(Common.Managers.LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.server"), Common.Managers.LocalizationManager.SharedManager.getLocalizeStringByKey("common.errors.unknown"));
             });
         }
         void showLoadingIndicatorIfNeed() {
-            if (!currentList.isLoaded) {
+            // The indicator stays up while the first page is on its way; it goes once the list is
+            // loaded or the request has failed.
+            if (!currentList.isLoaded && this.isLoading) {
 
                 HackmeGameUtils.ProgressIndicatorManager.SharedManager.showLoadingIndicator((RectTransform)tableView.gameObject.transform);
             } else {
