@@ -330,8 +330,10 @@ public class MenuTests
         rating.rateDown();
         Engine.Run(0.6f);
         Assert.False(rating.gameObject.activeSelf);
-        Assert.True(rating.thankYouView.gameObject.activeSelf);
+        Assert.True(rating.thankYouView.gameObject.activeInHierarchy);
         Assert.Equal(1f, rating.thankYouView.alpha);
+        Engine.Run(3.6f);
+        Assert.False(rating.thankYouView.gameObject.activeSelf);
         World.Load("LevelMenu");
         Assert.Equal(1f, World.Find<LevelMenuManager>().rateView.alpha);
 
@@ -344,7 +346,7 @@ public class MenuTests
         Assert.True(rating.rateButton.interactable);
         rating.rateDown();
         Engine.Run(0.6f);
-        Assert.True(rating.rateAppStoreView.gameObject.activeSelf);
+        Assert.True(rating.rateAppStoreView.gameObject.activeInHierarchy);
         var printed = Printed(() => rating.rateAppStoreView.GetComponent<RateComponent>().rateToAppStore());
         Assert.Contains("OpenURL: http://play.google.com/store/apps/details", printed);
 

@@ -56,8 +56,10 @@ namespace Player
                 ("LevelMenuManager/AdviceText", typeof(Text)), ("LevelMenuManager/AdviceText", typeof(AdviceText)) }
                 .Concat(starView("LevelMenuManager/rateView/starView"))
                 .Concat(new[] { "thankYouView", "rateAppStoreView" }.SelectMany(v => new[] {
-                    ("LevelMenuManager/rateView/" + v, typeof(CanvasGroup)), ("LevelMenuManager/rateView/" + v, typeof(RateComponent)), ("LevelMenuManager/rateView/" + v, (Type)null) }))
+                    ("LevelMenuManager/" + v, typeof(CanvasGroup)), ("LevelMenuManager/" + v, typeof(RateComponent)), ("LevelMenuManager/" + v, (Type)null) }))
                 .Concat(levelMenuOverlays("LevelMenuManager")).ToArray());
+            // The thank-you panel fades out by itself.
+            SceneManager.SetValue("LevelMenu", "LevelMenuManager/thankYouView", "needHide", true);
             SceneManager.RegisterScene("EndlessMenu", new[] { ("EndlessLevelMenuManager", typeof(EndlessLevelMenuManager)),
                 ("EndlessLevelMenuManager/rateView", typeof(CanvasGroup)) }
                 .Concat(levelMenuOverlays("EndlessLevelMenuManager")).ToArray());

@@ -54,6 +54,7 @@ namespace UnityEngine.SceneManagement
         internal const int dontDestroyOnLoadHandle = -1;
         internal static readonly Dictionary<int, string> loaded = new Dictionary<int, string>();
         internal static readonly List<(string name, List<(string path, Type type)> objects)> registered = new List<(string, List<(string, Type)>)>();
+        internal static readonly List<(string scene, string path, string field, object value)> values = new List<(string, string, string, object)>();
         internal static int activeHandle;
         static int nextHandle;
 
@@ -81,7 +82,15 @@ namespace UnityEngine.SceneManagement
         public static void RegisterScene(string name, params (string path, Type component)[] objects)
         {
             registered.RemoveAll(r => r.name == name);
+            values.RemoveAll(v => v.scene == name);
             registered.Add((name, objects.ToList()));
+        }
+
+        // Stand-in only: a value that the scene of this name gives a field of the components on
+        // the object at this path, as a scene file holds it.
+        public static void SetValue(string sceneName, string path, string field, object value)
+        {
+            values.Add((sceneName, path, field, value));
         }
 
         // Stand-in only: a scene whose components each sit on a root object named after its type.
@@ -157,6 +166,8 @@ namespace UnityEngine.SceneManagement
                     }
                     var component = Engine.Create(type);
                     go.attach(component);
+                    foreach (var v in values.Where(v => v.scene == sceneName && v.path == path))
+                        type.GetField(v.field)?.SetValue(component, v.value);
                     components.Add(component);
                     Engine.Activate(new[] { component });
                 }
