@@ -212,9 +212,9 @@ namespace UnityEngine
             var file = Path.Combine(root, path);
             if (systemTypeInstance == typeof(TextAsset) || (systemTypeInstance == typeof(Object) && !File.Exists(file + ".prefab.json")))
             {
-                var text = new[] { ".json", ".txt" }.Select(e => file + e).FirstOrDefault(File.Exists);
-                if (text != null)
-                    asset = new TextAsset(File.ReadAllText(text)) { name = Path.GetFileName(path) };
+                var textFile = new[] { ".json", ".txt" }.Select(e => file + e).FirstOrDefault(File.Exists);
+                if (textFile != null)
+                    asset = new TextAsset(File.ReadAllText(textFile)) { name = Path.GetFileName(path) };
                 else if (systemTypeInstance == typeof(TextAsset))
                     return null;
             }
