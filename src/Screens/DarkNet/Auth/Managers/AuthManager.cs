@@ -192,14 +192,14 @@ namespace Screens.DarkNet.Auth.Managers
 
         private bool IsEmail(string address)
         {
-            string[] temp1;
+            string[] parts;
             if (address.Split(new Char[] { '@' }).Length == 2)
             {
-                temp1 = address.Split(new Char[] { '@' });
-                string[] temp2 = temp1[1].Split(new Char[] { '.' });
-                if (temp2.Length >= 2)
+                parts = address.Split(new Char[] { '@' });
+                string[] domainParts = parts[1].Split(new Char[] { '.' });
+                if (domainParts.Length >= 2)
                 {
-                    if (temp2[temp2.Length - 1].Length == 0)
+                    if (domainParts[domainParts.Length - 1].Length == 0)
                         return false;
                     else
                         return true;

@@ -16,12 +16,12 @@ namespace Screens.DarkNet.Auth.Views
         {
             base.Start();
 
-            var toChildren = Utils.childrenGameObjects(this.gameObject);
+            var children = Utils.childrenGameObjects(this.gameObject);
             // Requires children named "Mistake" and "Advice"; without them Start throws.
-            this.errorBorder = toChildren.Find(delegate (GameObject obj) { return obj.name == "Mistake"; });
+            this.errorBorder = children.Find(delegate (GameObject obj) { return obj.name == "Mistake"; });
             this.errorBorder.SetActive(false);
 
-            this.textError = toChildren.Find(delegate (GameObject obj) { return obj.name == "Advice"; }).GetComponent<Text>();
+            this.textError = children.Find(delegate (GameObject obj) { return obj.name == "Advice"; }).GetComponent<Text>();
             this.textError.gameObject.SetActive(false);
 
             this.onValueChanged.AddListener(delegate (string obj)
