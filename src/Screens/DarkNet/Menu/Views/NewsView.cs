@@ -112,16 +112,14 @@ namespace Screens.DarkNet.Menu.Views {
                 // called statically with the matching hidden cell.
                 var method = New.newDataCells[(int)currentNew.data.type].GetMethod("heightOfContent");
 
-                float h = (float)method.Invoke(null, new object[]{currentNew, this.prefabs[(int)currentNew.data.type]});
-
-                return h;
+                return (float)method.Invoke(null, new object[]{currentNew, this.prefabs[(int)currentNew.data.type]});
             }
         }
 
         public TableViewCell CellForRowInTableView(TableView tableView, int row) {
 
             if (row == 0 && this.existMore()) {
-                TableViewCell cell = (TableViewCell)tableView.ReusableCellForRow("LoadingMoreCellId", row);
+                TableViewCell cell = tableView.ReusableCellForRow("LoadingMoreCellId", row);
                 // Showing the loading row triggers the next page fetch.
                 this.loadNews();
                 return cell;
