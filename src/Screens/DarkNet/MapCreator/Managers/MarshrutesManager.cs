@@ -134,8 +134,8 @@ namespace Screens.DarkNet.MapCreator.Managers
 			if (obj != null) {
 				// Find returns null when the tapped object is not a route point, and that null is
 				// passed on as the moving object.
-				updateMovingObject (allMarshrutePoints.Find (delegate (ContainerGameObject obj2) {
-					return obj2.linkGameObject == obj;
+				updateMovingObject (allMarshrutePoints.Find (delegate (ContainerGameObject point) {
+					return point.linkGameObject == obj;
 				}));
 				updateSelectedObject (this.movingObject);
 			} else {
