@@ -59,11 +59,11 @@ namespace Screens.DarkNet.MapCreator.Managers.Bosses {
 
 		private void updateData() {
 			// Slider values are clamped up to each slider's minimum, so a stored 0 shows as the
-			// minimum. The local names are swapped relative to the values they hold.
-			float procInfected_ = Mathf.Max ((float)this.bossData.countDays, this.countTicksSlider.minValue);
-			float countDays_ = Mathf.Max ((float)this.bossData.procInfected, this.procInfectedSlider.minValue);
-			this.countTicksSlider.value = procInfected_;
-			this.procInfectedSlider.value = countDays_;
+			// minimum.
+			float countDays = Mathf.Max ((float)this.bossData.countDays, this.countTicksSlider.minValue);
+			float procInfected = Mathf.Max ((float)this.bossData.procInfected, this.procInfectedSlider.minValue);
+			this.countTicksSlider.value = countDays;
+			this.procInfectedSlider.value = procInfected;
 			for (int i = 0; i < this.currentBoss.ethernetLines.Count; i++) {
 				// Lines that have lost their game object are rebuilt here; lines that still have
 				// one are left as they are.
