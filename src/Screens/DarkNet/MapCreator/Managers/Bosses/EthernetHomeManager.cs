@@ -80,7 +80,7 @@ namespace Screens.DarkNet.MapCreator.Managers.Bosses {
 				} else {
 					house = ArchiveLevel.currentArchive.data.houses[this.currentBoss.ethernetLines [i].toHouseIndex];
 				}
-				house.removeEthernet = this.deleteHouse;
+				house.removeEthernet = this.removeEthernetToHouse;
 				house.removeEthernetButton.SetActive (true);
 			}
 		}
@@ -102,7 +102,7 @@ namespace Screens.DarkNet.MapCreator.Managers.Bosses {
 			}
 		}
 
-		private void deleteHouse(House house) {
+		private void removeEthernetToHouse(House house) {
 			bool isBoss = house is Boss;
 			int houseIndex;
 			if (isBoss) {
@@ -166,7 +166,7 @@ namespace Screens.DarkNet.MapCreator.Managers.Bosses {
 			etherLine.addPoint (this.currentBoss.linkGameObject.transform.position, false, false);
 			etherLine.addPoint (house.linkGameObject.transform.position, false, false);
 			this.currentBoss.ethernetLines.Add (etherLine);
-			house.removeEthernet = this.deleteHouse;
+			house.removeEthernet = this.removeEthernetToHouse;
 			house.removeEthernetButton.SetActive (true);
 
 		}
