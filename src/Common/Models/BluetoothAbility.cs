@@ -12,7 +12,7 @@ namespace Common.Models
         {
             base.progress();
             chance = Config.Modification.SharedConfig.virus.propagation.bluetooth.profits[currentLevel - 1];
-            countAutomatic = (int) Config.Modification.SharedConfig.virus.propagation.bluetooth.increaseCountAutomatic[currentLevel - 1];
+            countAutomatic = Config.Modification.SharedConfig.virus.propagation.bluetooth.increaseCountAutomatic[currentLevel - 1];
         }
     }
 }

@@ -357,7 +357,7 @@ namespace Common.Models
         public int forceVirus()
         {
             return (2 + (int)(houses.Select(h => h.lines)
-                        .Aggregate(0, (acc, list) => acc + list.Aggregate(0, (sum, line) => sum + ((int)line.state == (int)StateLine.IsShowing ? 1 : 0))) * 0.25)
+                        .Aggregate(0, (acc, list) => acc + list.Aggregate(0, (sum, line) => sum + (line.state == StateLine.IsShowing ? 1 : 0))) * 0.25)
                       + (int)(houses.Count * virus.propagation.wifi.partAutomatic * 1)
                       + (int)(countPhones * virus.propagation.bluetooth.chance / 100 * 0.3 +
                               countPhones * virus.propagation.network.chance / 100 * 0.3) * countVirusPhones) * 2;
