@@ -56,9 +56,7 @@ namespace HackmeGameUtils
             var dataType = Boss.bossDataTypes[(int)bossType];
             // ToObject is called without the passed-in serializer, so the serializer's settings
             // are not applied to the nested read.
-            var bossData = jsonBossData.ToObject(dataType);
-
-            return bossData;
+            return jsonBossData.ToObject(dataType);
         }
     }
 }

@@ -97,8 +97,7 @@ namespace Common.Managers {
 			var hit = Physics2D.Raycast(posInWorld, Vector2.zero);
 
 			if (hit.collider != null) {
-				var touchedObject = hit.collider.gameObject;
-				return touchedObject;
+				return hit.collider.gameObject;
 			}
 
 			return null;

@@ -37,9 +37,7 @@ namespace Common.Views
         /// </summary>
         public static GameObject prefabCell()
         {
-            GameObject prefab = Resources.Load("Prefabs/CommonViews/LoadingMoreCell")as GameObject;
-
-            return prefab;
+            return Resources.Load("Prefabs/CommonViews/LoadingMoreCell")as GameObject;
         }
     }
 }
