@@ -103,12 +103,12 @@ namespace HackmeGameUtils{
 
 		#region Scenes
 
-		public static void activateScene(Scene scene, bool disactiveElements = false)
+		public static void activateScene(Scene scene, bool activeElements = false)
 		{
 			SceneManager.SetActiveScene(scene);
 
-			// Unlike the name suggests, true here turns every root object on.
-			if(disactiveElements)
+			// True here turns every root object on.
+			if(activeElements)
 			for(int i = 0; i < scene.GetRootGameObjects().Length; i++)
 				scene.GetRootGameObjects()[i].SetActive(true);
 
