@@ -130,10 +130,10 @@ namespace Screens.LevelMenu.Managers
 		private void showAvailableDarknetAndSurvival()
 		{
 			// A PlayerPrefs flag shows this view only once, after chapter_1 level_02 is passed.
-			bool value = PlayerPrefs.GetInt ("isShownDarknetAndSurvival", 0) != 0;
+			bool isShown = PlayerPrefs.GetInt ("isShownDarknetAndSurvival", 0) != 0;
 			PassedLevelData currentPassed = UserManager.SharedManager.currentUser.passedLevels.Find (obj => obj.chapterId == "chapter_1" && obj.levelId == "level_02");
 
-			if (currentPassed != null && !value)
+			if (currentPassed != null && !isShown)
 			{
 				openDarknetView.SetActive (true);
 				PlayerPrefs.SetInt ("isShownDarknetAndSurvival", 1);
@@ -156,11 +156,11 @@ namespace Screens.LevelMenu.Managers
 		{
 			PassedLevelData currentPassed = UserManager.SharedManager.currentUser.passedLevels.Find (obj => obj.chapterId == "chapter_1" && obj.levelId == "level_02");
 			// A PlayerPrefs flag makes the repeating notification register only once.
-			bool value = PlayerPrefs.GetInt ("isRegisterPushNotifications", 0) != 0;
+			bool isRegistered = PlayerPrefs.GetInt ("isRegisterPushNotifications", 0) != 0;
 
 			Debug.Log ("enable push notifications");
 
-			if (currentPassed != null && !value)
+			if (currentPassed != null && !isRegistered)
 			{
 				PlayerPrefs.SetInt ("isRegisterPushNotifications", 1);
 
@@ -492,13 +492,13 @@ namespace Screens.LevelMenu.Managers
 
 		/// <summary>
 		/// Shallow copy of public instance fields. Reference fields end up shared between source
-		/// and los.
+		/// and target.
 		/// </summary>
-		public static void CloneObjectWithIL<T>(T source, T los)
+		public static void CloneObjectWithIL<T>(T source, T target)
 		{
 			foreach (var field in typeof(T).GetFields())
 			{
-				field.SetValue(los, field.GetValue(source));
+				field.SetValue(target, field.GetValue(source));
 			}
 		}
 	}
