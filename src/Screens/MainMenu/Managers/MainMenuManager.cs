@@ -47,13 +47,13 @@ namespace Screens.MainMenu.Managers
             // Survival and DarkNet unlock only after level_02 of chapter_1 is passed; the same
             // check is repeated in clickDarkNet and startEndless.
             bool hasPassedTutorial = false;
-            PassedLevelData d = UserManager.SharedManager.currentUser.passedLevels.Find(
+            PassedLevelData passedTutorialLevel = UserManager.SharedManager.currentUser.passedLevels.Find(
                 (PassedLevelData obj) =>
                 {
                     return obj.chapterId == "chapter_1" && obj.levelId == "level_02";
                 }
             );
-            hasPassedTutorial = d != null;
+            hasPassedTutorial = passedTutorialLevel != null;
 
             disabledSurvivalMask.SetActive(!hasPassedTutorial);
             disabledDarknetMask.SetActive(!hasPassedTutorial);
@@ -125,13 +125,13 @@ namespace Screens.MainMenu.Managers
         {
             SoundManager.SharedManager.playClick();
             bool hasPassedTutorial = false;
-            PassedLevelData d = UserManager.SharedManager.currentUser.passedLevels.Find(
+            PassedLevelData passedTutorialLevel = UserManager.SharedManager.currentUser.passedLevels.Find(
                 (PassedLevelData obj) =>
                 {
                     return obj.chapterId == "chapter_1" && obj.levelId == "level_02";
                 }
             );
-            hasPassedTutorial = d != null;
+            hasPassedTutorial = passedTutorialLevel != null;
             if (!hasPassedTutorial)
             {
                 darknetAvailable.SetBool("showAlert", true);
@@ -193,13 +193,13 @@ namespace Screens.MainMenu.Managers
         {
             SoundManager.SharedManager.playClick();
             bool hasPassedTutorial = false;
-            PassedLevelData d = UserManager.SharedManager.currentUser.passedLevels.Find(
+            PassedLevelData passedTutorialLevel = UserManager.SharedManager.currentUser.passedLevels.Find(
                 (PassedLevelData obj) =>
                 {
                     return obj.chapterId == "chapter_1" && obj.levelId == "level_02";
                 }
             );
-            hasPassedTutorial = d != null;
+            hasPassedTutorial = passedTutorialLevel != null;
             if (!hasPassedTutorial)
             {
                 survivalAvailable.SetBool("showAlert", true);
