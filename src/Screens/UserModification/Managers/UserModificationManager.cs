@@ -284,17 +284,17 @@ namespace Screens.UserModification.Managers {
 					}
 					return;
 				}
-				int idNamePlayer = Config.UserModification.SharedConfig.thirdMinigame.skins.IndexOf((Config.SkinAbility)selectedAbility);
+				int skinId = Config.UserModification.SharedConfig.thirdMinigame.skins.IndexOf((Config.SkinAbility)selectedAbility);
 				List<int> availableIdSkins = UserManager.SharedManager.currentUser.modification.thirdMinigame.skinPlayer.availableIdSkins;
 				// A skin that is already owned is never charged for a second time.
-				if (availableIdSkins.Contains(idNamePlayer)) {
+				if (availableIdSkins.Contains(skinId)) {
 					return;
 				}
-				sendAnalytics (selectedAbility.prices [0], "skin-" + idNamePlayer);
+				sendAnalytics (selectedAbility.prices [0], "skin-" + skinId);
 				objectWithMoney.CountMoney -= selectedAbility.prices [0];
-				UserManager.SharedManager.currentUser.modification.thirdMinigame.skinPlayer.addSkinId (idNamePlayer);
+				UserManager.SharedManager.currentUser.modification.thirdMinigame.skinPlayer.addSkinId (skinId);
 				updateMainInfo ();
-				selectSkinWithId (idNamePlayer);
+				selectSkinWithId (skinId);
 				UserManager.SharedManager.saveCurrentUser ();
 				SoundManager.SharedManager.playBuyModification ();
 				return;
