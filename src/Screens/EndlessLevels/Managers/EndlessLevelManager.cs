@@ -31,7 +31,7 @@ namespace Screens.EndlessLevels.Managers {
         // current wave
         private int wave;
 
-        private bool check;
+        private bool testHousesAdded;
 
         private bool needMoveCamera;
         private Vector3 newPosCamera;
@@ -165,22 +165,22 @@ namespace Screens.EndlessLevels.Managers {
             if (!this.setupedConnectLevelUIManager && LevelUIManager.currentManager != null) {
                 this.setupedConnectLevelUIManager = true;
 
-                foreach (GameObject i in LevelUIManager.currentManager.firstMinigames) {
-                    i.GetComponent<Minigame>().loseMinigame += hideIndicator;
-                    i.GetComponent<Minigame>().winMinigame += hideIndicator;
-                    i.GetComponent<Minigame>().skipMinigame += hideIndicator;
+                foreach (GameObject minigame in LevelUIManager.currentManager.firstMinigames) {
+                    minigame.GetComponent<Minigame>().loseMinigame += hideIndicator;
+                    minigame.GetComponent<Minigame>().winMinigame += hideIndicator;
+                    minigame.GetComponent<Minigame>().skipMinigame += hideIndicator;
                 }
 
-                foreach (GameObject i in LevelUIManager.currentManager.secondMinigames) {
-                    i.GetComponent<Minigame>().loseMinigame += hideIndicator;
-                    i.GetComponent<Minigame>().winMinigame += hideIndicator;
-                    i.GetComponent<Minigame>().skipMinigame += hideIndicator;
+                foreach (GameObject minigame in LevelUIManager.currentManager.secondMinigames) {
+                    minigame.GetComponent<Minigame>().loseMinigame += hideIndicator;
+                    minigame.GetComponent<Minigame>().winMinigame += hideIndicator;
+                    minigame.GetComponent<Minigame>().skipMinigame += hideIndicator;
                 }
 
-                foreach (GameObject i in LevelUIManager.currentManager.thirdMinigames) {
-                    i.GetComponent<Minigame>().loseMinigame += hideIndicator;
-                    i.GetComponent<Minigame>().winMinigame += hideIndicator;
-                    i.GetComponent<Minigame>().skipMinigame += hideIndicator;
+                foreach (GameObject minigame in LevelUIManager.currentManager.thirdMinigames) {
+                    minigame.GetComponent<Minigame>().loseMinigame += hideIndicator;
+                    minigame.GetComponent<Minigame>().winMinigame += hideIndicator;
+                    minigame.GetComponent<Minigame>().skipMinigame += hideIndicator;
                 }
             }
         }
@@ -189,8 +189,8 @@ namespace Screens.EndlessLevels.Managers {
         }
 
         void addTestHouses() {
-            if (!this.check && LevelHouseManager.currentManager != null && LevelHouseManager.currentManager.isSetuped) {
-                this.check = true;
+            if (!this.testHousesAdded && LevelHouseManager.currentManager != null && LevelHouseManager.currentManager.isSetuped) {
+                this.testHousesAdded = true;
 
                 this.addHouse();
                 this.StartCoroutine(Utils.asyncActionWithDelay(2.0f, () => {
