@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Screens.LevelMenu.Views
 {
 	/// <summary>
-	/// Named Click though the file says Show; subscribe by this type name.
+	/// Called with the row and the cell whose image is tapped.
 	/// </summary>
 	public delegate void LevelDescriptionCellClickDelegate(int row, TableViewCell cell);
 }
