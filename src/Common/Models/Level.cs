@@ -138,26 +138,26 @@ namespace Common.Models
         /// </summary>
         public int[] selectWindowsForInfect(int houseIndex, bool wifiAuto, int countForInfecting = 1)
         {
-            var excludeNotInfectedWindow = houses[houseIndex].windows.FindAll(x => x.state == StateWindow.NotInfected);
+            var notInfectedWindows = houses[houseIndex].windows.FindAll(x => x.state == StateWindow.NotInfected);
 
-            if (excludeNotInfectedWindow.Count == 0)
+            if (notInfectedWindows.Count == 0)
                 return new[] { -1 };
-            var countSelectWindows = Mathf.Min(countForInfecting, excludeNotInfectedWindow.Count);
+            var countSelectWindows = Mathf.Min(countForInfecting, notInfectedWindows.Count);
             var result = new int[countSelectWindows];
             processingWindows += countSelectWindows;
             for (var i = 0; i < countSelectWindows; i++)
             {
                 // Endless mode always takes the last candidate, so its choices do not depend on
                 // the random generator.
-                var random = UnityEngine.Random.Range(0, excludeNotInfectedWindow.Count);
+                var random = UnityEngine.Random.Range(0, notInfectedWindows.Count);
                 if (isEndless)
-                    random = excludeNotInfectedWindow.Count - 1;
-                excludeNotInfectedWindow[random].state = StateWindow.ProcessingInfect;
-                excludeNotInfectedWindow[random].isWifiInfecting = wifiAuto;
-                result[i] = houses[houseIndex].windows.IndexOf(excludeNotInfectedWindow[random]);
+                    random = notInfectedWindows.Count - 1;
+                notInfectedWindows[random].state = StateWindow.ProcessingInfect;
+                notInfectedWindows[random].isWifiInfecting = wifiAuto;
+                result[i] = houses[houseIndex].windows.IndexOf(notInfectedWindows[random]);
                 // Removing the chosen window keeps the same window from being picked twice in one
                 // call.
-                excludeNotInfectedWindow.RemoveAt(random);
+                notInfectedWindows.RemoveAt(random);
             }
 
             return result;
