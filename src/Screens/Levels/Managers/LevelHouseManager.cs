@@ -57,12 +57,12 @@ namespace Screens.Levels.Managers
         public void doHealthWindows(int countWindows)
         {
             countWindows -= healthingWindows.Count;
-            Vector2Int[] windowsInfection = currentLevel.selectHousesAndWindowsForHealth(countWindows);
-            foreach (Vector2Int i in windowsInfection)
+            Vector2Int[] windowsForHealth = currentLevel.selectHousesAndWindowsForHealth(countWindows);
+            foreach (Vector2Int houseAndWindow in windowsForHealth)
             {
                 SoundManager.SharedManager.playHealthWindow();
-                houseObjects[i.x].windows[i.y].GetComponent<Animator>().SetBool("isHealthing", true);
-                healthingWindows.Add(houseObjects[i.x].windows[i.y]);
+                houseObjects[houseAndWindow.x].windows[houseAndWindow.y].GetComponent<Animator>().SetBool("isHealthing", true);
+                healthingWindows.Add(houseObjects[houseAndWindow.x].windows[houseAndWindow.y]);
             }
         }
 
@@ -202,10 +202,10 @@ namespace Screens.Levels.Managers
 
             for (int i = 0; i < currentLevel.virus.propagation.ethernet.lastCountLines; i++)
             {
-                Vector2Int houseAndWindow = currentLevel.selectHouseAndLineForShowing();
-                if (houseAndWindow.x != -1 && houseAndWindow.y != -1)
+                Vector2Int houseAndLine = currentLevel.selectHouseAndLineForShowing();
+                if (houseAndLine.x != -1 && houseAndLine.y != -1)
                 {
-                    houseObjects[houseAndWindow.x].lines[houseAndWindow.y].GetComponent<Animator>().SetBool("isShowed", true);
+                    houseObjects[houseAndLine.x].lines[houseAndLine.y].GetComponent<Animator>().SetBool("isShowed", true);
                 }
             }
             currentLevel.virus.propagation.ethernet.lastCountLines = 0;
