@@ -51,8 +51,8 @@ namespace Screens.Levels.Managers
 		public MinigameType 	selectedType;
 		public bool 			showChat = true;
 
-		private bool it_setuped;
-		private bool it_animatedAntivirusForce;
+		private bool isSetuped;
+		private bool isAnimatedAntivirusForce;
 
 		protected Level currentLevel;
 
@@ -160,7 +160,7 @@ namespace Screens.Levels.Managers
 
 			// Picks one window at random from the pool; Random.Range with ints excludes the upper
 			// bound, so 3 windows give index 0..2.
-			activeMinigameWindow = (GameObject)minigames [Random.Range (0, minigames.Count)];
+			activeMinigameWindow = minigames [Random.Range (0, minigames.Count)];
 			activeMinigameWindow.SetActive (true);
 			activeMinigameWindow.GetComponent<Minigame>().resetGame(house);
 
@@ -299,7 +299,7 @@ namespace Screens.Levels.Managers
 
 			// While this flag is set, tick leaves the antivirus number alone so it does not
 			// overwrite the animated value.
-			it_animatedAntivirusForce = true;
+			isAnimatedAntivirusForce = true;
 
 			float width = progressBarAntivirus.transform.parent.gameObject.GetComponent<RectTransform> ().rect.width;
 
@@ -316,7 +316,7 @@ namespace Screens.Levels.Managers
 				yield return null;
 			}
 
-			it_animatedAntivirusForce = false;
+			isAnimatedAntivirusForce = false;
 
 			if (!force)
 				currentLevel.ticksLivingAntivirus += currentLevel.ticksByForceAntivirus (count + 0.1);
@@ -337,10 +337,10 @@ namespace Screens.Levels.Managers
 		public void trySetup()
 		{
 			// Runs once; the delegates are attached a single time.
-			if (it_setuped || LevelManager.currentManager == null || Level.CurrentLevel == null || !Level.CurrentLevel.isSetup)
+			if (isSetuped || LevelManager.currentManager == null || Level.CurrentLevel == null || !Level.CurrentLevel.isSetup)
 				return;
 
-			it_setuped = true;
+			isSetuped = true;
 
 			LevelManager.currentManager.tickDelegate += tick;
 			LevelManager.currentManager.changeSpeedDelegate += changeSpeed;
@@ -447,7 +447,7 @@ namespace Screens.Levels.Managers
 
 		void tick()
 		{
-			if (!it_setuped)
+			if (!isSetuped)
 				return;
 
 			if (currentLevel.isWin || currentLevel.isLose)
@@ -509,7 +509,7 @@ namespace Screens.Levels.Managers
 			int forceAntivirus = currentLevel.forceAntivirus ();
 
 			forceVirusTitle.GetComponent<Text> ().text = forceVirus.ToString ("n0");
-			if (!it_animatedAntivirusForce)
+			if (!isAnimatedAntivirusForce)
 				forceAntivirusTitle.GetComponent<Text> ().text = forceAntivirus.ToString ("n0");
 
 			float width = progressBarAntivirus.transform.parent.gameObject.GetComponent<RectTransform> ().rect.width;
