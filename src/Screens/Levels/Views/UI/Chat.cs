@@ -187,10 +187,10 @@ namespace Screens.Levels.Views.UI
 		/// Отображает стандартное сообщение.
 		/// </summary>
 		private void showSimpleMessage(string login) {
-			string[] svailabelMessages = this.availableMessages();
+			string[] possibleMessages = this.availableMessages();
 
-			int messageIndex = UnityEngine.Random.Range(0, svailabelMessages.Length);
-			string message = svailabelMessages[messageIndex];
+			int messageIndex = UnityEngine.Random.Range(0, possibleMessages.Length);
+			string message = possibleMessages[messageIndex];
 
 			// The virus name is inserted only into messages that hold a {0} placeholder.
 			if (message.Contains("{0}")) {
