@@ -22,8 +22,7 @@ namespace Screens.Levels.Views.UI
             {
                 if (Level.CurrentLevel.additionalObjects.ContainsKey("step"))
                 {
-                    var s = (int)Level.CurrentLevel.additionalObjects["step"];
-                    return s;
+                    return (int)Level.CurrentLevel.additionalObjects["step"];
                 }
                 return 0;
             }
