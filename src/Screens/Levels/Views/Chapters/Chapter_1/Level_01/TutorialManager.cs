@@ -57,8 +57,6 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_01
 				showTutorialWithText (
 					LocalizationManager.SharedManager.getLocalizeStringByKey ("tutorial.welcome"));
 				
-				// A -1 delay seems to wait for the player to dismiss the text; the shown code does
-				// not show this.
 				doActionWithDelay (-1f, () =>
 				{
 					List<GameObject> elements = new List<GameObject>(LevelUIManager.currentManager.firstMinigames);
