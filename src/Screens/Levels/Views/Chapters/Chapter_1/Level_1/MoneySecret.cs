@@ -29,7 +29,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_1
 
             // Ignored while the game is paused (speed 0) or while another scene is active, so taps
             // on other screens cannot open it.
-            if (Screens.Levels.Managers.LevelManager.currentManager.speedGame == 0 ||
+            if (Screens.Levels.Managers.LevelManager.currentManager.speedGame == Screens.Levels.Models.SpeedGame.Pause ||
                    SceneManager.GetActiveScene() != this.gameObject.scene)
             {
                 return;
