@@ -41,10 +41,10 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_3
                     // Opens before converting the men; every man in range is converted, not just
                     // the first.
                     didOpen();
-                    foreach (var firstMan in healthingLampMen)
+                    foreach (var healthingMan in healthingLampMen)
                     {
-                        Screens.Levels.Managers.LevelManager.currentManager.HealthingMen.Remove(firstMan);
-                        Screens.Levels.Managers.LevelManager.currentManager.addInfectedMan(firstMan, true);
+                        Screens.Levels.Managers.LevelManager.currentManager.HealthingMen.Remove(healthingMan);
+                        Screens.Levels.Managers.LevelManager.currentManager.addInfectedMan(healthingMan, true);
                     }
                 }
             }

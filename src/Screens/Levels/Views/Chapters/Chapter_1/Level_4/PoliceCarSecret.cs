@@ -28,10 +28,10 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_4
             var obj = TouchesManager.SharedManager.objectInPosition(pos);
             if (obj == this.gameObject)
             {
-                var firstMan = Screens.Levels.Managers.LevelManager.currentManager.virusMen.FindAll(man =>
+                var virusMenNearby = Screens.Levels.Managers.LevelManager.currentManager.virusMen.FindAll(man =>
                     Vector2.Distance(man.transform.position, transform.position) < 1.0f);
                 // FindAll never returns null, so Count decides.
-                if (firstMan != null && firstMan.Count > 0)
+                if (virusMenNearby != null && virusMenNearby.Count > 0)
                 {
                     didOpen();
                 }

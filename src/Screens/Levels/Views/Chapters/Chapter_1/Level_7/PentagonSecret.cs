@@ -48,8 +48,8 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_7 {
             var obj = TouchesManager.SharedManager.objectInPosition (pos);
             if (obj == this.gameObject) {
                 // The distance is measured from the secret's position, not the tap point.
-                var cant = LevelManager.currentManager.virusMen.FindAll(virusMan => Vector2.Distance(virusMan.transform.position, transform.position) < 1f);
-                if (cant != null && cant.Count > 0) {
+                var virusMenNearby = LevelManager.currentManager.virusMen.FindAll(virusMan => Vector2.Distance(virusMan.transform.position, transform.position) < 1f);
+                if (virusMenNearby != null && virusMenNearby.Count > 0) {
                     letters[currentIndex].SetActive(true);
                     currentIndex += 1;
                     // After each letter taps are ignored for 3 seconds, so one burst of taps

@@ -79,7 +79,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_8
 			if (obj == this.gameObject)
 			{
 				// The keyboard opens only after every Duma route has reached its quota.
-				if (!duma.lastCountsPeopleForInfecting.Exists((obj1) => obj1 > 0))
+				if (!duma.lastCountsPeopleForInfecting.Exists((count) => count > 0))
 				{
 					this.passwordKeyboard.SetActive(true);
 				}
