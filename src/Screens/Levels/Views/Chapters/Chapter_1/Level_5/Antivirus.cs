@@ -42,8 +42,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_5 {
 
         void Start () {
 
-            var allMinigames = minigames;
-            foreach (var minigame in allMinigames) {
+            foreach (var minigame in minigames) {
                 // Subscribed in Start rather than trySetup, so each minigame reports back here
                 // even before the level state is restored.
                 minigame.GetComponent<Minigame> ().loseMinigame += new MinigameEnd(loseMinigame);

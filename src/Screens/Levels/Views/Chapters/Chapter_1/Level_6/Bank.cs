@@ -45,8 +45,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_6 {
         private bool canStartMinigame = true;
 
         void Start () {
-            var allMinigames = minigames;
-            foreach (var minigame in allMinigames) {
+            foreach (var minigame in minigames) {
                 minigame.GetComponent<Minigame> ().loseMinigame += new MinigameEnd(loseMinigame);
                 minigame.GetComponent<Minigame> ().winMinigame += new MinigameEnd(winMinigame);
                 minigame.GetComponent<Minigame> ().skipMinigame += new MinigameEnd(endGame);
