@@ -39,12 +39,12 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_4
         {
             // Each window fills one equal share of progress: with 4 windows, 25 each, so progress
             // 30 shows window 0 opaque and window 1 at alpha 51.
-            var hackingIn = 100.0f / windows.Count;
+            var partPerWindow = 100.0f / windows.Count;
             for (int i = 0; i < windows.Count; i++)
             {
-                if (progress > i * hackingIn)
+                if (progress > i * partPerWindow)
                 {
-                    var updatingProgress = (progress - (i * hackingIn)) / hackingIn;
+                    var updatingProgress = (progress - (i * partPerWindow)) / partPerWindow;
                     if (updatingProgress > 1)
                         updatingProgress = 1;
 

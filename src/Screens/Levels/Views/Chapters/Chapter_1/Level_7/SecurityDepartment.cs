@@ -91,8 +91,8 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_7
 			for (int i = 0; i < Level.CurrentLevel.houses.Count; i++)
 			{
 				House house = Level.CurrentLevel.houses[i];
-				double countOfInfectedWindows = house.partInfectedWindows();
-				if (countOfInfectedWindows > rangePartForInfecting)
+				double infectedPart = house.partInfectedWindows();
+				if (infectedPart > rangePartForInfecting)
 				{
 					countOfInfectedHouses++;
 				}
@@ -101,7 +101,7 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_7
 				// child.
 				if (this.lines[i] != null)
 				{
-					this.lines[i].GetComponent<Animator>().SetBool("isShowed", countOfInfectedWindows > rangePartForInfecting);
+					this.lines[i].GetComponent<Animator>().SetBool("isShowed", infectedPart > rangePartForInfecting);
 				}
 			}
 
@@ -113,10 +113,10 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_7
 			{
 				// One tick adds 1/1500 of the bar, about 0.067 percent, so a full bar takes at
 				// least 1500 ticks.
-				float paragStep = 1f / this.ticksForInfecting * 100;
-				if (this.progress + paragStep < 100)
+				float progressStep = 1f / this.ticksForInfecting * 100;
+				if (this.progress + progressStep < 100)
 				{
-					this.progress += paragStep;
+					this.progress += progressStep;
 					this.updateHouseFilling();
 				}
 				else

@@ -182,10 +182,10 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_8
 			// start filling, at 1/700 of the bar per tick.
 			if (!this.lastCountsPeopleForInfecting.Exists(obj => obj > 0))
 			{
-				float paragStep = 1f / this.ticksForInfecting * 100;
-				if (this.progress + paragStep < 100)
+				float progressStep = 1f / this.ticksForInfecting * 100;
+				if (this.progress + progressStep < 100)
 				{
-					this.progress += paragStep;
+					this.progress += progressStep;
 					this.updateHouseFilling();
 				}
 				else
@@ -207,19 +207,17 @@ namespace Screens.Levels.Views.Chapters.Chapter_1.Level_8
 
 				// The list here is never empty, because the Exists check above has already found a
 				// route with a positive count.
-				int lastIndex = Random.Range(0, indexesElectings.Count);
-				int take = indexesElectings[lastIndex];
+				int randomIndex = Random.Range(0, indexesElectings.Count);
+				int routeIndex = indexesElectings[randomIndex];
 
 				// Only the excess of infected phones over the infected people already walking is
 				// spawned, none when they outnumber the phones. The phone count is then reduced by
 				// that number.
 				int addInfectedMen = Mathf.Max(0, Level.CurrentLevel.infectedPhones - LevelManager.currentManager.infectedMen.Count);
 
-				int countMen = addInfectedMen;
+				List<GameObject> marshrute = this.electingMarshruts[routeIndex];
 
-				List<GameObject> marshrute = this.electingMarshruts[take];
-
-				for (countMen = countMen; countMen > 0; countMen--)
+				for (int countMen = addInfectedMen; countMen > 0; countMen--)
 				{
 					GameObject man = MenPooler.SharedInstance.pooledObject();
 					man.transform.position = marshrute[0].transform.position;
