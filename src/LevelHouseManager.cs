@@ -67,10 +67,9 @@ public class LevelHouseManager : MonoBehaviour
 		// selects 3 more.
 		countWindows -= healthingWindows.Count;
 		UnityEngine.Vector2Int[] houseIndexAndWindowIndexArray = currentLevel.selectHousesAndWindowsForHealth(countWindows);
-		UnityEngine.Vector2Int[] array = houseIndexAndWindowIndexArray;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < houseIndexAndWindowIndexArray.Length; i++)
 		{
-			UnityEngine.Vector2Int houseIndexAndWindowIndex = array[i];
+			UnityEngine.Vector2Int houseIndexAndWindowIndex = houseIndexAndWindowIndexArray[i];
 			SoundManager.SharedManager.playHealthWindow();
 			houseObjects[houseIndexAndWindowIndex.x].windows[houseIndexAndWindowIndex.y].GetComponent<UnityEngine.Animator>().SetBool("isHealthing", true);
 			healthingWindows.Add(houseObjects[houseIndexAndWindowIndex.x].windows[houseIndexAndWindowIndex.y]);
@@ -93,8 +92,8 @@ public class LevelHouseManager : MonoBehaviour
 			GameObject connectHouse = houseObjects[houseIndex].lines[lineIndex].GetComponent<EthernetLine>().connectHouse;
 			infectWindowInHouse(connectHouse, false, MinigameType.Tapper);
 		}
-		int num = currentLevel.houses[houseIndex].lines[lineIndex].toIndex;
-		if (!currentLevel.houses[num].isEmptyInfected())
+		int connectedHouse = currentLevel.houses[houseIndex].lines[lineIndex].toIndex;
+		if (!currentLevel.houses[connectedHouse].isEmptyInfected())
 		{
 			infectWindowInHouse(houses[houseIndex], false, MinigameType.Tapper);
 		}
@@ -110,14 +109,13 @@ public class LevelHouseManager : MonoBehaviour
 			// Removes one entry; a house gets one entry per window being infected, so the others
 			// stay until those windows finish.
 			infectingHouses.Remove(houses[houseIndex]);
-			int[] array = currentLevel.houseIndexLineAfterInfectingHouseWithIndex(houseIndex);
-			int[] array2 = array;
-			int num = 0;
-			while (num < array2.Length)
+			int[] connectedHouses = currentLevel.houseIndexLineAfterInfectingHouseWithIndex(houseIndex);
+			int i = 0;
+			while (i < connectedHouses.Length)
 			{
-				int num2 = array2[num];
-				infectWindowInHouse(houses[num2]);
-				num++;
+				int connectedHouse = connectedHouses[i];
+				infectWindowInHouse(houses[connectedHouse]);
+				i++;
 			}
 			if (autoInfectingHouses.Contains(houses[houseIndex]))
 			{
@@ -138,28 +136,28 @@ public class LevelHouseManager : MonoBehaviour
 
 	public void infectWindowInHouse(GameObject house, bool isAuto = false, MinigameType type = MinigameType.Tapper)
 	{
-		int num = houses.IndexOf(house);
+		int houseIndex = houses.IndexOf(house);
 		// A fully infected house has no windows left to infect.
-		if (currentLevel.houses[num].isFullInfected())
+		if (currentLevel.houses[houseIndex].isFullInfected())
 		{
 			return;
 		}
 		// How many windows to infect at once: 1 for wifi or Tapper, 3 for Logic, 5 for Electric.
-		int num2 = 1;
+		int countWindows = 1;
 		if (!isAuto)
 		{
 			if (type == MinigameType.Logic)
 			{
-				num2 = 3;
+				countWindows = 3;
 			}
 			else if (type == MinigameType.Electric)
 			{
-				num2 = 5;
+				countWindows = 5;
 			}
 		}
-		int[] array = currentLevel.selectWindowsForInfect(num, isAuto, num2);
+		int[] infects = currentLevel.selectWindowsForInfect(houseIndex, isAuto, countWindows);
 		// A single -1 means the model found no window to infect.
-		if (array.Length == 1 && array[0] == -1)
+		if (infects.Length == 1 && infects[0] == -1)
 		{
 			return;
 		}
@@ -168,13 +166,12 @@ public class LevelHouseManager : MonoBehaviour
 			house.GetComponent<Animator>().SetBool("isWifiInfecting", true);
 			autoInfectingHouses.Add(house);
 		}
-		int[] array2 = array;
-		foreach (int num3 in array2)
+		foreach (int windowIndex in infects)
 		{
 			// The house is added once for each window, matching the single Remove in
 			// endAnimationWindow.
 			infectingHouses.Add(house);
-			houseObjects[num].windows[num3].GetComponent<Animator>().SetBool("isInfected", true);
+			houseObjects[houseIndex].windows[windowIndex].GetComponent<Animator>().SetBool("isInfected", true);
 		}
 	}
 
@@ -211,23 +208,23 @@ public class LevelHouseManager : MonoBehaviour
 	{
 		// Wifi keeps at least one house infecting itself: a 0.25 part across 10 houses gives 2,
 		// and a 0.05 part gives 1 after the floor.
-		int num = (int)(currentLevel.virus.propagation.wifi.partAutomatic * (float)houses.Count);
-		if (num < 1)
+		int canInfect = (int)(currentLevel.virus.propagation.wifi.partAutomatic * houses.Count);
+		if (canInfect < 1)
 		{
-			num = 1;
+			canInfect = 1;
 		}
-		int num2 = num - autoInfectingHouses.Count;
-		if (num2 > 0)
+		int countCanInfect = canInfect - autoInfectingHouses.Count;
+		if (countCanInfect > 0)
 		{
-			List<House> list;
+			List<House> findedHouses;
 			// Candidates are houses already partly infected, below the wifi window share and not
 			// already infecting through wifi.
-			list = currentLevel.houses.FindAll((House h) => !h.isFullInfected() && !h.isEmptyInfected() && h.partInfectedWindows() < currentLevel.virus.propagation.wifi.maxPartWindows && !autoInfectingHouses.Contains(houses[currentLevel.houses.IndexOf(h)]));
-			for (int i = 0; i < Mathf.Min(num2, list.Count); i++)
+			findedHouses = currentLevel.houses.FindAll((House h) => !h.isFullInfected() && !h.isEmptyInfected() && h.partInfectedWindows() < currentLevel.virus.propagation.wifi.maxPartWindows && !autoInfectingHouses.Contains(houses[currentLevel.houses.IndexOf(h)]));
+			for (int i = 0; i < Mathf.Min(countCanInfect, findedHouses.Count); i++)
 			{
-				House house = list[i];
-				GameObject gameObject = houses[currentLevel.houses.IndexOf(house)];
-				infectWindowInHouse(gameObject, true);
+				House houseToInfect = findedHouses[i];
+				GameObject house = houses[currentLevel.houses.IndexOf(houseToInfect)];
+				infectWindowInHouse(house, true);
 			}
 		}
 	}
@@ -235,10 +232,9 @@ public class LevelHouseManager : MonoBehaviour
 	private void connectLinesOnFullHousesIfCan()
 	{
 		UnityEngine.Vector2Int[] houseIndexAndLineIndexBetweenFullHousesArray = currentLevel.indexHouseAndLinesBetweenFullHouses();
-		UnityEngine.Vector2Int[] array = houseIndexAndLineIndexBetweenFullHousesArray;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < houseIndexAndLineIndexBetweenFullHousesArray.Length; i++)
 		{
-			UnityEngine.Vector2Int indexHouseAndLine = array[i];
+			UnityEngine.Vector2Int indexHouseAndLine = houseIndexAndLineIndexBetweenFullHousesArray[i];
 			houseObjects[indexHouseAndLine.x].lines[indexHouseAndLine.y].GetComponent<Animator>().SetBool("isShowed", true);
 		}
 	}
@@ -253,16 +249,16 @@ public class LevelHouseManager : MonoBehaviour
 			}
 			// Speed 0 freezes the animators, so their end events, and the model changes that
 			// follow, are held during a pause.
-			house.GetComponent<Animator>().speed = ((!toPaused) ? 1 : 0);
+			house.GetComponent<Animator>().speed = toPaused ? 0 : 1;
 			int index = houses.IndexOf(house);
 			HouseObject houseObject = houseObjects[index];
 			foreach (GameObject window in houseObject.windows)
 			{
-				window.GetComponent<Animator>().speed = ((!toPaused) ? 1 : 0);
+				window.GetComponent<Animator>().speed = toPaused ? 0 : 1;
 			}
 			foreach (GameObject line in houseObject.lines)
 			{
-				line.GetComponent<Animator>().speed = ((!toPaused) ? 1 : 0);
+				line.GetComponent<Animator>().speed = toPaused ? 0 : 1;
 			}
 		}
 	}
@@ -281,62 +277,61 @@ public class LevelHouseManager : MonoBehaviour
 	private void setup()
 	{
 		// Delegates are added once; isSetuped keeps setup from subscribing a second time.
-		LevelManager.currentManager.changeSpeedDelegate = (LevelManagerChangeSpeedDelegate)Delegate.Combine(LevelManager.currentManager.changeSpeedDelegate, new LevelManagerChangeSpeedDelegate(changeSpeed));
-		LevelManager.currentManager.tickDelegate = (LevelManagerTickDelegate)Delegate.Combine(LevelManager.currentManager.tickDelegate, new LevelManagerTickDelegate(tick));
+		LevelManager.currentManager.changeSpeedDelegate += changeSpeed;
+		LevelManager.currentManager.tickDelegate += tick;
 		currentLevel = Level.CurrentLevel;
-		List<int> list = new List<int>();
-		List<List<Line>> list2 = new List<List<Line>>();
+		List<int> windowsOnHouse = new List<int>();
+		List<List<Line>> linesOfHouses = new List<List<Line>>();
 		houseObjects = new List<HouseObject>();
 		foreach (GameObject house in houses)
 		{
-			int item = houses.IndexOf(house);
-			int num = 0;
-			int num2 = 0;
-			List<Line> list3 = new List<Line>();
+			int houseIndex = houses.IndexOf(house);
+			int windowIndex = 0;
+			int lineIndex = 0;
+			List<Line> lines = new List<Line>();
 			houseObjects.Add(new HouseObject());
-			foreach (Transform item2 in house.transform)
+			foreach (Transform item in house.transform)
 			{
-				if (item2.gameObject.name.ToLower().Contains("window"))
+				if (item.gameObject.name.ToLower().Contains("window"))
 				{
-					item2.GetComponent<Window>().animationEnd += endAnimationWindow;
-					item2.GetComponent<Window>().setupIndexes(item, num);
-					houseObjects[item].windows.Add(item2.gameObject);
-					num++;
+					item.GetComponent<Window>().animationEnd += endAnimationWindow;
+					item.GetComponent<Window>().setupIndexes(houseIndex, windowIndex);
+					houseObjects[houseIndex].windows.Add(item.gameObject);
+					windowIndex++;
 				}
-				if (item2.gameObject.name.ToLower().Contains("line"))
+				if (item.gameObject.name.ToLower().Contains("line"))
 				{
-					houseObjects[item].lines.Add(item2.gameObject);
-					item2.gameObject.GetComponent<EthernetLine>().animationEnd += endAnimationLine;
-					item2.gameObject.GetComponent<EthernetLine>().setup(item, num2);
-					num2++;
-					if (item2.gameObject.GetComponent<EthernetLine>().connectHouse == null)
+					houseObjects[houseIndex].lines.Add(item.gameObject);
+					item.gameObject.GetComponent<EthernetLine>().animationEnd += endAnimationLine;
+					item.gameObject.GetComponent<EthernetLine>().setup(houseIndex, lineIndex);
+					lineIndex++;
+					if (item.gameObject.GetComponent<EthernetLine>().connectHouse == null)
 					{
 						// Every line needs a target house, or its model Line would point to index
 						// -1.
 						throw new Exception("Connect House is Null");
 					}
-					Line item4 = new Line(item, houses.IndexOf(item2.gameObject.GetComponent<EthernetLine>().connectHouse));
-					list3.Add(item4);
+					lines.Add(new Line(houseIndex, houses.IndexOf(item.gameObject.GetComponent<EthernetLine>().connectHouse)));
 				}
 			}
-			list.Add(num);
-			list2.Add(list3);
+			windowsOnHouse.Add(windowIndex);
+			linesOfHouses.Add(lines);
 		}
 		// The first visit builds the model from the scene layout and saves it; later visits bring
 		// back animator states from the saved model.
 		if (!currentLevel.isSetup)
 		{
-			currentLevel.setupWindowsAndLines(list, list2);
+			currentLevel.setupWindowsAndLines(windowsOnHouse, linesOfHouses);
 			UserManager.SharedManager.saveCurrentUser();
 		}
 		else
 		{
 			for (int i = 0; i < currentLevel.houses.Count; i++)
 			{
-				House house2 = currentLevel.houses[i];
+				House house = currentLevel.houses[i];
 				for (int j = 0; j < currentLevel.houses[i].windows.Count; j++)
 				{
-					if (house2.windows[j].state == StateWindow.Infected)
+					if (house.windows[j].state == StateWindow.Infected)
 					{
 						houseObjects[i].windows[j].GetComponent<Animator>().SetBool("isInfected", true);
 						// Playing at normalized time 1 jumps to the end of the infected animation
@@ -344,9 +339,9 @@ public class LevelHouseManager : MonoBehaviour
 						// still fires.
 						houseObjects[i].windows[j].GetComponent<Animator>().Play(Animator.StringToHash("Base Layer.infected"), 0, 1f);
 					}
-					else if (house2.windows[j].state == StateWindow.ProcessingInfect)
+					else if (house.windows[j].state == StateWindow.ProcessingInfect)
 					{
-						if (house2.windows[j].isWifiInfecting)
+						if (house.windows[j].isWifiInfecting)
 						{
 							houses[i].GetComponent<Animator>().SetBool("isWifiInfecting", true);
 							autoInfectingHouses.Add(houses[i]);
@@ -354,7 +349,7 @@ public class LevelHouseManager : MonoBehaviour
 						infectingHouses.Add(houses[i]);
 						houseObjects[i].windows[j].GetComponent<Animator>().SetBool("isInfected", true);
 					}
-					else if (house2.windows[j].state == StateWindow.ProcessingHealthing)
+					else if (house.windows[j].state == StateWindow.ProcessingHealthing)
 					{
 						healthingWindows.Add(houseObjects[i].windows[j]);
 						houseObjects[i].windows[j].GetComponent<Animator>().SetBool("isInfected", true);
@@ -364,12 +359,12 @@ public class LevelHouseManager : MonoBehaviour
 				}
 				for (int k = 0; k < currentLevel.houses[i].lines.Count; k++)
 				{
-					if (house2.lines[k].state == StateLine.Visible)
+					if (house.lines[k].state == StateLine.Visible)
 					{
 						houseObjects[i].lines[k].GetComponent<Animator>().SetBool("isShowed", true);
 						houseObjects[i].lines[k].GetComponent<Animator>().Play(Animator.StringToHash("Base Layer.show"), 0, 1f);
 					}
-					else if (house2.lines[k].state == StateLine.IsShowing)
+					else if (house.lines[k].state == StateLine.IsShowing)
 					{
 						houseObjects[i].lines[k].GetComponent<Animator>().SetBool("isShowed", true);
 					}
