@@ -68,18 +68,18 @@ public class CameraManager : MonoBehaviour
 		}
 		if (Input.touchCount == 2)
 		{
-			Touch touch2 = Input.GetTouch(0);
-			Touch touch3 = Input.GetTouch(1);
-			Vector2 a = touch2.position - touch2.deltaPosition;
-			Vector2 b = touch3.position - touch3.deltaPosition;
-			float magnitude = (a - b).magnitude;
-			float magnitude2 = (touch2.position - touch3.position).magnitude;
+			Touch touchZero = Input.GetTouch(0);
+			Touch touchOne = Input.GetTouch(1);
+			Vector2 touchZeroPrevPos = touchZero.position - touchZero.deltaPosition;
+			Vector2 touchOnePrevPos = touchOne.position - touchOne.deltaPosition;
+			float prevTouchDeltaMag = (touchZeroPrevPos - touchOnePrevPos).magnitude;
+			float touchDeltaMag = (touchZero.position - touchOne.position).magnitude;
 			// Positive when the fingers move closer together, which grows the orthographic size
 			// and zooms out.
-			float num = magnitude - magnitude2;
+			float deltaMagnitudeDiff = prevTouchDeltaMag - touchDeltaMag;
 			if (Camera.main.orthographic)
 			{
-				Camera.main.orthographicSize += num * orthoZoomSpeed;
+				Camera.main.orthographicSize += deltaMagnitudeDiff * orthoZoomSpeed;
 				Camera.main.orthographicSize = Mathf.Max(Camera.main.orthographicSize, minZoom);
 				Camera.main.orthographicSize = Mathf.Min(Camera.main.orthographicSize, maxZoom);
 			}
