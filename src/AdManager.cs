@@ -14,15 +14,14 @@ public class AdManager : IRewardedVideoAdListener, IBannerAdListener
 
 	public AdManager()
 	{
-		string text = string.Empty;
-		text = "YOUR_APPODEAL_APP_KEY";
+		string appKey = "YOUR_APPODEAL_APP_KEY";
 		Appodeal.disableWriteExternalStoragePermissionCheck();
 		Appodeal.disableLocationPermissionCheck();
 		Appodeal.setTabletBanners(false);
 		Appodeal.setSmartBanners(false);
 		// Interstitial, banner and rewarded video are requested together, so every later show call
 		// relies on this single initialize.
-		Appodeal.initialize(text, Appodeal.INTERSTITIAL | Appodeal.BANNER_VIEW | Appodeal.REWARDED_VIDEO);
+		Appodeal.initialize(appKey, Appodeal.INTERSTITIAL | Appodeal.BANNER_VIEW | Appodeal.REWARDED_VIDEO);
 		// Only rewarded video callbacks are registered; the banner listener methods stay uncalled
 		// unless registered elsewhere.
 		Appodeal.setRewardedVideoCallbacks(this);

@@ -90,16 +90,14 @@ public class LocalizationManager {
 		}	
 		TextAsset textAsset = Resources.Load<TextAsset>("Localization/strings/" + lang);
 		if ((textAsset != null)) {
-			string textText = textAsset.text; 
-			parseTextInsideLangDict(textText, lang);
+			parseTextInsideLangDict(textAsset.text, lang);
 
 		} else {
 			throw new Exception("Localization file with name " + lang + ".txt not found");
 		}	
 		textAsset = Resources.Load<TextAsset>("Localization/LevelDescriptions/" + lang);
 		if ((textAsset != null)) {
-			string textText = textAsset.text; 
-			parseTextInsideLangDict(textText, lang);
+			parseTextInsideLangDict(textAsset.text, lang);
 
 		} else {
 			throw new Exception("Level description file with name " + lang + ".txt not found");

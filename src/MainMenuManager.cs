@@ -31,7 +31,6 @@ public class MainMenuManager : MonoBehaviour {
 			SocialStatisticManager.SharedManager.auth (null);	
 		}
 		AdManager.SharedManager.setup();
-        Dictionary<string, object> analticsParameters = new Dictionary<string, object>();
 
         showRewardWindowIfCan();
 		AdManager.SharedManager.hideBanner();
