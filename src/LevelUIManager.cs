@@ -335,7 +335,7 @@ public class LevelUIManager : MonoBehaviour {
 		//MARK: - TITLES
 		this.dateTitle.GetComponent<Text>().text = currentLevel.countDays.ToString("D");
 		//Phones
-		if (currentLevel.countPhones == (int)0) {
+		if (currentLevel.countPhones == 0) {
 			this.phonesProgressTitle.GetComponent<Text>().text = "---";
 		}
 		else {
@@ -343,7 +343,7 @@ public class LevelUIManager : MonoBehaviour {
 		}
 		
 		//Windows
-		if (currentLevel.countWindows == (int)0) {
+		if (currentLevel.countWindows == 0) {
 			this.windowsProgressTitle.GetComponent<Text>().text = "---";
 
 			// Mini-games are played on windows, so with no windows the type buttons are hidden.
