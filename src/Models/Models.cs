@@ -242,10 +242,10 @@ namespace Models {
     /// </summary>
     public Vector2Int[] indexHouseAndLinesBetweenFullHouses() {
       var housesFullInfected = houses.FindAll(house => {
-        var housesWithoutInfectedRelating = house.lines.FindAll(line => {
+        var hiddenLinesToFullHouses = house.lines.FindAll(line => {
           return houses[line.toIndex].isFullInfected() && line.state == StateLine.Hidden;
         });
-        return house.isFullInfected() && housesWithoutInfectedRelating.Count != 0;
+        return house.isFullInfected() && hiddenLinesToFullHouses.Count != 0;
       });
 
       List<Vector2Int> indices = new List<Vector2Int>();
@@ -268,10 +268,10 @@ namespace Models {
     /// </summary>
     public int[] houseIndexLineAfterInfectingHouseWithIndex(int houseIndex) {
       var housesWithInfectedRelating = this.houses.FindAll(house => {
-        var housesWithoutInfectedRelating = house.lines.Find(line => {
+        var relatingLine = house.lines.Find(line => {
           return (line.toIndex == houseIndex || line.fromIndex == houseIndex) && line.state == StateLine.Visible;
         });
-        return housesWithoutInfectedRelating != null;
+        return relatingLine != null;
       });
 
       List<int> indices = new List<int>();
@@ -299,19 +299,19 @@ namespace Models {
     /// IsShowing until showLine makes it Visible.
     /// </summary>
     public Vector2Int selectHouseAndLineForShowing() {
-      List<House> housesWithInfected = null;
-      var housesWithoutInfected = houses.FindAll(x => !x.isEmptyInfected() && x.lines.Select(l => l.state).Contains(StateLine.Hidden));
-      if (housesWithoutInfected.Count == 0) {
-        housesWithInfected = houses.FindAll(x => x.lines.Select(l => l.state).Contains(StateLine.Hidden));
+      List<House> optionalHouses = null;
+      var halfInfectedHouses = houses.FindAll(x => !x.isEmptyInfected() && x.lines.Select(l => l.state).Contains(StateLine.Hidden));
+      if (halfInfectedHouses.Count == 0) {
+        optionalHouses = houses.FindAll(x => x.lines.Select(l => l.state).Contains(StateLine.Hidden));
       } else {
-        housesWithInfected = housesWithoutInfected;
+        optionalHouses = halfInfectedHouses;
       }
-      if (housesWithInfected == null || housesWithInfected.Count == 0) {
+      if (optionalHouses == null || optionalHouses.Count == 0) {
         return new Vector2Int(-1, -1);
       }
 
-      int indexHouse = UnityEngine.Random.Range(0, housesWithInfected.Count);
-      var house = housesWithInfected[indexHouse];
+      int indexHouse = UnityEngine.Random.Range(0, optionalHouses.Count);
+      var house = optionalHouses[indexHouse];
       var hiddenLines = house.lines.FindAll(x => x.state == StateLine.Hidden);
 
       int indexLine = UnityEngine.Random.Range(0, hiddenLines.Count);
