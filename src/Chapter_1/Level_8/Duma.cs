@@ -129,12 +129,12 @@ namespace Chapter_1.Level_8
             }
             else if (UnityEngine.Random.Range(0, 100) < 12)
             {
-                List<int> exists = lastCountsPeopleForInfecting.FindAll((obj) => obj > 0);
-                int randomNum = UnityEngine.Random.Range(0, exists.Count);
+                List<int> remainingCounts = lastCountsPeopleForInfecting.FindAll((obj) => obj > 0);
+                int randomNum = UnityEngine.Random.Range(0, remainingCounts.Count);
 
                 // IndexOf returns the first route with that remaining count, so when two routes
                 // share a value the earlier one is always chosen.
-                int config = lastCountsPeopleForInfecting.IndexOf(exists[randomNum]);
+                int routeIndex = lastCountsPeopleForInfecting.IndexOf(remainingCounts[randomNum]);
 
                 // Every infected phone not yet represented by an infected man is turned into one
                 // and spent here; if the count is zero or negative, nobody spawns and nothing is
@@ -143,9 +143,9 @@ namespace Chapter_1.Level_8
                 for (int left = count; left > 0; left--)
                 {
                     GameObject man = MenPooler.SharedInstance.pooledObject();
-                    man.transform.position = electingMarshruts[config][0].transform.position;
+                    man.transform.position = electingMarshruts[routeIndex][0].transform.position;
                     man.GetComponent<Man>().Type = TypeMan.infected;
-                    man.GetComponent<Man>().currentMarshrute = electingMarshruts[config];
+                    man.GetComponent<Man>().currentMarshrute = electingMarshruts[routeIndex];
                     man.GetComponent<Man>().addNumber = 1;
                     man.GetComponent<Man>().indexPath = 0;
                     man.GetComponent<Man>().marshrutes = electingMarshruts;
@@ -204,7 +204,7 @@ namespace Chapter_1.Level_8
                     }
                     byte alphaValue = (byte)((value) * 255);
                     windows[i].GetComponent<SpriteRenderer>().color = new Color32(
-                        (byte)95, (byte)237, (byte)255, alphaValue);
+                        95, 237, 255, alphaValue);
                 }
             }
         }

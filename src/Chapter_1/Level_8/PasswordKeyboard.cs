@@ -33,16 +33,16 @@ namespace Chapter_1.Level_8
         {
             // The first "*" is the next empty slot; -1 means all four are filled, so presses are
             // ignored.
-            int s = passwordText.text.IndexOf("*");
-            if(s == -1)
+            int slotIndex = passwordText.text.IndexOf("*");
+            if(slotIndex == -1)
                 return;
 
-            string str = passwordText.text.Substring(0, s);
+            string enteredPart = passwordText.text.Substring(0, slotIndex);
 
             // The selected object's Text label replaces that "*", e.g. "2***" plus "0" gives
             // "20**".
-            passwordText.text =  str + EventSystem.current.currentSelectedGameObject.GetComponent<Text>().text
-                + passwordText.text.Substring(s+1, passwordText.text.Length-s-1);
+            passwordText.text =  enteredPart + EventSystem.current.currentSelectedGameObject.GetComponent<Text>().text
+                + passwordText.text.Substring(slotIndex+1, passwordText.text.Length-slotIndex-1);
 
             if(passwordText.text == "20!8")
             {
