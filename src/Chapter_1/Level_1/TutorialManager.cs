@@ -143,8 +143,8 @@ namespace Chapter_1.Level_1
             {
                 // Finds any house that has at least one visible line; null means none is showing
                 // yet.
-                var houses = Level.CurrentLevel.houses.Find((house) => house.lines.Find((line) => line.state == StateLine.Visible) != null);
-                if (houses != null)
+                var houseWithLine = Level.CurrentLevel.houses.Find((house) => house.lines.Find((line) => line.state == StateLine.Visible) != null);
+                if (houseWithLine != null)
                 {
                     step++;
 
@@ -247,12 +247,12 @@ namespace Chapter_1.Level_1
                 secondMinigame.maximumTime = lastMaximumTime;
                 LevelUIManager.currentManager.secondMinigames = lastGames;
             }
-            var beg = new List<GameObject>() { antivirusPanel };
+            var objs = new List<GameObject>() { antivirusPanel };
 
             showTutorialWithText(LocalizationManager.SharedManager.getLocalizeStringByKey("tutorial.level1.logicdescr2"), false);
             StartCoroutine(Utils.asyncActionWithDelay(6f, () =>
             {
-                showTutorialWithText(LocalizationManager.SharedManager.getLocalizeStringByKey("tutorial.level1.antivirusdestroy"), false, beg);
+                showTutorialWithText(LocalizationManager.SharedManager.getLocalizeStringByKey("tutorial.level1.antivirusdestroy"), false, objs);
                 // Shows the antivirus increase label with the value 2 for 6 seconds.
                 LevelUIManager.currentManager.showIncreaseAntivirusLabel(2, true, 6f);
 

@@ -64,8 +64,8 @@ namespace Chapter_1.Level_4
             foreach (var houseIndex in indexesHouse)
             {
                 var house = Level.CurrentLevel.houses[houseIndex];
-                var count = house.partInfectedWindows();
-                infected = infected && (count > 0.8);
+                var part = house.partInfectedWindows();
+                infected = infected && (part > 0.8);
             }
 
             // Each tick adds 100/30/10 ≈ 0.333, so about 300 infected ticks fill the bar.

@@ -41,10 +41,10 @@ namespace Chapter_1.Level_7 {
             if (hit.collider != null) {
                 GameObject obj = hit.collider.gameObject;
                 if (obj == gameObject) {
-                    var result1 = LevelManager.currentManager.virusMen.FindAll((GameObject virusMan)=> {
+                    var nearVirusMen = LevelManager.currentManager.virusMen.FindAll((GameObject virusMan)=> {
                         return Vector2.Distance(virusMan.transform.position, transform.position) < 1;
                     });
-                    if (result1 != null && result1.Count > 0) {
+                    if (nearVirusMen != null && nearVirusMen.Count > 0) {
                         letters[currentIndex].SetActive(true);
                         currentIndex += 1;
                         // A 3 second cooldown stops one carrier from revealing several letters at

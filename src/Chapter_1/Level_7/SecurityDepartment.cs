@@ -51,7 +51,7 @@ namespace Chapter_1.Level_7
                     }
                     byte alphaValue = (byte)((value) * 255);
                     windows[i].GetComponent<SpriteRenderer>().color = new Color32(
-                        (byte)95, (byte)237, (byte)255, alphaValue);
+                        95, 237, 255, alphaValue);
                 }
             }
         }
@@ -114,7 +114,7 @@ namespace Chapter_1.Level_7
                     // houses.
                     GameObject obj = LevelHouseManager.currentManager.Houses[i];
 
-                    GameObject line = obj.childrenGameObjects().Find((obj2) => obj2.name == "PentagonConnect");
+                    GameObject line = obj.childrenGameObjects().Find((child) => child.name == "PentagonConnect");
                     lines.Add(line);
                 }
 
