@@ -27,22 +27,22 @@ public class MenPooler : MonoBehaviour {
 	public GameObject pooledObject() {
 		// An object counts as free while it is inactive in the hierarchy; callers give it back by
 		// deactivating it.
-		GameObject arrow = pooledObjects.Find (obj => !obj.activeInHierarchy);
-		if (arrow == null) {
+		GameObject man = pooledObjects.Find (obj => !obj.activeInHierarchy);
+		if (man == null) {
 			increasePool (100);
 			// New objects are added at the end of the list, so the last entry is always a fresh,
 			// inactive instance.
-			arrow = pooledObjects [pooledObjects.Count - 1];
+			man = pooledObjects [pooledObjects.Count - 1];
 		}
-		arrow.SetActive (true);
-		return arrow;
+		man.SetActive (true);
+		return man;
 	}
 
 	private void increasePool(int count) {
 		int start = amountPool;
 		amountPool += count;
 		for (int i = start; i < amountPool; i++) {
-			GameObject obj = (GameObject)Instantiate(Resources.Load("Prefabs/Man", typeof(GameObject))) as GameObject;
+			GameObject obj = (GameObject)Instantiate(Resources.Load("Prefabs/Man", typeof(GameObject)));
 			obj.transform.parent = background.transform;
 			// Moved to the first sibling position so the figures draw behind the background's
 			// other children.
