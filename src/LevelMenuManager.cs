@@ -180,8 +180,6 @@ public class LevelMenuManager : MonoBehaviour, IPointerDownHandler  {
 	/// description; both panels are hidden first so only one stays visible.
 	/// </summary>
 	private void updateCardInfo() {
-		PassedLevelData pLevel = UserManager.SharedManager.currentUser.passedLevels.Find(lev => lev.chapterId == selectedChapter.id &&
-			lev.levelId == selectedLevel.id);
 		OpenLevelData oLevel = UserManager.SharedManager.currentUser.openLevels.Find(lev => lev.chapterId == selectedChapter.id &&
 			lev.levelId == selectedLevel.id);
 		cardPanel.SetActive(false); 
